@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SettingsPanelHandler : MonoBehaviour {
+	/// <summary>
+	/// Empty handler with no effect.
+	/// </summary>
+	void OnBecameVisible ()
+	{
+	}
+}
