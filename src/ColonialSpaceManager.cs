@@ -1120,7 +1120,7 @@ public class ColonialSpaceManager : MonoBehaviour {
                             GUI.contentColor = Color.green;
 
                             string statusMessageComplete = 
-                                GameSpace.GetTimeString(missionData.completionTime / 30.0f, showFrac: false) + " / " + missionData.score.ToString();
+                                GameSpace.GetTimeStringNoFrac(missionData.completionTime / 30.0f) + " / " + missionData.score.ToString();
 
                             GUILayout.Label(statusMessageComplete, mapLabelStyle, GUILayout.Width(100));
                             GUI.contentColor = Color.white;
@@ -1974,7 +1974,7 @@ public class ColonialSpaceManager : MonoBehaviour {
         SectorManager.ID                     = -1;
         if (SystemManager.instance != null)
             SystemManager.instance.GUID      = null;
-        GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, fileName, slot: slot, title: title);
+        GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, fileName, slot, null, null, title);
         launchingGame = true;
         StartCoroutine(LoadLevel("Game"));
     }

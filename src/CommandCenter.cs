@@ -82,13 +82,13 @@ public partial class CommandCenter : MonoBehaviour {
 		set {
 			_selectedUnitCount = value;
 			if (_selectedUnitCount > 0) {
-				if (GameSpace.instance.displayMode != GameSpace.DISPLAY_MODE.CONSOLE) {
+				if (GameSpace.instance.displayMode != GameSpace.DISPLAY_MODE.ORBITAL) {
 					GameSpace.instance.displayMode = GameSpace.DISPLAY_MODE.UNIT;
 					UnitsSelected();
 				}
 			}
 			else {
-				if (GameSpace.instance.displayMode != GameSpace.DISPLAY_MODE.CONSOLE) {
+				if (GameSpace.instance.displayMode != GameSpace.DISPLAY_MODE.ORBITAL) {
 					GameSpace.instance.displayMode = GameSpace.DISPLAY_MODE.BUILD;
 				}
 				GameObject unitTitleNGUIGO = UberFind.Find("UnitPanelAnchor", "UnitTitle");
@@ -263,7 +263,7 @@ public partial class CommandCenter : MonoBehaviour {
 			selType.IsAssignableFrom(typeof(CommandNodeManager))
 			|| selType.IsAssignableFrom(typeof(TotemManager))
 			|| selType.IsAssignableFrom(typeof(ShieldKeyManager))
-			|| selType.IsAssignableFrom(typeof(TechArtifactManager))
+			|| selType.IsAssignableFrom(typeof(ProspectorArtifactManager))
 			|| selType.IsAssignableFrom(typeof(TechArtifactManager))
 			|| selType.IsAssignableFrom(typeof(MessageArtifactManager))
 		) {
@@ -293,6 +293,8 @@ public partial class CommandCenter : MonoBehaviour {
 				// unticked.
 				UberFind.Find("SupplyDroneLandingPadPanel", "PacketsCheckbox").GetComponent<UICheckbox>().isChecked = false;
 				UberFind.Find("SupplyDroneLandingPadPanel", "OreCheckbox").GetComponent<UICheckbox>().isChecked = false;
+				UberFind.Find("SupplyDroneLandingPadPanel", "ACCheckbox").GetComponent<UICheckbox>().isChecked = false;
+				UberFind.Find("SupplyDroneLandingPadPanel", "EnergyCheckbox").GetComponent<UICheckbox>().isChecked = false;
 				if (!mixedTypes) {
 					if (prevType == SupplyDroneLandingPadManager.RESOURCE_TYPE.PACKET) {
 						UberFind.Find("SupplyDroneLandingPadPanel", "PacketsCheckbox").GetComponent<UICheckbox>().isChecked = true;
@@ -1315,7 +1317,7 @@ public partial class CommandCenter : MonoBehaviour {
 		terraModCommandCenter.OnCancel();
 		// In the console, cancel closes it once launched. Before launch it clears the build tool
 		// and the selection.
-		if (GameSpace.instance.displayMode == GameSpace.DISPLAY_MODE.CONSOLE) { // Cancel means close the console
+		if (GameSpace.instance.displayMode == GameSpace.DISPLAY_MODE.ORBITAL) { // Cancel means close the console
 			if (GameSpace.instance.launched) {
 				GameSpace.instance.displayMode = GameSpace.DISPLAY_MODE.BUILD;
 			}
@@ -1760,6 +1762,7 @@ public partial class CommandCenter : MonoBehaviour {
 		SetButtonSelectionIndicator("BuildButtonCommandNode2", false);
 		SetButtonSelectionIndicator("BuildButtonNumen", false);
 		SetButtonSelectionIndicator("BuildButtonBertha", false);
+		SetButtonSelectionIndicator("BuildButtonThor", false);
 	}
 	
 	private Dictionary<string, Transform> buttonCache = new Dictionary<string, Transform>();

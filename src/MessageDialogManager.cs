@@ -230,7 +230,7 @@ public class MessageDialogManager : MonoBehaviour
 
     public void SetTexture(int c, Texture t)
     {
-        if (t == null)
+        if (t != null)
         {
             altTextures[c] = t;
         }

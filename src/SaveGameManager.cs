@@ -907,6 +907,8 @@ public class SaveGameManager
 		XMLHelper.WriteNode (info, "cnTimer0", GameSpace.instance.cnTimer0);
 		XMLHelper.WriteNode (info, "cnTimer1", GameSpace.instance.cnTimer1);
 		XMLHelper.WriteNode (info, "cnTimer2", GameSpace.instance.cnTimer2);
+		XMLHelper.WriteNode (info, "SecuredUpdateCount", GameSpace.instance.securedUpdateCount);
+		XMLHelper.WriteNode (info, "SecuredScore", GameSpace.instance.securedScore);
 		
 		XMLHelper.WriteNode (info, "RandSeed", GameSpace.instance.randSeed);
 		XMLHelper.WriteNode (info, "BorderVisible", GameSpace.instance.borderVisible);
@@ -989,9 +991,9 @@ public class SaveGameManager
 		if(GameSpace.instance.artifactsToApplyOnVictory != null && GameSpace.instance.artifactsToApplyOnVictory.Count > 0)
 		{
 			XmlElement artifactsToApply = XMLHelper.WriteNode(info, "ArtifactsToApply");
-			foreach(ArtifactStats.ArtifactData data in GameSpace.instance.artifactsToApplyOnVictory)
+			foreach(ArtifactStats.ArtifactData artifact in GameSpace.instance.artifactsToApplyOnVictory)
 			{
-				data.WriteXML(artifactsToApply);
+				artifact.WriteXML(artifactsToApply);
 			}
 		}
 		

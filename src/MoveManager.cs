@@ -1,0 +1,124 @@
+using System.Xml;
+using UnityEngine;
+
+/// <summary>
+/// A built unit that can lift off and fly to another cell (weapons, shields, terps). While it
+/// moves it is off the network and its destination cells are already claimed.
+/// </summary>
+public class MoveManager : UnitManager
+{
+	public enum UNIT_STATES
+	{
+		UNIT_IDLE,
+		UNIT_MOVING
+	}
+	
+	// world units a tick
+	public float MOVE_SPEED = 1f;
+	
+	[System.NonSerialized]
+	public UNIT_STATES currentState = UNIT_STATES.UNIT_IDLE;
+	[System.NonSerialized]
+	public int targetGameSpaceX = -1;
+	[System.NonSerialized]
+	public int targetGameSpaceY = -1;
+	// the destination shown while a move is being chosen; (-1,-1) none
+	[System.NonSerialized]
+	public Vector2 tempTargetGameSpaceCoords = new Vector2(-1, -1);
+	
+	/// <summary>
+	/// Orders a move to the cell. Refused (false) while building or when the unit may not stand
+	/// there.
+	/// </summary>
+	public bool MoveToTempTargetCoords(int x, int y)
+	{
+		if(isBuilding || destroyed)
+		{
+			return false;
+		}
+		if(x == gameSpaceX && y == gameSpaceY && currentState == UNIT_STATES.UNIT_IDLE)
+		{
+			return true;
+		}
+		if(!GameSpace.instance.IsLegalPosition(this, x, y))
+		{
+			return false;
+		}
+		UndeployFootprint();
+		targetGameSpaceX = x;
+		targetGameSpaceY = y;
+		currentState = UNIT_STATES.UNIT_MOVING;
+		tempTargetGameSpaceCoords = new Vector2(-1, -1);
+		Vector3 p = transform.localPosition;
+		transform.localPosition = new Vector3(GameSpace.instance.GetWorldX(x), GameSpace.instance.GetWorldY(y), p.z);
+		DeployFootprint();
+		transform.localPosition = p;
+		return true;
+	}
+	
+	public override bool IsNetworkable()
+	{
+		return base.IsNetworkable() && currentState == UNIT_STATES.UNIT_IDLE;
+	}
+	
+	protected override bool TakesCreeperDamage()
+	{
+		return currentState == UNIT_STATES.UNIT_IDLE;
+	}
+	
+	public override void GameUpdate()
+	{
+		if(currentState == UNIT_STATES.UNIT_MOVING)
+		{
+			Vector3 p = transform.localPosition;
+			Vector3 target = new Vector3(GameSpace.instance.GetWorldX(targetGameSpaceX), GameSpace.instance.GetWorldY(targetGameSpaceY), p.z);
+			Vector3 d = target - p;
+			float speed = MOVE_SPEED * NumenManager.GetTechFactor("TechMoveSpeed");
+			if(d.magnitude <= speed)
+			{
+				transform.localPosition = target;
+				currentState = UNIT_STATES.UNIT_IDLE;
+				Landed();
+			}
+			else
+			{
+				transform.localPosition = p + d.normalized * speed;
+			}
+			return;
+		}
+		base.GameUpdate();
+	}
+	
+	/// <summary>The unit has reached the cell it was sent to.</summary>
+	protected virtual void Landed()
+	{
+	}
+	
+	protected override void WriteState(XmlElement node)
+	{
+		XMLHelper.WriteNode(node, "currentState", (int)currentState);
+		XMLHelper.WriteNode(node, "targetX", targetGameSpaceX);
+		XMLHelper.WriteNode(node, "targetY", targetGameSpaceY);
+	}
+	
+	protected override void ReadState(XmlNode node)
+	{
+		currentState = (UNIT_STATES)XMLHelper.ReadIntNode(node, "currentState");
+		targetGameSpaceX = XMLHelper.ReadIntNode(node, "targetX");
+		targetGameSpaceY = XMLHelper.ReadIntNode(node, "targetY");
+	}
+	
+	/// <summary>A unit loaded while moving claims its destination.</summary>
+	protected override bool ClaimsFootprintAtStart()
+	{
+		if(currentState != UNIT_STATES.UNIT_MOVING)
+		{
+			return true;
+		}
+		Vector3 p = transform.localPosition;
+		transform.localPosition = new Vector3(GameSpace.instance.GetWorldX(targetGameSpaceX), GameSpace.instance.GetWorldY(targetGameSpaceY), p.z);
+		DeployFootprint();
+		transform.localPosition = p;
+		return false;
+	}
+}

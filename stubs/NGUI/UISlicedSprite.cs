@@ -1,0 +1,4 @@
+// Stand-in of NGUI 2's UISlicedSprite: a nine-sliced UISprite.
+public class UISlicedSprite : UISprite
+{
+}
