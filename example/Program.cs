@@ -26,6 +26,9 @@ public static class Program
 		}
 	}
 
+	// Run right after the scene loads, for options that begin behind what the scene's Awake decided.
+	private static readonly List<Action> AfterLoad = new List<Action>();
+
 	// Options: name, number of values after it, what it does; all run, in order, before the scene loads.
 	private static readonly List<Option> Options = new List<Option>
 	{
@@ -95,6 +98,10 @@ public static class Program
 		{
 			return 1;
 		}
+		foreach (Action a in AfterLoad)
+		{
+			a();
+		}
 		if (lines == null)
 		{
 			lines = new string[] { "frames 60" };
@@ -115,17 +122,19 @@ public static class Program
 				Console.Error.WriteLine("line " + (n + 1) + ": " + error);
 				return 1;
 			}
+			// A quit goes ahead unless a script cancels it (a confirmation); then the input goes on.
 			if (Application.quitRequested)
 			{
-				break;
+				PrintScreen();
+				Console.WriteLine("Application.Quit requested");
+				if (Engine.Quit())
+				{
+					return 0;
+				}
+				Console.WriteLine("quit cancelled");
 			}
 		}
 		PrintScreen();
-		if (Application.quitRequested)
-		{
-			Console.WriteLine("Application.Quit requested");
-			Engine.Quit();
-		}
 		return 0;
 	}
 
@@ -192,6 +201,37 @@ public static class Program
 			case "mouse":
 				string[] xy = arg.Split(' ');
 				Input.SetMousePosition(new Vector3(Number(xy[0]), Number(xy[xy.Length - 1]), 0f));
+				// The mouse leaves the NGUI widget it was over.
+				if (UICamera.hoveredObject != null)
+				{
+					UICamera.Hover(UICamera.hoveredObject, false);
+				}
+				return null;
+			case "slider":
+			case "select":
+			case "input":
+				// <object> = <value>: a UISlider's value, a UIPopupList's choice, or the text typed
+				// over a UIInput (sent on as OnInput, as NGUI does with typed text).
+				int eq = arg.IndexOf(" = ");
+				target = eq < 0 ? null : GameObject.Find(arg.Substring(0, eq));
+				if (target == null)
+				{
+					return "no active object " + (eq < 0 ? arg : arg.Substring(0, eq));
+				}
+				string value = arg.Substring(eq + 3);
+				if (command == "slider")
+				{
+					target.GetComponent<UISlider>().sliderValue = Number(value);
+				}
+				else if (command == "select")
+				{
+					target.GetComponent<UIPopupList>().selection = value;
+				}
+				else
+				{
+					target.GetComponent<UIInput>().text = value;
+					target.SendMessage("OnInput", value, SendMessageOptions.DontRequireReceiver);
+				}
 				return null;
 			case "mousedown":
 			case "mouseup":
@@ -252,12 +292,12 @@ public static class Program
 		}
 		foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(typeof(Component)))
 		{
-			if (o.GetType().Name != "UILabel")
+			if (o.GetType().Name != "UILabel" && !(o is TextMesh))
 			{
 				continue;
 			}
 			object text = Member(o, "text");
-			Console.WriteLine("  UILabel " + PathOf(((Component)o).transform) + ": \"" + text + "\"");
+			Console.WriteLine("  " + o.GetType().Name + " " + PathOf(((Component)o).transform) + ": \"" + text + "\"");
 		}
 	}
 

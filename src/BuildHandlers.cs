@@ -148,7 +148,7 @@ public class BuildHandlers : MonoBehaviour
 		{
 			return;
 		}
-		button.GetComponent<UIButton>().isEnabled = count > 0;
+		button.GetComponent<CoveredUIButton>().isEnabled = count > 0;
 		button.transform.Find("Count").GetComponent<UILabel>().text = count.ToString();
 	}
 	

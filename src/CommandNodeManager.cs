@@ -27,6 +27,8 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 	[System.NonSerialized]
 	public bool ascendingToOrbit = false;
 	private int orbitTicks = 0;
+	// pulses on the landing spot while the node drops
+	private IndicatorRingEffectManager landingRing;
 	private float baseStashMax;
 	private float baseTankSize;
 	
@@ -114,6 +116,7 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 		GameSpace.instance.commandNodes.Add(this);
 		GameSpace.instance.refineries.Add(refineryManager);
 		GameSpace.instance.energyManagers.Add(energyManager);
+		GameSpace.instance.GetComponent<OffscreenIndicatorManager>().AddObj(gameObject);
 	}
 	
 	protected override void Unregister()
@@ -122,6 +125,7 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 		GameSpace.instance.refineries.Remove(refineryManager);
 		GameSpace.instance.energyManagers.Remove(energyManager);
 		GameSpace.instance.UpdateNonOrbitalCommandNodeCount();
+		GameSpace.instance.GetComponent<OffscreenIndicatorManager>().RemoveObj(gameObject);
 	}
 	
 	public override bool IsNetworkable()
@@ -148,6 +152,8 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 		droppingFromOrbitJustBegan = true;
 		ascendingToOrbit = false;
 		orbitTicks = 0;
+		AbortLandingRing();
+		landingRing = (IndicatorRingEffectManager)EffectManager.GetEffect("IndicatorRing", new Vector3(gs.GetWorldX(x), gs.GetWorldY(y), -1f), new Vector3(2f, 2f, 1f), 1f / 30f, 30);
 		if(claimLanding)
 		{
 			DeployFootprint();
@@ -179,6 +185,7 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 				droppingFromOrbit = false;
 				SetAltitude(0);
 				DeployFootprint();
+				AbortLandingRing();
 			}
 			return;
 		}
@@ -194,6 +201,15 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 			return;
 		}
 		base.GameUpdate();
+	}
+	
+	private void AbortLandingRing()
+	{
+		if(landingRing != null)
+		{
+			landingRing.Abort();
+			landingRing = null;
+		}
 	}
 	
 	private void SetAltitude(float altitude)
@@ -311,6 +327,7 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 		}
 		bool cancelled = droppingFromOrbitJustBegan;
 		bool lost = !userAction && !cancelled;
+		AbortLandingRing();
 		base.DestroyUnit(userAction, explosionScale, explode);
 		if(lost)
 		{

@@ -34,10 +34,36 @@ public class CreeperSimulation
 	public float nudgeX;
 	public float nudgeY;
 
-	public bool showCreeperSections = true;
 	public bool showPowerSections = true;
 	public bool showMist = true;
-	public bool transparentAC = false;
+
+	private bool _showCreeperSections = true;
+	public bool showCreeperSections
+	{
+		get
+		{
+			return _showCreeperSections;
+		}
+		set
+		{
+			_showCreeperSections = value;
+			Refresh();
+		}
+	}
+
+	private bool _transparentAC = false;
+	public bool transparentAC
+	{
+		get
+		{
+			return _transparentAC;
+		}
+		set
+		{
+			_transparentAC = value;
+			Refresh();
+		}
+	}
 
 	public Color creeperColor;
 	public Color acColor;
@@ -144,6 +170,11 @@ public class CreeperSimulation
 	/// </summary>
 	public void GameUpdate()
 	{
+		// The creeper menu's Clear button (Menu), as the dev clear key does.
+		if(Menu.clearCreeper)
+		{
+			ClearAllCreeper();
+		}
 		Terrain terrain = GameSpace.instance.terrain;
 		int[] levels = terrain.terrain;
 		int[] walls = terrain.walls;
@@ -216,7 +247,16 @@ public class CreeperSimulation
 		int amount = (int)(diff / FLOW_DIVISOR);
 		if(amount < MIN_FLOW)
 		{
-			return;
+			if(nv * sign >= 0)
+			{
+				return;
+			}
+			// where the two fluids touch, even a thin film meets the other and cancels
+			amount = Mathf.Min(depth / 4, MIN_FLOW);
+			if(amount == 0)
+			{
+				return;
+			}
 		}
 		delta[i] -= sign*amount;
 		delta[n] += sign*amount;
@@ -251,13 +291,13 @@ public class CreeperSimulation
 				if(v > 0)
 				{
 					c = creeperColor;
-					c.a = showCreeperSections ? Mathf.Clamp01(0.25f + v / FULL_COLOR_DEPTH) : 0f;
+					c.a = _showCreeperSections ? Mathf.Clamp01(0.25f + v / FULL_COLOR_DEPTH) : 0f;
 				}
 				else if(v < 0)
 				{
 					c = acColor;
 					c.a = Mathf.Clamp01(0.25f - v / FULL_COLOR_DEPTH);
-					if(transparentAC)
+					if(_transparentAC)
 					{
 						c.a *= 0.5f;
 					}

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using System.Xml;
 
 /// <summary>
-/// Names given to map-generator codes, keyed by code. Kept in dmdnamecache.dat (SaveGameManager); read from there on first use.
+/// Names given to map-generator codes, keyed by code. Kept in dmdnamecache.dat
+/// (SaveGameManager); read from there on first use.
 /// </summary>
 public class DMDNameCache
 {

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using System.Xml;
 
 /// <summary>
-/// Per-map progress of maps made from a map-generator code (GameSpace.dmdCode), keyed by that code. Kept in dmd.dat (SaveGameManager); read from there on first use.
+/// Progress on maps made from a map-generator code (GameSpace.dmdCode), keyed by that code.
+/// Kept in dmd.dat (SaveGameManager); read from there on first use.
 /// </summary>
 public class DMDStats
 {

@@ -60,11 +60,11 @@ public class FullScreenImage : MonoBehaviour
 		
 		float aspectRatio = (float)width/(float)height;
 		// Below 16:10, the UVs trim the sides. At 1280x1024 the calculated width is 1638.4, and
-		// uiDiff = 358.4/1920/2 ≈ 0.093.
+		// uiDiff = 358.4/1638.4/2 ≈ 0.109.
 		if(aspectRatio < 1.6f){
 			float calculatedWidth = 1.6f * height;
 			float diffVal = calculatedWidth - width;
-			float uiDiff = diffVal/1920f/2f;
+			float uiDiff = diffVal/calculatedWidth/2f;
 					
 			newUV[0] = new Vector2 (uiDiff, 0);		
 			newUV[1] = new Vector2 (1 - uiDiff, 0);		
@@ -75,7 +75,7 @@ public class FullScreenImage : MonoBehaviour
 			// runs 0.05..0.95.
 			float calculatedHeight = 0.625f * width;
 			float diffVal = calculatedHeight - height;
-			float uiDiff = diffVal/1200f/2f;
+			float uiDiff = diffVal/calculatedHeight/2f;
 
 			newUV[0] = new Vector2 (0, uiDiff);		
 			newUV[1] = new Vector2 (1, uiDiff);		

@@ -370,16 +370,15 @@ public class InputManager
 		}
 		if (key == NONE)
 		{
-			return GetKeyName(modifier);
+			return GetModifierName(modifier);
 		}
-		return GetKeyName(modifier) + "+" + GetKeyName(key);
+		return GetModifierName(modifier) + "+" + GetKeyName(key);
 	}
 
-	static string GetKeyName(KeyCode key)
+	static string GetModifierName(KeyCode modifier)
 	{
-		switch (key)
+		switch (modifier)
 		{
-		case KeyCode.None: return string.Empty;
 		case KeyCode.LeftControl:
 		case KeyCode.RightControl: return "Ctrl";
 		case KeyCode.LeftAlt:
@@ -388,6 +387,23 @@ public class InputManager
 		case KeyCode.RightShift: return "Shift";
 		case KeyCode.LeftCommand:
 		case KeyCode.RightCommand: return "Cmd";
+		}
+		return GetKeyName(modifier);
+	}
+
+	static string GetKeyName(KeyCode key)
+	{
+		switch (key)
+		{
+		case KeyCode.None: return string.Empty;
+		case KeyCode.LeftControl: return "Left Ctrl";
+		case KeyCode.RightControl: return "Right Ctrl";
+		case KeyCode.LeftAlt: return "Left Alt";
+		case KeyCode.RightAlt: return "Right Alt";
+		case KeyCode.LeftShift: return "Left Shift";
+		case KeyCode.RightShift: return "Right Shift";
+		case KeyCode.LeftCommand: return "Left Cmd";
+		case KeyCode.RightCommand: return "Right Cmd";
 		case KeyCode.Return: return "Enter";
 		case KeyCode.Escape: return "Esc";
 		case KeyCode.Equals: return "=";

@@ -1,11 +1,11 @@
 using System.Xml;
 
 /// <summary>
-/// Ore in the ground: an ore mine built on it digs productionRate ore a tick.
+/// Ore in the ground: an ore mine built on it digs productionRate ore a second.
 /// </summary>
 public class OreDepositManager : UnitManager
 {
-	public float productionRate = 0.02f;
+	public float productionRate = 1f;
 	
 	protected override void Register()
 	{

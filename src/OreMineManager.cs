@@ -1,5 +1,5 @@
 /// <summary>
-/// Built on an ore deposit, it digs the deposit's productionRate ore a tick and sends each full
+/// Built on an ore deposit, it digs the deposit's productionRate ore a second and sends each full
 /// unit of ore in an ore packet to its command node, which refines it into anti-creeper.
 /// </summary>
 public class OreMineManager : UnitManager
@@ -40,7 +40,7 @@ public class OreMineManager : UnitManager
 		}
 		if(ammo < MAX_AMMO)
 		{
-			ammo += deposit.productionRate * NumenManager.GetTechFactor("TechOreEfficiency");
+			ammo += deposit.productionRate / 30f * NumenManager.GetTechFactor("TechOreEfficiency");
 		}
 		CommandNodeManager cn = primaryCommandNode;
 		if(ammo >= 1 && cn != null && !cn.destroyed && cn.receiveOrePackets && cn.refineryManager.containedAC < cn.refineryManager.TANK_SIZE)

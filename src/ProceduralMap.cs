@@ -153,8 +153,8 @@ public class ProceduralMap
 
 		// heights: smooth noise (a coarse and a fine layer) cut into the 10 levels
 		float[] noise = new float[w*h];
-		AddNoiseLayer(noise, w, h, Mathf.Max(4, 32 / settings.roughness), 1f);
-		AddNoiseLayer(noise, w, h, Mathf.Max(2, 8 / settings.roughness), 0.35f);
+		AddNoiseLayer(noise, w, h, Mathf.Max(8, 48 / settings.roughness), 1f);
+		AddNoiseLayer(noise, w, h, Mathf.Max(4, 16 / settings.roughness), 0.25f);
 		float min = float.MaxValue;
 		float max = float.MinValue;
 		foreach(float f in noise)

@@ -63,12 +63,11 @@ public class ResizeMapManager
         {
             GameSpace.instance.resizingMap = true;
 
-            int w = GameSpace.GAMESPACE_WIDTH;
-            int h = GameSpace.GAMESPACE_HEIGHT;
-            // TryParse writes 0 on failure, so unparsable text ends up clamped to 20, not kept at
-            // the current size.
-            int.TryParse(mapWidth, out w);
-            int.TryParse(mapHeight, out h);
+            int w;
+            int h;
+            // Text that does not parse keeps the current size.
+            if (!int.TryParse(mapWidth, out w)) w = GameSpace.GAMESPACE_WIDTH;
+            if (!int.TryParse(mapHeight, out h)) h = GameSpace.GAMESPACE_HEIGHT;
             if (w < 20)
             {
                 w = 20;

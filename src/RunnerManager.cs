@@ -3,13 +3,13 @@ using UnityEngine;
 
 /// <summary>
 /// A runner: it runs at MOVE_SPEED (world units a tick) to the nearest player unit and bursts
-/// there, leaving PAYLOAD levels of creeper on its cell. GameSpace.runnerMap holds it by cell.
-/// Shot to 0 health, it bursts where it is.
+/// there, leaving PAYLOAD creeper (in creeper units, a million to a level) on its cell.
+/// GameSpace.runnerMap holds it by cell. Shot to 0 health, it bursts where it is.
 /// </summary>
 public class RunnerManager : UnitManager
 {
 	public float MOVE_SPEED = 0.5f;
-	public float PAYLOAD = 20f;
+	public float PAYLOAD = 20000000f;
 	
 	[System.NonSerialized]
 	public RunnerNestManager nest;
@@ -67,7 +67,7 @@ public class RunnerManager : UnitManager
 	
 	private void Burst()
 	{
-		GameSpace.instance.creeperSimulation.AddCreeper(gameSpaceX, gameSpaceY, (int)(PAYLOAD * CREEPER_UNIT));
+		GameSpace.instance.creeperSimulation.AddCreeper(gameSpaceX, gameSpaceY, (int)PAYLOAD);
 		DestroyUnit(true, 0.5f, true);
 	}
 	

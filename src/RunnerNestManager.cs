@@ -12,7 +12,7 @@ public class RunnerNestManager : UnitManager
 	public int MAX_RUNNER_POPULATION = 5;
 	public float RUNNER_MOVE_SPEED = 0.5f;
 	public float RUNNER_MAX_HEALTH = 10f;
-	public float RUNNER_CREEPER_PAYLOAD = 20f;
+	public float RUNNER_CREEPER_PAYLOAD = 20000000f;
 	
 	private int spawnTimer = 0;
 	

@@ -45,7 +45,7 @@ public class SporeTowerManager : UnitManager
 	private void UpdateRemainingLaunchTime()
 	{
 		int elapsed = (int)ammo;
-		if(elapsed <= initialDelay)
+		if(elapsed < initialDelay)
 		{
 			remainingLaunchTime = initialDelay - elapsed;
 		}

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using System.Xml;
 
 /// <summary>
-/// Per-system progress, keyed by system GUID. Kept in systemstats.dat (SaveGameManager); read from there on first use.
+/// Per-system progress, keyed by system GUID. Kept in systemstats.dat (SaveGameManager);
+/// read from there on first use.
 /// </summary>
 public class SystemStats
 {

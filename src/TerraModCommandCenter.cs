@@ -80,7 +80,7 @@ public class TerraModCommandCenter
 			return;
 		}
 		brushTerrainHeight = height;
-		GameObject slider = UberFind.Find("UI Root (2D)", "TerrainHeightSlider");
+		GameObject slider = UberFind.Find("TerraModPanel", "TerraModHeightSlider");
 		if(slider != null)
 		{
 			// The slider maps 0..1 to levels by (int)(value * 9); the middle of a level's band is

@@ -445,7 +445,7 @@ public class TerraformCommandCenter
 				unitManager.ammo = 0f;
 				unitManager.ammoAC = 0f;
 			}
-			else if (unitManager is CRPLTowerManager)
+			if (unitManager is CRPLTowerManager)
 			{
 				foreach (KeyValuePair<string, CRPLTowerManager.ImageData> keyValuePair2 in (sourceUnit as CRPLTowerManager).GetImages())
 				{

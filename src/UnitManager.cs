@@ -38,7 +38,7 @@ public class UnitManager : MonoBehaviour
 	public int PACKET_REQUEST_RATE = 3;
 	public int PACKETAC_REQUEST_RATE = 3;
 	// health lost per tick for each full level of creeper on one of its cells
-	public float CREEPER_DAMAGE = 0.2f;
+	public float CREEPER_DAMAGE = 0.05f;
 	public bool createFootprint = true;
 	public string gameName = string.Empty;
 	

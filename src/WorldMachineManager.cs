@@ -56,11 +56,6 @@ public class WorldMachineManager : MonoBehaviour
 			GUILayout.Label("Dialing " + code + " ...");
 			return;
 		}
-		ProceduralMap.Settings settings = DecodeSettings(code);
-		if (settings != null && MissionStats.IsMissionComplete(GetMapGUID(code)))
-		{
-			GUILayout.Label("This map is complete.");
-		}
 		if (message != string.Empty)
 		{
 			GUILayout.Label(message);
@@ -87,7 +82,6 @@ public class WorldMachineManager : MonoBehaviour
 		if (settings == null)
 		{
 			message = "No map answers to code '" + c + "'.";
-			AudioController.Play("errorBeep");
 			return;
 		}
 		AudioController.Play("buttonClick");

@@ -44,10 +44,11 @@ public class GalTests : IDisposable
 		Engine.Frame();
 	}
 
+	// A pressed IMGUI button acts in one pass; what it changed is drawn by the next.
 	private static void Press(string button)
 	{
 		GUI.QueueButton(button);
-		Engine.Frame();
+		Engine.Frames(2);
 	}
 
 	private static bool Shows(string text)
@@ -127,7 +128,7 @@ public class GalTests : IDisposable
 		Engine.Frames(3);
 
 		GameSpace.instance.LeaveWorld();
-		Engine.Frame();
+		Engine.Frames(2);
 		Assert.Equal("Gal", Application.loadedLevelName);
 		Assert.Equal("pz_0_1", SystemManager.instance.currentGalObject.guid);
 		Assert.False(SystemManager.instance.ship.IsWarping());
@@ -158,7 +159,7 @@ public class GalTests : IDisposable
 		string dir = SystemDir("pz_0");
 		Click("StartMissionButton");
 		GameSpace.instance.LeaveWorld();
-		Engine.Frame();
+		Engine.Frames(2);
 		File.Copy(dir + "pz_0_0-auto.cw3", dir + "pz_0_0-2.cw3");
 		double seed = SavedSeed(dir + "pz_0_0-2.cw3");
 
@@ -170,7 +171,7 @@ public class GalTests : IDisposable
 
 		// The restart names no slot file, so the base mission (here generated again) is played.
 		GameSpace.instance.LeaveWorld(true);
-		Engine.Frame();
+		Engine.Frames(2);
 		Click("StartMissionButton");
 		Click("LoadHUDRestartButton");
 		Assert.Equal("Game", Application.loadedLevelName);
@@ -228,6 +229,7 @@ public class GalTests : IDisposable
 		string final = FileManager.GetFinalizedDir() + "Beta/";
 		Directory.CreateDirectory(final);
 		File.Copy(FileManager.GetWorldEditorBaseDir() + "Beta/save.cw3", final + "Beta.cw3");
+		Directory.Delete(FileManager.GetWorldEditorBaseDir() + "Beta", true);
 
 		OpenGal(999);
 		Click("WorldEditorButton");
@@ -343,6 +345,7 @@ public class GalTests : IDisposable
 		UICamera.Click(GameObject.Find("System/Planets/Planet Far York"));
 		Click("MainMenuButton");
 		Assert.Contains("Loaded scene MainMenu", Engine.Log);
+		Engine.Frame();
 
 		OpenGal(1);
 		Assert.Equal("story_1", SystemManager.instance.GUID);

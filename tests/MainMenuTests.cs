@@ -19,7 +19,7 @@ public class MainMenuTests : IDisposable
 		MainMenu.jumpIntoWorldMachinePlayMap = null;
 		MainMenu.jumpIntoColonialSpace = false;
 		SectorManager.ID = 0;
-		SoundManager.ResetCounts();
+		GameSpace.instance = null;
 	}
 
 	public void Dispose()
@@ -29,12 +29,15 @@ public class MainMenuTests : IDisposable
 
 	// The menu as a valid key would leave it: the scene is built (its check asks for KeyEntry), then
 	// what Awake does after a passing check is done here: no key entry, camera on, key mappings
-	// read, the stored window size applied.
+	// read, the stored window size applied. The audio controller is there already, as when the
+	// menu is reached from another scene, so a sound the menu plays is heard until the next frame.
 	static MainMenu OpenMenu()
 	{
+		UnityEngine.Object.Instantiate(Resources.Load("AudioController")).name = "AudioController";
 		Engine.LoadScene("MainMenu");
 		Assert.Equal("KeyEntry", Engine.PendingLevel);
-		Engine.PendingLevel = null;
+		// The test begins behind the check: it takes back the key entry load the failed check asked for.
+		typeof(Engine).GetField("s_PendingLevel", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
 		GameObject.Find("Main Camera").GetComponent<Camera>().enabled = true;
 		InputManager.Read();
 		MainMenu.SetFullScreen(GameSettings.fullScreen, GameSettings.windowWidth, GameSettings.windowHeight);
@@ -65,7 +68,6 @@ public class MainMenuTests : IDisposable
 		Input.SetMouseButton(0, true);
 		Engine.Frame();
 		Input.SetMouseButton(0, false);
-		Engine.Frame();
 	}
 
 	static void ClickUI(string name)
@@ -115,8 +117,8 @@ public class MainMenuTests : IDisposable
 		Engine.Frame();
 		Assert.Equal("KeyEntry", Application.loadedLevelName);
 		Assert.Null(GameObject.Find("Menu"));
-		// the audio controller made by the menu is kept
-		Assert.NotNull(GameObject.Find("AudioController"));
+		// the audio controller the menu made is kept, playing the menu's music
+		Assert.True(AudioController.IsPlaying("Main-Screen-Theme"));
 	}
 
 	[Fact]
@@ -149,22 +151,16 @@ public class MainMenuTests : IDisposable
 	}
 
 	[Fact]
-	public void ANewPlayerSeesOnlyTheStoryUnlockedAndTheStartHint()
-	{
-		MainMenu menu = OpenMenu();
-		Assert.False(menu.arcEternalEntry.locked);
-		Assert.True(menu.prospectorZoneEntry.locked);
-		Assert.True(menu.worldMachineSprite.locked);
-		Assert.True(menu.startHereIndicator.gameObject.activeSelf);
-		// nothing was unlocked, so Start wrote nothing (the first frame stored only the window size)
-		Assert.Equal("false", Stored("unlockProspector"));
-	}
-
-	[Fact]
 	public void ALockedEntryPlaysTheLockedSoundAndLoadsNothing()
 	{
-		OpenMenu();
+		MainMenu menu = OpenMenu();
+		// a new player: only the story is open, and the start hint shows
+		Assert.False(menu.arcEternalEntry.locked);
+		Assert.True(menu.tormentedSpaceEntry.locked);
+		Assert.True(menu.startHereIndicator.gameObject.activeSelf);
+		Assert.Equal("false", Stored("unlockTormented"));
 		ClickSprite("TormentedSpaceEntrySprite");
+		Assert.True(AudioController.IsPlaying("EntryPointLocked"));
 		Assert.Contains(AudioController.GetPlayingAudioObjects(), a => a.audioID == "Main-Screen-Theme");
 		Seconds(1);
 		Assert.Equal("MainMenu", Application.loadedLevelName);
@@ -197,6 +193,7 @@ public class MainMenuTests : IDisposable
 		GameSettings.Write();
 		OpenMenu();
 		ClickSprite("AlphaEntrySprite");
+		Assert.True(AudioController.IsPlaying("EntryPointEnter"));
 		Assert.Equal(500, SectorManager.ID);
 		Seconds(0.4f);
 		Assert.Equal("Gal", Application.loadedLevelName);
@@ -532,6 +529,15 @@ public class MainMenuTests : IDisposable
 		Assert.Equal(1f, GameSettings.soundEffectsVolume);
 		Assert.True(GameSettings.checkForUpdate);
 		Assert.Equal(0.55f, GameSettings.creeperGreen);
+
+		// written and read again: all of it, empty texts staying empty
+		GameSettings.mapAuthor = "Me";
+		GameSettings.Write();
+		GameSettings.mapAuthor = "";
+		GameSettings.Read();
+		Assert.Equal("Me", GameSettings.mapAuthor);
+		Assert.Equal("", GameSettings.fullScreenRes);
+		Assert.Equal(new[] { 4, 7 }, GameSettings.dontShowAgainDialogIDs);
 
 		File.WriteAllText(GameSettings.GetSettingsFile(), "not xml");
 		GameSettings.Read();

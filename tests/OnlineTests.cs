@@ -29,6 +29,8 @@ public class OnlineTests : IDisposable
 		SectorManager.ID = -1;
 		MainMenu.jumpIntoColonialSpace = false;
 		MainMenu.jumpIntoColonialSpacePlayMap = null;
+		// The page shown is kept across openings of Colonial Space in a run of the game.
+		typeof(ColonialSpaceManager).GetField("currentPage", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 	}
 
 	public void Dispose()
@@ -49,10 +51,11 @@ public class OnlineTests : IDisposable
 		Assert.True(done());
 	}
 
+	// A pressed IMGUI button acts in one pass; what it changed is drawn by the next.
 	private static void Press(string button)
 	{
 		GUI.QueueButton(button);
-		Engine.Frame();
+		Engine.Frames(2);
 	}
 
 	private static bool Shows(string text)
@@ -336,7 +339,8 @@ public class OnlineTests : IDisposable
 		Assert.Equal(map.guid, GameSpace.instance.GUID);
 		Engine.Frames(2);
 		GameSpace.instance.LeaveWorld();
-		Engine.Frame();
+		// to the main menu, which goes on to key entry
+		Engine.Frames(2);
 		Assert.True(File.Exists(BaseMapFile(7) + "-auto.cw3"));
 		Assert.Equal(map.guid, MainMenu.jumpIntoColonialSpacePlayMap);
 
@@ -349,7 +353,7 @@ public class OnlineTests : IDisposable
 		WaitFor(() => Application.loadedLevelName == "Game");
 		Assert.Equal(BaseMapFile(7) + ".cw3", GameSpace.GetLoadFileName());
 		GameSpace.instance.LeaveWorld(true);
-		Engine.Frame();
+		Engine.Frames(2);
 
 		OpenColonialSpace();
 		// Rating: the favourite toggle, then NR, 1 .. 8.
@@ -389,7 +393,11 @@ public class OnlineTests : IDisposable
 		Assert.True(GUI.Drawn.FindIndex(c => c.text == "dog") < GUI.Drawn.FindIndex(c => c.text == "cat [team]"));
 		Press("Return to Map List");
 
-		// favourite: the first box's toggle
+		// favourite: the first box's toggle, after the six filter toggles and the random order's
+		for (int i = 0; i < 7; i++)
+		{
+			GUI.QueueToggle("", false);
+		}
 		GUI.QueueToggle("", true);
 		Engine.Frame();
 		Assert.Contains(b.guid, SaveGameManager.LoadFavorites());
@@ -405,8 +413,7 @@ public class OnlineTests : IDisposable
 		Assert.Contains("rude words", File.ReadAllText(Path.Combine(data, "reports.txt")));
 		Assert.Contains(b.guid, SaveGameManager.LoadReports());
 
-		WaitFor(() => ShownIds().Count == 2);
-		Press("Details");
+		// back on the map's details, now marked
 		Assert.True(Shows("Reported"));
 		Press("Hide");
 		WaitFor(() => ShownIds().SequenceEqual(new[] { 1 }));
@@ -456,10 +463,10 @@ public class OnlineTests : IDisposable
 		string dir = Finalize("Gamma");
 		OpenUploadForm("Gamma");
 		Assert.False(Shows("OK"));
-		// fields: name, author, e-mail, description
-		GUI.QueueText(1, "Me");
-		GUI.QueueText(2, "me@example.org");
-		GUI.QueueText(3, "A small\nmap");
+		// fields 0-2 are the world projects window's; then name, author, e-mail, description
+		GUI.QueueText(4, "Me");
+		GUI.QueueText(5, "me@example.org");
+		GUI.QueueText(6, "A small\nmap");
 		GUI.QueueToggle("Accept License Agreement", true);
 		Engine.Frame();
 		Press("OK");

@@ -13,6 +13,17 @@ public static class TestHome
 	
 	public static string Use()
 	{
+		// The previous test's folder goes, so a run leaves at most one behind.
+		if(Dir != null)
+		{
+			try
+			{
+				Directory.Delete(Dir, true);
+			}
+			catch(IOException)
+			{
+			}
+		}
 		Dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Dir);
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Dir, "config"));

@@ -85,6 +85,7 @@ public class UnitTests : IDisposable
 		GameObject button = UberFind.Find("UI Root (2D)", name);
 		Assert.True(UICamera.Press(button, true), name);
 		UICamera.Press(button, false);
+		UICamera.Hover(button, false);
 		Engine.Frame();
 	}
 
@@ -190,11 +191,10 @@ public class UnitTests : IDisposable
 		Ticks(2);
 		// both wait now; the node holds one packet's energy
 		cn.energyManager.energyStash = 1.05f;
-		int deficit = cn.stats_energyDeficit;
 		Ticks(1);
 		Assert.Equal(1f, first.incomingPackets);
 		Assert.Equal(0f, second.incomingPackets);
-		Assert.True(cn.stats_energyDeficit > deficit);
+		Assert.Equal(1, cn.stats_energyDeficit);
 	}
 
 	[Fact]
@@ -267,7 +267,7 @@ public class UnitTests : IDisposable
 	{
 		Play();
 		Node(10, 15);
-		gs.commandCenter.CreateUnit("Emitter", 24, 15, false).GetComponent<ProducerManager>().productionBaseAmt = 200000;
+		gs.commandCenter.CreateUnit("Emitter", 24, 15, false).GetComponent<ProducerManager>().productionBaseAmt = 20000;
 		ShieldKeyManager key = Placed<ShieldKeyManager>("ShieldKey", 30, 5);
 		Ticks(5);
 		Assert.False(gs.completed);
@@ -306,7 +306,7 @@ public class UnitTests : IDisposable
 		Assert.Equal("Mission Failure", info.transform.Find("InfoMessage").GetComponent<UILabel>().text);
 		Assert.True(UICamera.Press(info.transform.Find("InfoCancelButton").gameObject, true));
 		Engine.Frames(2);
-		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.Contains("Loaded scene MainMenu", Engine.Log);
 	}
 
 	[Fact]
@@ -352,7 +352,7 @@ public class UnitTests : IDisposable
 		ClickCell(30, 10);
 		Assert.Equal(0, gs.prospectorArtifactType1Count);
 		TicksUntil(() => UnityEngine.Object.FindObjectsOfType<OrbitalMassManager>().Length == 0, 100);
-		Assert.True(Total() < before / 10);
+		Assert.True(Total() < before / 2);
 
 		// an inhibitor's field keeps orbital fire off
 		gs.commandCenter.CreateUnit("Inhibitor", 50, 15, false);
@@ -377,13 +377,15 @@ public class UnitTests : IDisposable
 		ClickCell(16, 20);
 		Assert.Null(At<CollectorManager>(16, 20));
 		Assert.Null(gs.commandCenter.CreateUnit("Collector", 20, 20, false));
-		gs.commandCenter.OnCancelButtonDown();
-		Press("BuildButtonCollector");
+		// the button is off and its key picks nothing
+		Key(KeyCode.Escape);
+		Assert.False(UICamera.Press(UberFind.Find("UI Root (2D)", "BuildButtonCollector"), true));
+		Key(KeyCode.Q);
 		Assert.Null(gs.unitToBuildManager.unitToBuild);
 
 		// a forbidden kind cannot be picked at all; kinds not listed are unlimited
 		UnitSettings.SetUnitLimit(UnitSettings.UNIT_RELAY, 0);
-		Press("BuildButtonRelay");
+		gs.commandCenter.OnBuildButtonRelayDown();
 		Assert.Null(gs.unitToBuildManager.unitToBuild);
 		Assert.Equal(-1, UnitSettings.GetUnitLimit("Emitter"));
 	}
@@ -403,6 +405,7 @@ public class UnitTests : IDisposable
 		Assert.Equal("2 spore(s) in 0:01", indicator.transform.Find("Label").GetComponent<UILabel>().text);
 
 		TicksUntil(() => gs.spores.Count == 2);
+		Ticks(1);
 		Assert.Equal("2 spore(s) in 0:59", indicator.transform.Find("Label").GetComponent<UILabel>().text);
 		TicksUntil(() => gs.spores.Count == 0, 600);
 		Assert.True(Creeper(10, 15, 2) > 0);

@@ -267,8 +267,8 @@ namespace StandInServer
 
 		/// <summary>
 		/// The index with every map of maps/ in it: a file not yet recorded gets the next id (files
-		/// by modification time, then name), its GUID, size and a plain thumbnail; a record whose
-		/// file is gone is dropped.
+		/// by modification time, then name), its GUID and size; a record whose file is gone is
+		/// dropped; a map without a thumbnail gets a plain one.
 		/// </summary>
 		private List<MapRecord> Index()
 		{
@@ -307,13 +307,16 @@ namespace StandInServer
 				r.title = Path.GetFileNameWithoutExtension(fi.Name);
 				r.width = w;
 				r.height = h;
+				list.Add(r);
+				changed = true;
+			}
+			foreach (MapRecord r in list)
+			{
 				string tn = Path.Combine(dataDir, "thumbnails", r.guid);
 				if (!File.Exists(tn))
 				{
 					File.WriteAllBytes(tn, PlainThumbnail());
 				}
-				list.Add(r);
-				changed = true;
 			}
 			if (changed)
 			{

@@ -128,12 +128,10 @@ namespace UnityEngine
 			Layout.Build(file, false, out root);
 		}
 
-		// The scene Application.LoadLevel asked for, built at the end of the frame; null for none. The host
-		// may drop it (a run that starts behind the main menu's key check drops the key entry load).
+		// The scene Application.LoadLevel asked for, built at the end of the frame; null for none.
 		public static string PendingLevel
 		{
 			get { return s_PendingLevel; }
-			set { s_PendingLevel = value; }
 		}
 
 		public static void Frames(int count)
