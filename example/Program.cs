@@ -240,6 +240,10 @@ public static class Program
 			case "button":
 				GUI.QueueButton(arg);
 				return null;
+			case "guiclick":
+				string[] at = arg.Split(' ');
+				GUI.QueueClick(Number(at[0]), Number(at[at.Length - 1]));
+				return null;
 			case "toggle":
 				int last = arg.LastIndexOf(' ');
 				GUI.QueueToggle(arg.Substring(0, last), bool.Parse(arg.Substring(last + 1)));

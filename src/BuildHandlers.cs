@@ -128,7 +128,7 @@ public class BuildHandlers : MonoBehaviour
 	
 	/// <summary>
 	/// The orbital weapon buttons show how many shots of their kind the collected artifacts give
-	/// and are enabled only while at least one is left.
+	/// and are enabled only while at least one is left (covered otherwise).
 	/// </summary>
 	public static void UpdateOrbitalGUI()
 	{

@@ -20,7 +20,7 @@ public static class TestHome
 			{
 				Directory.Delete(Dir, true);
 			}
-			catch(IOException)
+			catch(Exception)
 			{
 			}
 		}

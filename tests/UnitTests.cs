@@ -262,34 +262,72 @@ public class UnitTests : IDisposable
 		Assert.Single(EffectManager.effectPool.GetActiveManagers());
 	}
 
+	// The sample mission (as tests/Issue8Data/outpost.txt plays it from the start): a plateau at
+	// level 5, a basin at level 1 with an emitter at 34,16.
 	[Fact]
-	public void TheLastEmitterNullifiedWinsTheWorldAndClaimingVictoryLeavesForTheResults()
+	public void TheOutpostMissionIsBuiltUpFoughtAndWonAndClaimingVictoryLeavesForTheResults()
 	{
-		Play();
-		Node(10, 15);
-		gs.commandCenter.CreateUnit("Emitter", 24, 15, false).GetComponent<ProducerManager>().productionBaseAmt = 20000;
-		ShieldKeyManager key = Placed<ShieldKeyManager>("ShieldKey", 30, 5);
-		Ticks(5);
-		Assert.False(gs.completed);
-		Assert.Contains(key, gs.shieldKeys);
+		string file = Path.Combine(TestHome.Dir, "Outpost.cw3");
+		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "tests/Issue8Data/Outpost.cw3")))
+		{
+			dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+		}
+		File.Copy(Path.Combine(dir, "tests/Issue8Data/Outpost.cw3"), file);
+		GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, file, null, null, null, "Outpost");
+		Engine.LoadScene("Game");
+		Engine.Frames(10);
+		Assert.Single(gs.emitters);
+		Key(KeyCode.Space);
 
-		gs.commandCenter.CreateUnit("Nullifier", 17, 15, false);
-		TicksUntil(() => gs.emitters.Count == 0);
-		Ticks(5);
-		// a shield key still lies out: no victory yet
-		Assert.False(gs.completed);
-		gs.commandCenter.CreateUnit("Relay", 16, 9, false);
+		Press("BuildButtonCommandNode0");
+		ClickCell(8, 16);
+		Ticks(100);
+		Press("BuildButtonCollector");
+		ClickCell(14, 16);
+		ClickCell(20, 16);
+		ClickCell(14, 10);
+		ClickCell(14, 22);
+		Press("WeaponsButton");
+		Press("BuildButtonCannon");
+		ClickCell(23, 10);
+		Press("BuildButtonNullifier");
+		ClickCell(25, 16);
+		Key(KeyCode.Escape);
+		PulseCannonManager cannon = At<PulseCannonManager>(23, 10);
+		TicksUntil(() => !cannon.isBuilding);
+		long before = Total();
 		TicksUntil(() => gs.completed, 1500);
+		Assert.True(cannon.ammo < cannon.MAX_AMMO || Total() < before);
+		Assert.Empty(gs.emitters);
+		Assert.Equal(4, gs.collectors.Count);
 
 		GameObject info = UberFind.Find("UI Root (2D)", "InfoPanel");
-		Assert.True(info.active);
 		Assert.StartsWith("World Secure!", info.transform.Find("InfoMessage").GetComponent<UILabel>().text);
-		Assert.NotNull(MissionStats.GetData(gs.GUID));
 		Assert.True(MissionStats.IsMissionComplete(gs.GUID));
-
+		Assert.Equal(gs.securedScore, MissionStats.GetData(gs.GUID).score);
 		Assert.True(UICamera.Press(info.transform.Find("InfoOKButton").gameObject, true));
 		Engine.Frames(2);
 		Assert.Equal("Results", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void AWorldIsWonOnlyOnceItHadEnemiesAndNoEnemyOrArtifactIsLeft()
+	{
+		Play();
+		Ticks(5);
+		Assert.False(gs.completed);
+		CommandNodeManager cn = Node(10, 15);
+		EmitterManager emitter = gs.commandCenter.CreateUnit("Emitter", 30, 15, false).GetComponent<EmitterManager>();
+		ShieldKeyManager key = Placed<ShieldKeyManager>("ShieldKey", 10, 25);
+		Ticks(2);
+		emitter.DestroyUnit(false, 1f, true);
+		Ticks(5);
+		// the shield key still lies out of the network's reach
+		Assert.False(gs.completed);
+		gs.commandCenter.CreateUnit("Collector", 10, 21, false);
+		TicksUntil(() => gs.completed, 600);
+		Assert.True(key.destroyed);
 	}
 
 	[Fact]

@@ -15,6 +15,37 @@ public class UICamera : MonoBehaviour
 	/// <summary>Screen position of the last event.</summary>
 	public static Vector2 lastTouchPosition = Vector2.zero;
 
+	/// <summary>Seconds the mouse rests over a widget before it is sent OnTooltip(true).</summary>
+	public float tooltipDelay = 1f;
+
+	// The object showing its tooltip, and the game time the mouse came onto the hovered object
+	// (-1 when no tooltip is waiting).
+	private static GameObject mTooltip;
+	private static float mHoverTime = -1f;
+
+	/// <summary>As NGUI: the hovered object gets OnTooltip(true) once the mouse has rested on it for tooltipDelay.</summary>
+	private void Update()
+	{
+		if (mHoverTime >= 0f && hoveredObject != null && Time.time >= mHoverTime + tooltipDelay)
+		{
+			mHoverTime = -1f;
+			mTooltip = hoveredObject;
+			mTooltip.SendMessage("OnTooltip", true, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+
+	/// <summary>A shown tooltip gets OnTooltip(false); a waiting one is dropped.</summary>
+	private static void HideTooltip()
+	{
+		mHoverTime = -1f;
+		if (mTooltip != null)
+		{
+			GameObject go = mTooltip;
+			mTooltip = null;
+			go.SendMessage("OnTooltip", false, SendMessageOptions.DontRequireReceiver);
+		}
+	}
+
 	/// <summary>
 	/// A click with the left button on go at the current mouse position: OnClick is sent to go. Like a
 	/// ray, it reaches only an active object whose collider is enabled; returns whether it did.
@@ -38,6 +69,7 @@ public class UICamera : MonoBehaviour
 			return false;
 		}
 		hoveredObject = go;
+		HideTooltip();
 		go.SendMessage("OnPress", isPressed, SendMessageOptions.DontRequireReceiver);
 		return true;
 	}
@@ -51,10 +83,13 @@ public class UICamera : MonoBehaviour
 			{
 				return false;
 			}
+			HideTooltip();
 			hoveredObject = go;
+			mHoverTime = Time.time;
 		}
 		else if (hoveredObject == go)
 		{
+			HideTooltip();
 			hoveredObject = null;
 		}
 		go.SendMessage("OnHover", isOver, SendMessageOptions.DontRequireReceiver);

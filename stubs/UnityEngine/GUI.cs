@@ -25,6 +25,7 @@ namespace UnityEngine
 		static readonly List<string> s_Buttons = new List<string>();
 		static readonly List<KeyValuePair<string, bool>> s_Toggles = new List<KeyValuePair<string, bool>>();
 		static readonly Dictionary<int, string> s_Texts = new Dictionary<int, string>();
+		static readonly List<Vector2> s_Clicks = new List<Vector2>();
 		static int s_TextIndex;
 		static GUISkin s_Skin;
 
@@ -47,6 +48,15 @@ namespace UnityEngine
 		public static void QueueToggle(string text, bool value)
 		{
 			s_Toggles.Add(new KeyValuePair<string, bool>(text ?? "", value));
+		}
+
+		/// <summary>
+		/// A mouse click at x, y (screen pixels, origin top left, as the drawn rects): the next pass's
+		/// first Button whose rect holds the point returns true.
+		/// </summary>
+		public static void QueueClick(float x, float y)
+		{
+			s_Clicks.Add(new Vector2(x, y));
 		}
 
 		/// <summary>
@@ -74,6 +84,7 @@ namespace UnityEngine
 			s_Buttons.Clear();
 			s_Toggles.Clear();
 			s_Texts.Clear();
+			s_Clicks.Clear();
 			Event.current = null;
 		}
 
@@ -84,6 +95,7 @@ namespace UnityEngine
 			s_Buttons.Clear();
 			s_Toggles.Clear();
 			s_Texts.Clear();
+			s_Clicks.Clear();
 			s_TextIndex = 0;
 			s_Skin = null;
 			color = Color.white;
@@ -140,7 +152,15 @@ namespace UnityEngine
 			}
 			if (i < 0)
 			{
-				return false;
+				// A queued click inside the button just recorded.
+				Rect r = s_Pass[s_Pass.Count - 1].rect;
+				i = s_Clicks.FindIndex(p => r.Contains(p));
+				if (i < 0)
+				{
+					return false;
+				}
+				s_Clicks.RemoveAt(i);
+				return true;
 			}
 			s_Buttons.RemoveAt(i);
 			return true;
