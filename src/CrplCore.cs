@@ -147,7 +147,7 @@ public class CrplCore
 		"eq", "neq", "lt", "lte", "gt", "gte", "and", "or", "xor", "not", "true", "false",
 		"concat", "randfloat", "randint", "delay", "getgameupdatecount",
 		"trace", "traceallsp", "self", "currentcoords", "currentx", "currenty",
-		"mapwidth", "mapheight", "getterrain", "getcreeper", "i", "j"
+		"mapwidth", "mapheight", "getterrain", "getcreeper", "i", "j", "setimage", "showmessage"
 	});
 	
 	public static bool IsCommand(string lowerWord)
@@ -592,6 +592,33 @@ public class CrplCore
 					c = gs.creeperSimulation.GetCreeper(x, y, false) / 1000000f;
 				}
 				Push(Data.FromFloat(c));
+			}
+			break;
+		case "setimage":
+			{
+				// slot image: a script tower shows "Default" or the map's "CustomN" in the slot.
+				string image = Pop().ToString();
+				string slot = Pop().ToString();
+				if(unit is CRPLTowerManager)
+				{
+					(unit as CRPLTowerManager).SetImage(image, slot);
+				}
+			}
+			break;
+		case "showmessage":
+			{
+				// text id: the scripts' message box, with a "don't show again" box for an id other
+				// than -1. The game pauses while it is up; a message already turned off pauses nothing.
+				int id = Pop().AsInt();
+				string text = Pop().ToString();
+				if(CRPLInfoPanel.WillShowInfoMessage(id))
+				{
+					if(!UberFind.Find("UI Root (2D)", "CRPLInfoPanel").active)
+					{
+						gs.paused = true;
+					}
+					CRPLInfoPanel.ShowInfoMessage(text, id);
+				}
 			}
 			break;
 		case "i": Push(Data.FromInt(loops.Count > 0 ? loops[loops.Count - 1][0] : 0)); break;

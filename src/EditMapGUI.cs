@@ -445,7 +445,7 @@ public class EditMapGUI
 		}
 		else if(um is CRPLTowerManager)
 		{
-			foreach(string m in new string[] {"CONNECTABLE", "REQUEST_PACKETS", "REQUEST_PACKETACS", "CAN_REQUEST_AMMO", "PACKET_REQUEST_RATE", "PACKETAC_REQUEST_RATE", "MAX_AMMO", "MAX_AMMOAC", "createPowerZone", "supportsDigitalis", "countsForVictory", "nullifierDamages", "sniperTarget", "beamTarget", "destroyMode"})
+			foreach(string m in new string[] {"CONNECTABLE", "REQUEST_PACKETS", "REQUEST_PACKETACS", "CAN_REQUEST_AMMO", "PACKET_REQUEST_RATE", "PACKETAC_REQUEST_RATE", "MAX_AMMO", "MAX_AMMOAC", "createPowerZone", "supportsDigitalis", "countsForVictory", "nullifierDamages", "sniperTarget", "beamTarget", "destroyMode", "createFootprint", "unitGameSpaceWidth", "unitGameSpaceHeight"})
 			{
 				members.Add(new KeyValuePair<Type,string>(typeof(CRPLTowerManager), m));
 			}
@@ -470,6 +470,9 @@ public class EditMapGUI
 		GUILayout.EndHorizontal();
 		
 		scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Height(WINDOW_HEIGHT - 80));
+		int width = um.unitGameSpaceWidth;
+		int height = um.unitGameSpaceHeight;
+		bool footprint = um.createFootprint;
 		foreach(KeyValuePair<Type,string> member in GetEditableMembers(um))
 		{
 			Component target = um.GetComponent(member.Key);
@@ -477,6 +480,16 @@ public class EditMapGUI
 			{
 				MemberField(um.unitUID + ":" + member.Value, target, member.Value);
 			}
+		}
+		if(um is CRPLTowerManager && (width != um.unitGameSpaceWidth || height != um.unitGameSpaceHeight || footprint != um.createFootprint))
+		{
+			// A script tower's footprint and cells follow its new size, as a clone's do.
+			CRPLTowerManager tower = um as CRPLTowerManager;
+			tower.UndeployFootprint();
+			tower.unitGameSpaceWidth = Mathf.Max(1, tower.unitGameSpaceWidth);
+			tower.unitGameSpaceHeight = Mathf.Max(1, tower.unitGameSpaceHeight);
+			tower.SetEditHandleScale();
+			tower.Redeploy();
 		}
 		DoScriptCores(um);
 		GUILayout.EndScrollView();

@@ -25,11 +25,26 @@ public class SectorManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// A star of the sector map; a click warps the ship there.
+	/// A star of the sector map with its system's name; a click warps the ship there.
 	/// </summary>
 	public class Star : MonoBehaviour
 	{
 		public string guid;
+		
+		void Update()
+		{
+			SectorManager sm = SectorManager.instance;
+			string text = sm.GetSystem(guid).name;
+			if(guid == sm.currentStar)
+			{
+				text += " (ship)";
+			}
+			else if(!sm.CanWarpTo(guid))
+			{
+				text += " (inhibited)";
+			}
+			GetComponent<UILabel>().text = text;
+		}
 		
 		public void OnClick()
 		{
@@ -164,6 +179,7 @@ public class SectorManager : MonoBehaviour
 			go.transform.localPosition = new Vector3(s.position.x, s.position.y, 0);
 			BoxCollider bc = go.AddComponent<BoxCollider>();
 			bc.size = new Vector3(20, 20, 1);
+			go.AddComponent<UILabel>();
 			go.AddComponent<Star>().guid = s.guid;
 		}
 	}

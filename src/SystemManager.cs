@@ -304,6 +304,7 @@ public class SystemManager : MonoBehaviour
 				}
 				BoxCollider bc = obj.AddComponent<BoxCollider>();
 				bc.size = new Vector3(16, 16, 1);
+				obj.AddComponent<UILabel>().text = XMLHelper.ReadStringNode(p, "name");
 				GalObject go = obj.AddComponent<GalObject>();
 				go.guid = XMLHelper.ReadStringNode(p, "guid");
 				go.title = XMLHelper.ReadStringNode(p, "name");
