@@ -73,6 +73,7 @@ public class TerraPodManager : MoveManager
 				if(t.terrain[i] == level)
 				{
 					t.terraformLevels[i] = -1;
+					GameSpace.instance.terraModFireTargets.Remove(i);
 					continue;
 				}
 				int key = closestFirst ? d : i;
@@ -93,6 +94,7 @@ public class TerraPodManager : MoveManager
 		if(t.terrain[idx] == t.terraformLevels[idx])
 		{
 			t.terraformLevels[idx] = -1;
+			GameSpace.instance.terraModFireTargets.Remove(idx);
 		}
 		t.PostProcessTerrain();
 		t.RenderTerrain(bx, by, 1, false);
