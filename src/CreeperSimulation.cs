@@ -178,6 +178,8 @@ public class CreeperSimulation
 		Terrain terrain = GameSpace.instance.terrain;
 		int[] levels = terrain.terrain;
 		int[] walls = terrain.walls;
+		// cells struck by the orbital freezer hold their fluid where it is
+		int[] frozen = GameSpace.instance.freezeMap;
 		for(int i=0;i<delta.Length;i++)
 		{
 			delta[i] = 0;
@@ -189,7 +191,7 @@ public class CreeperSimulation
 			{
 				int i = x + y*width;
 				int v = creeper[i];
-				if(v == 0 || levels[i] == Terrain.VOID || walls[i] > 0)
+				if(v == 0 || levels[i] == Terrain.VOID || walls[i] > 0 || (frozen != null && frozen.Length == creeper.Length && frozen[i] > 0))
 				{
 					continue;
 				}

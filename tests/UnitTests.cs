@@ -392,6 +392,16 @@ public class UnitTests : IDisposable
 		TicksUntil(() => UnityEngine.Object.FindObjectsOfType<OrbitalMassManager>().Length == 0, 100);
 		Assert.True(Total() < before / 2);
 
+		// frozen cells hold their creeper where it is
+		gs.prospectorArtifactType0Count = 1;
+		Flood(20, 24, 0, 5f);
+		gs.FireOrbitalWeapon(1, 20, 24);
+		TicksUntil(() => gs.freezeMap[20 + 24 * 60] > 0, 100);
+		int held = gs.creeperSimulation.GetCreeper(20, 24, false);
+		Assert.True(held > 0);
+		Ticks(30);
+		Assert.Equal(held, gs.creeperSimulation.GetCreeper(20, 24, false));
+
 		// an inhibitor's field keeps orbital fire off
 		gs.commandCenter.CreateUnit("Inhibitor", 50, 15, false);
 		Engine.Frame();
