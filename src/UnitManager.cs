@@ -753,8 +753,9 @@ public class UnitManager : MonoBehaviour
 	/// <summary>
 	/// Removes the unit: its cells are freed, the count of its kind is lowered, it leaves the
 	/// selection and the GameSpace sets, and an explosion of the given scale is shown when
-	/// explode is set and explosions are on. userAction marks a removal the player asked for
-	/// (nothing of the unit is counted as lost then).
+	/// explode is set and explosions are on. userAction marks a removal the player (or the unit's
+	/// own end) asked for; a player unit removed otherwise counts as damage
+	/// (GameSpace.unitHasBeenDamaged).
 	/// </summary>
 	public virtual void DestroyUnit(bool userAction, float explosionScale = 1f, bool explode = true)
 	{
@@ -763,7 +764,7 @@ public class UnitManager : MonoBehaviour
 			return;
 		}
 		destroyed = true;
-		if(!userAction && !isBuilding)
+		if(!userAction && GameSpace.instance.IsPlayerUnit(this))
 		{
 			GameSpace.instance.unitHasBeenDamaged = true;
 		}
