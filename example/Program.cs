@@ -26,9 +26,6 @@ public static class Program
 		}
 	}
 
-	// Run right after the scene loads, for options that begin behind what the scene's Awake decided.
-	private static readonly List<Action> AfterLoad = new List<Action>();
-
 	// Options: name, number of values after it, what it does; all run, in order, before the scene loads.
 	private static readonly List<Option> Options = new List<Option>
 	{
@@ -97,10 +94,6 @@ public static class Program
 		if (Application.loadedLevelName != plain[0])
 		{
 			return 1;
-		}
-		foreach (Action a in AfterLoad)
-		{
-			a();
 		}
 		if (lines == null)
 		{
