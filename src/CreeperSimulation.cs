@@ -319,15 +319,7 @@ public class CreeperSimulation
 	/// </summary>
 	public void ResizeMap(int w, int h)
 	{
-		int[] resized = new int[w*h];
-		for(int y=0;y<h && y<height;y++)
-		{
-			for(int x=0;x<w && x<width;x++)
-			{
-				resized[x + y*w] = creeper[x + y*width];
-			}
-		}
-		creeper = resized;
+		creeper = Terrain.ResizeGrid(creeper, width, height, w, h, 0);
 		delta = new int[w*h];
 		width = w;
 		height = h;
@@ -363,22 +355,7 @@ public class CreeperSimulation
 		}
 		RIGHTBIAS = XMLHelper.ReadIntNode(node, "RightBias");
 		DOWNBIAS = XMLHelper.ReadIntNode(node, "DownBias");
-		if(XMLHelper.NodeExists(node, "Amounts"))
-		{
-			int w = XMLHelper.NodeExists(node, "Width") ? XMLHelper.ReadIntNode(node, "Width") : width;
-			int h = XMLHelper.NodeExists(node, "Height") ? XMLHelper.ReadIntNode(node, "Height") : height;
-			int[] src = XMLHelper.GetIntArrayFromCSV(XMLHelper.ReadStringNode(node, "Amounts"));
-			for(int y=0;y<h && y<height;y++)
-			{
-				for(int x=0;x<w && x<width;x++)
-				{
-					if(x + y*w < src.Length)
-					{
-						creeper[x + y*width] = src[x + y*w];
-					}
-				}
-			}
-		}
+		XMLHelper.ReadIntGridNode(node, "Amounts", creeper, width, height);
 		Refresh();
 	}
 }

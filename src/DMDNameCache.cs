@@ -21,13 +21,7 @@ public class DMDNameCache
 	public static void WriteXML(XmlDocument doc)
 	{
 		EnsureLoaded();
-		XmlElement root = XMLHelper.WriteNode(doc, "DMDNameCache");
-		foreach(KeyValuePair<string,string> kv in entries)
-		{
-			XmlElement e = XMLHelper.WriteNode(root, "Name");
-			XMLHelper.WriteNode(e, "key", kv.Key);
-			XMLHelper.WriteNode(e, "value", kv.Value);
-		}
+		XMLHelper.WriteNode(doc, "DMDNameCache", "Name", entries);
 	}
 	
 	/// <summary>
@@ -35,10 +29,6 @@ public class DMDNameCache
 	/// </summary>
 	public static void ReadXML(XmlDocument doc)
 	{
-		entries = new Dictionary<string,string>();
-		foreach(XmlNode e in doc.SelectNodes("/DMDNameCache/Name"))
-		{
-			entries[XMLHelper.ReadStringNode(e, "key")] = XMLHelper.ReadStringNode(e, "value");
-		}
+		entries = XMLHelper.ReadStringTableNode(doc, "DMDNameCache", "Name");
 	}
 }

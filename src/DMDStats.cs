@@ -21,13 +21,7 @@ public class DMDStats
 	public static void WriteXML(XmlDocument doc)
 	{
 		EnsureLoaded();
-		XmlElement root = XMLHelper.WriteNode(doc, "DMDStats");
-		foreach(KeyValuePair<string,string> kv in entries)
-		{
-			XmlElement e = XMLHelper.WriteNode(root, "Map");
-			XMLHelper.WriteNode(e, "key", kv.Key);
-			XMLHelper.WriteNode(e, "value", kv.Value);
-		}
+		XMLHelper.WriteNode(doc, "DMDStats", "Map", entries);
 	}
 	
 	/// <summary>
@@ -35,10 +29,6 @@ public class DMDStats
 	/// </summary>
 	public static void ReadXML(XmlDocument doc)
 	{
-		entries = new Dictionary<string,string>();
-		foreach(XmlNode e in doc.SelectNodes("/DMDStats/Map"))
-		{
-			entries[XMLHelper.ReadStringNode(e, "key")] = XMLHelper.ReadStringNode(e, "value");
-		}
+		entries = XMLHelper.ReadStringTableNode(doc, "DMDStats", "Map");
 	}
 }

@@ -222,18 +222,8 @@ public class Digitalis
 	/// </summary>
 	public void ResizeMap(int w, int h)
 	{
-		int[] g = new int[w*h];
-		int[] l = new int[w*h];
-		for(int y=0;y<h && y<height;y++)
-		{
-			for(int x=0;x<w && x<width;x++)
-			{
-				g[x + y*w] = growthData[x + y*width];
-				l[x + y*w] = live[x + y*width];
-			}
-		}
-		growthData = g;
-		live = l;
+		growthData = Terrain.ResizeGrid(growthData, width, height, w, h, 0);
+		live = Terrain.ResizeGrid(live, width, height, w, h, 0);
 		width = w;
 		height = h;
 		if(digitalisTexture != null)
@@ -265,29 +255,8 @@ public class Digitalis
 		{
 			return;
 		}
-		int w = XMLHelper.NodeExists(node, "Width") ? XMLHelper.ReadIntNode(node, "Width") : width;
-		int h = XMLHelper.NodeExists(node, "Height") ? XMLHelper.ReadIntNode(node, "Height") : height;
-		ReadCells(node, "Growth", growthData, w, h);
-		ReadCells(node, "Live", live, w, h);
+		XMLHelper.ReadIntGridNode(node, "Growth", growthData, width, height);
+		XMLHelper.ReadIntGridNode(node, "Live", live, width, height);
 		Refresh();
-	}
-
-	private void ReadCells(XmlNode node, string name, int[] dst, int w, int h)
-	{
-		if(!XMLHelper.NodeExists(node, name))
-		{
-			return;
-		}
-		int[] src = XMLHelper.GetIntArrayFromCSV(XMLHelper.ReadStringNode(node, name));
-		for(int y=0;y<h && y<height;y++)
-		{
-			for(int x=0;x<w && x<width;x++)
-			{
-				if(x + y*w < src.Length)
-				{
-					dst[x + y*width] = src[x + y*w];
-				}
-			}
-		}
 	}
 }

@@ -21,13 +21,7 @@ public class SystemStats
 	public static void WriteXML(XmlDocument doc)
 	{
 		EnsureLoaded();
-		XmlElement root = XMLHelper.WriteNode(doc, "SystemStats");
-		foreach(KeyValuePair<string,string> kv in entries)
-		{
-			XmlElement e = XMLHelper.WriteNode(root, "System");
-			XMLHelper.WriteNode(e, "key", kv.Key);
-			XMLHelper.WriteNode(e, "value", kv.Value);
-		}
+		XMLHelper.WriteNode(doc, "SystemStats", "System", entries);
 	}
 	
 	/// <summary>
@@ -35,10 +29,6 @@ public class SystemStats
 	/// </summary>
 	public static void ReadXML(XmlDocument doc)
 	{
-		entries = new Dictionary<string,string>();
-		foreach(XmlNode e in doc.SelectNodes("/SystemStats/System"))
-		{
-			entries[XMLHelper.ReadStringNode(e, "key")] = XMLHelper.ReadStringNode(e, "value");
-		}
+		entries = XMLHelper.ReadStringTableNode(doc, "SystemStats", "System");
 	}
 }

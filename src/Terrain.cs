@@ -270,9 +270,9 @@ public class Terrain
 	/// </summary>
 	public void ResizeMap(int w, int h)
 	{
-		terrain = Resize(terrain, w, h, 0);
-		walls = Resize(walls, w, h, 0);
-		terraformLevels = Resize(terraformLevels, w, h, -1);
+		terrain = ResizeGrid(terrain, width, height, w, h, 0);
+		walls = ResizeGrid(walls, width, height, w, h, 0);
+		terraformLevels = ResizeGrid(terraformLevels, width, height, w, h, -1);
 		width = w;
 		height = h;
 		mapData = null;
@@ -280,7 +280,11 @@ public class Terrain
 		terrainImageMaker.Resize();
 	}
 
-	private int[] Resize(int[] src, int w, int h, int fill)
+	/// <summary>
+	/// A grid of width*height cells (indexed x + y*width) made w*h, keeping the top-left part; new
+	/// cells get fill.
+	/// </summary>
+	public static int[] ResizeGrid(int[] src, int width, int height, int w, int h, int fill)
 	{
 		int[] dst = new int[w*h];
 		for(int y=0;y<h;y++)
@@ -336,11 +340,9 @@ public class Terrain
 		{
 			return;
 		}
-		int w = XMLHelper.NodeExists(node, "Width") ? XMLHelper.ReadIntNode(node, "Width") : width;
-		int h = XMLHelper.NodeExists(node, "Height") ? XMLHelper.ReadIntNode(node, "Height") : height;
-		ReadCells(node, "Heights", terrain, w, h);
-		ReadCells(node, "Walls", walls, w, h);
-		ReadCells(node, "TerraformLevels", terraformLevels, w, h);
+		XMLHelper.ReadIntGridNode(node, "Heights", terrain, width, height);
+		XMLHelper.ReadIntGridNode(node, "Walls", walls, width, height);
+		XMLHelper.ReadIntGridNode(node, "TerraformLevels", terraformLevels, width, height);
 		if(XMLHelper.NodeExists(node, "Textures"))
 		{
 			int[] t = XMLHelper.GetIntArrayFromCSV(XMLHelper.ReadStringNode(node, "Textures"));
@@ -356,25 +358,5 @@ public class Terrain
 			terrainImageMaker.textureAtlas3.LoadImage(Convert.FromBase64String(XMLHelper.ReadStringNode(node, "CustomTextures")));
 		}
 		PostProcessTerrain();
-	}
-
-	// Copies a w*h grid from the file into this map's grid; cells outside either are skipped.
-	private void ReadCells(XmlNode node, string name, int[] dst, int w, int h)
-	{
-		if(!XMLHelper.NodeExists(node, name))
-		{
-			return;
-		}
-		int[] src = XMLHelper.GetIntArrayFromCSV(XMLHelper.ReadStringNode(node, name));
-		for(int y=0;y<h && y<height;y++)
-		{
-			for(int x=0;x<w && x<width;x++)
-			{
-				if(x + y*w < src.Length)
-				{
-					dst[x + y*width] = src[x + y*w];
-				}
-			}
-		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Xml;
@@ -69,6 +70,22 @@ public class XMLHelper
 		return element;
 	}
 	
+	/// <summary>
+	/// A table of strings is one element holding an itemName child per entry, each with a "key" and
+	/// a "value" child.
+	/// </summary>
+	public static XmlElement WriteNode(XmlNode parent, string name, string itemName, Dictionary<string,string> entries)
+	{
+		XmlElement element = WriteNode(parent, name);
+		foreach(KeyValuePair<string,string> kv in entries)
+		{
+			XmlElement e = WriteNode(element, itemName);
+			WriteNode(e, "key", kv.Key);
+			WriteNode(e, "value", kv.Value);
+		}
+		return element;
+	}
+	
 	// ----- reading -----
 	
 	public static bool NodeExists(XmlNode node, string name)
@@ -130,6 +147,52 @@ public class XMLHelper
 			values[i] = items[i].InnerText;
 		}
 		return values;
+	}
+	
+	/// <summary>
+	/// Reads a grid kept as CSV in the child "name" into dst, a grid of width*height cells indexed
+	/// x + y*width. The node's Width and Height children give the size the grid was saved with
+	/// (width and height where absent); cells outside either size are skipped, and dst is left as it
+	/// is where the child is absent.
+	/// </summary>
+	public static void ReadIntGridNode(XmlNode node, string name, int[] dst, int width, int height)
+	{
+		if(!NodeExists(node, name))
+		{
+			return;
+		}
+		int w = NodeExists(node, "Width") ? ReadIntNode(node, "Width") : width;
+		int h = NodeExists(node, "Height") ? ReadIntNode(node, "Height") : height;
+		int[] src = GetIntArrayFromCSV(ReadStringNode(node, name));
+		for(int y=0;y<h && y<height;y++)
+		{
+			for(int x=0;x<w && x<width;x++)
+			{
+				if(x + y*w < src.Length)
+				{
+					dst[x + y*width] = src[x + y*w];
+				}
+			}
+		}
+	}
+	
+	/// <summary>
+	/// The reverse of WriteNode(parent, name, itemName, entries); an empty table when the child is
+	/// absent.
+	/// </summary>
+	public static Dictionary<string,string> ReadStringTableNode(XmlNode node, string name, string itemName)
+	{
+		Dictionary<string,string> entries = new Dictionary<string,string>();
+		XmlNode child = node == null ? null : node.SelectSingleNode(name);
+		if(child == null)
+		{
+			return entries;
+		}
+		foreach(XmlNode e in child.SelectNodes(itemName))
+		{
+			entries[ReadStringNode(e, "key")] = ReadStringNode(e, "value");
+		}
+		return entries;
 	}
 	
 	// ----- helpers -----

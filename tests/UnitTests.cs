@@ -27,7 +27,7 @@ public class UnitTests : IDisposable
 	}
 
 	// A blank map outside the editor, launched and running.
-	private static void Play(int w = 40, int h = 30)
+	internal static void Play(int w = 40, int h = 30)
 	{
 		GameSpace.GAMESPACE_WIDTH = w;
 		GameSpace.GAMESPACE_HEIGHT = h;

@@ -28,29 +28,6 @@ public class VisualTests : IDisposable
 		get { return GameSpace.instance; }
 	}
 
-	// A blank 40x30 map, launched and unpaused.
-	private static void Play()
-	{
-		GameSpace.GAMESPACE_WIDTH = 40;
-		GameSpace.GAMESPACE_HEIGHT = 30;
-		GameSpace.Prep(GameSpace.LOAD_TYPE.CREATENEW, null, null, null, null, "Test");
-		Engine.LoadScene("Game");
-		while (!gs.launched)
-		{
-			Engine.Frame();
-		}
-		Key(KeyCode.Space);
-		Assert.False(gs.paused);
-	}
-
-	private static void Key(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Frame();
-		Input.SetKey(key, false);
-		Engine.Frame();
-	}
-
 	private static GameObject UI(string name)
 	{
 		return UberFind.Find("UI Root (2D)", name);
@@ -163,7 +140,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void BackdropCoversTheMapViewAndLagsBehindThePan()
 	{
-		Play();
+		UnitTests.Play();
 		Transform backdrop = GameObject.Find("Backdrop").transform;
 		Camera cam = Camera.main;
 		float scalar = cam.orthographicSize / (Screen.height / 2);
@@ -204,7 +181,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void FPSLabelShowsTheTickRateAndTheGameSpeed()
 	{
-		Play();
+		UnitTests.Play();
 		Engine.Frames(16);
 		Assert.Equal("30.0 30.0 1X", Text("FixedFPSLabel"));
 		Press("2XButton");
@@ -215,7 +192,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void ARingPulsesOnTheLandingSpotUntilTheNodeIsDown()
 	{
-		Play();
+		UnitTests.Play();
 		CommandNodeManager cn = Drop();
 		IndicatorRingEffectManager ring = EffectManager.effectPool.GetActiveManagers().OfType<IndicatorRingEffectManager>().Single();
 		Assert.Equal(new Vector3(gs.GetWorldX(10), gs.GetWorldY(15), -1f), ring.transform.localPosition);
@@ -231,7 +208,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void EachCommandNodeHasAHiddenOffscreenArrowWhileItIsOnTheMap()
 	{
-		Play();
+		UnitTests.Play();
 		CommandNodeManager cn = Drop();
 		Engine.Frame();
 		Dictionary<GameObject, GameObject> arrows = (Dictionary<GameObject, GameObject>)typeof(OffscreenIndicatorManager)
@@ -254,7 +231,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void CommandNodeInfoPanelShowsItsNodesFigures()
 	{
-		Play();
+		UnitTests.Play();
 		CommandNodeManager cn = Drop();
 		Land(cn);
 		Engine.Frames(60);
@@ -269,7 +246,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void CRPLInfoPanelShowsQueuedMessagesOneAfterAnother()
 	{
-		Play();
+		UnitTests.Play();
 		List<int> answers = new List<int>();
 		CRPLInfoPanel.ClearQueuedMessages();
 		CRPLInfoPanel.ShowInfoMessage("First", -1, "Go", null, answers.Add);
@@ -290,7 +267,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void MenuClearButtonClearsTheMapsCreeper()
 	{
-		Play();
+		UnitTests.Play();
 		gs.creeperSimulation.AddCreeper(20, 15, 5 * CreeperSimulation.CREEPER_UNIT);
 		Engine.Frame();
 		Assert.Contains(GUI.Drawn, c => c.kind == "Button" && c.text == "Clear");
@@ -303,7 +280,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void CommandNodeButtonsTakeTheirEnabledStateFromTheirCollider()
 	{
-		Play();
+		UnitTests.Play();
 		MyUIButton button = UI("BuildButtonCommandNode0").GetComponent<MyUIButton>();
 		UIWidget background = UI("BuildButtonCommandNode0").transform.Find("Background").GetComponent<UIWidget>();
 		Assert.True(button.isEnabled);
@@ -320,7 +297,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void OrbitalWeaponButtonsAreCoveredWithoutShots()
 	{
-		Play();
+		UnitTests.Play();
 		GameObject mass = UI("WeaponMassFireButton");
 		UIWidget cover = mass.transform.Find("Cover").GetComponent<UIWidget>();
 		gs.prospectorArtifactType1Count = 2;
@@ -334,7 +311,7 @@ public class VisualTests : IDisposable
 	[Fact]
 	public void TextureBoxOpensThePickerAndShowsItsTooltip()
 	{
-		Play();
+		UnitTests.Play();
 		Press("EditMapButton");
 		GameObject box = UI("TextureSelectionBox");
 		Assert.Equal(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) }, box.GetComponent<MeshFilter>().sharedMesh.uv);
