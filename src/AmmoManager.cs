@@ -49,15 +49,10 @@ public class AmmoManager : UnitManager
 		{
 			return;
 		}
-		Vector3 p = transform.localPosition;
-		Vector3 target = new Vector3(GameSpace.instance.GetWorldX(targetX), GameSpace.instance.GetWorldY(targetY), p.z);
-		Vector3 d = target - p;
-		if(d.magnitude > SPEED)
+		if(!MoveTowardsCell(targetX, targetY, SPEED))
 		{
-			transform.localPosition = p + d.normalized * SPEED;
 			return;
 		}
-		transform.localPosition = target;
 		if(DAMAGE > 0)
 		{
 			RemoveCreeperInCircle(targetX, targetY, RADIUS, DAMAGE);

@@ -38,11 +38,7 @@ public class BerthaManager : UnitManager
 	
 	protected override void UnitUpdate()
 	{
-		if(fireTimer > 0)
-		{
-			fireTimer--;
-		}
-		if(fireTimer > 0 || !armed || !base.enabled || ammo < AMMO_PER_SHOT)
+		if(!ReadyToFire(ref fireTimer, AMMO_PER_SHOT))
 		{
 			return;
 		}

@@ -144,21 +144,18 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 	/// </summary>
 	public void DropFromOrbit(float targetX, float targetY, bool claimLanding)
 	{
-		GameSpace gs = GameSpace.instance;
-		int x = gs.GetGameSpaceX(targetX);
-		int y = gs.GetGameSpaceY(targetY);
-		transform.localPosition = new Vector3(gs.GetWorldX(x), gs.GetWorldY(y), baseHeight - ORBIT_ALTITUDE);
+		PlaceOverCell(targetX, targetY, ORBIT_ALTITUDE);
 		droppingFromOrbit = true;
 		droppingFromOrbitJustBegan = true;
 		ascendingToOrbit = false;
 		orbitTicks = 0;
 		AbortLandingRing();
-		landingRing = (IndicatorRingEffectManager)EffectManager.GetEffect("IndicatorRing", new Vector3(gs.GetWorldX(x), gs.GetWorldY(y), -1f), new Vector3(2f, 2f, 1f), 1f / 30f, 30);
+		landingRing = (IndicatorRingEffectManager)EffectManager.GetEffect("IndicatorRing", new Vector3(coordX, coordY, -1f), new Vector3(2f, 2f, 1f), 1f / 30f, 30);
 		if(claimLanding)
 		{
 			DeployFootprint();
 		}
-		gs.cnMoveCount++;
+		GameSpace.instance.cnMoveCount++;
 	}
 	
 	/// <summary>The node leaves: it rises for ORBIT_TIME ticks and is gone.</summary>
@@ -210,13 +207,6 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 			landingRing.Abort();
 			landingRing = null;
 		}
-	}
-	
-	private void SetAltitude(float altitude)
-	{
-		Vector3 p = transform.localPosition;
-		p.z = baseHeight - altitude;
-		transform.localPosition = p;
 	}
 	
 	private void SetCooldown()

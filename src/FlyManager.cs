@@ -105,22 +105,18 @@ public class FlyManager : UnitManager
 	private bool FlyTowards(int x, int y)
 	{
 		Vector3 p = transform.localPosition;
-		Vector3 target = new Vector3(GameSpace.instance.GetWorldX(x), GameSpace.instance.GetWorldY(y), p.z);
-		Vector3 d = target - p;
-		if(d.magnitude <= SPEED)
+		if(MoveTowardsCell(x, y, SPEED))
 		{
-			transform.localPosition = target;
 			return true;
 		}
-		Vector3 next = p + d.normalized * SPEED;
-		int nx = GameSpace.instance.GetGameSpaceX(next.x);
-		int ny = GameSpace.instance.GetGameSpaceY(next.y);
+		int nx = gameSpaceX;
+		int ny = gameSpaceY;
 		if(currentState == STATES.ATTACKING && nx >= 0 && ny >= 0 && nx < GameSpace.GAMESPACE_WIDTH && ny < GameSpace.GAMESPACE_HEIGHT && GameSpace.instance.aeMap[nx + ny * GameSpace.GAMESPACE_WIDTH] > 0)
 		{
+			// the step into the zone is taken back
+			transform.localPosition = p;
 			currentState = STATES.RETURNING;
-			return false;
 		}
-		transform.localPosition = next;
 		return false;
 	}
 	

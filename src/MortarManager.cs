@@ -12,11 +12,7 @@ public class MortarManager : MoveManager
 	
 	protected override void UnitUpdate()
 	{
-		if(fireTimer > 0)
-		{
-			fireTimer--;
-		}
-		if(fireTimer > 0 || !armed || !base.enabled || ammo < AMMO_PER_SHOT)
+		if(!ReadyToFire(ref fireTimer, AMMO_PER_SHOT))
 		{
 			return;
 		}
@@ -31,8 +27,7 @@ public class MortarManager : MoveManager
 		{
 			AmmoManager shell = AmmoManager.GetAmmo("MortarShell");
 			shell.Launch(transform.localPosition, tx, ty);
-			ammo -= AMMO_PER_SHOT;
-			fireTimer = (int)(FIRE_INTERVAL / NumenManager.GetTechFactor("TechFireRate"));
+			Fired(ref fireTimer, FIRE_INTERVAL, AMMO_PER_SHOT);
 		}
 	}
 }

@@ -49,11 +49,17 @@ public class MoveManager : UnitManager
 		targetGameSpaceY = y;
 		currentState = UNIT_STATES.UNIT_MOVING;
 		tempTargetGameSpaceCoords = new Vector2(-1, -1);
+		DeployFootprintAt(x, y);
+		return true;
+	}
+	
+	/// <summary>Claims the cells of the destination while the unit stays where it is.</summary>
+	private void DeployFootprintAt(int x, int y)
+	{
 		Vector3 p = transform.localPosition;
 		transform.localPosition = new Vector3(GameSpace.instance.GetWorldX(x), GameSpace.instance.GetWorldY(y), p.z);
 		DeployFootprint();
 		transform.localPosition = p;
-		return true;
 	}
 	
 	public override bool IsNetworkable()
@@ -70,19 +76,10 @@ public class MoveManager : UnitManager
 	{
 		if(currentState == UNIT_STATES.UNIT_MOVING)
 		{
-			Vector3 p = transform.localPosition;
-			Vector3 target = new Vector3(GameSpace.instance.GetWorldX(targetGameSpaceX), GameSpace.instance.GetWorldY(targetGameSpaceY), p.z);
-			Vector3 d = target - p;
-			float speed = MOVE_SPEED * NumenManager.GetTechFactor("TechMoveSpeed");
-			if(d.magnitude <= speed)
+			if(MoveTowardsCell(targetGameSpaceX, targetGameSpaceY, MOVE_SPEED * NumenManager.GetTechFactor("TechMoveSpeed")))
 			{
-				transform.localPosition = target;
 				currentState = UNIT_STATES.UNIT_IDLE;
 				Landed();
-			}
-			else
-			{
-				transform.localPosition = p + d.normalized * speed;
 			}
 			return;
 		}
@@ -115,10 +112,7 @@ public class MoveManager : UnitManager
 		{
 			return true;
 		}
-		Vector3 p = transform.localPosition;
-		transform.localPosition = new Vector3(GameSpace.instance.GetWorldX(targetGameSpaceX), GameSpace.instance.GetWorldY(targetGameSpaceY), p.z);
-		DeployFootprint();
-		transform.localPosition = p;
+		DeployFootprintAt(targetGameSpaceX, targetGameSpaceY);
 		return false;
 	}
 }

@@ -1,5 +1,4 @@
 using System.Xml;
-using UnityEngine;
 
 /// <summary>
 /// What the three orbital weapons share: dropped from orbit onto a cell (DropFromOrbit), they fall
@@ -17,17 +16,14 @@ public abstract class OrbitalWeaponManager : UnitManager
 	
 	public void DropFromOrbit(float targetX, float targetY, bool claimLanding)
 	{
-		GameSpace gs = GameSpace.instance;
-		int x = gs.GetGameSpaceX(targetX);
-		int y = gs.GetGameSpaceY(targetY);
-		transform.localPosition = new Vector3(gs.GetWorldX(x), gs.GetWorldY(y), baseHeight - ALTITUDE);
+		PlaceOverCell(targetX, targetY, ALTITUDE);
 		droppingFromOrbit = true;
 		dropTicks = 0;
 		if(claimLanding)
 		{
 			DeployFootprint();
 		}
-		gs.orbitalFireCount++;
+		GameSpace.instance.orbitalFireCount++;
 	}
 	
 	protected override bool ClaimsFootprintAtStart()
@@ -47,9 +43,7 @@ public abstract class OrbitalWeaponManager : UnitManager
 			return;
 		}
 		dropTicks++;
-		Vector3 p = transform.localPosition;
-		p.z = baseHeight - ALTITUDE * (1f - dropTicks / (float)DROP_TIME);
-		transform.localPosition = p;
+		SetAltitude(ALTITUDE * (1f - dropTicks / (float)DROP_TIME));
 		if(dropTicks >= DROP_TIME)
 		{
 			droppingFromOrbit = false;

@@ -18,39 +18,21 @@ public class ParticleBeamManager : MoveManager
 		float best = float.MaxValue;
 		foreach(SporeManager s in GameSpace.instance.spores)
 		{
-			Consider(s, ref target, ref best);
+			ConsiderTarget(s, RANGE, ref target, ref best);
 		}
 		foreach(RunnerManager r in GameSpace.instance.runners)
 		{
-			Consider(r, ref target, ref best);
+			ConsiderTarget(r, RANGE, ref target, ref best);
 		}
 		foreach(UnitManager um in GameSpace.instance.beamTargets)
 		{
-			Consider(um, ref target, ref best);
+			ConsiderTarget(um, RANGE, ref target, ref best);
 		}
 		if(target == null)
 		{
 			return;
 		}
 		ammo -= AMMO_PER_TICK;
-		target.health -= DAMAGE;
-		if(target.health <= 0)
-		{
-			target.DestroyUnit(false, 0.5f, true);
-		}
-	}
-	
-	private void Consider(UnitManager um, ref UnitManager target, ref float best)
-	{
-		if(um == null || um.destroyed)
-		{
-			return;
-		}
-		float d = DistanceTo(um);
-		if(d <= RANGE && d < best)
-		{
-			best = d;
-			target = um;
-		}
+		DamageUnit(target, DAMAGE);
 	}
 }

@@ -14,11 +14,7 @@ public class PulseCannonManager : MoveManager
 	
 	protected override void UnitUpdate()
 	{
-		if(fireTimer > 0)
-		{
-			fireTimer--;
-		}
-		if(fireTimer > 0 || !armed || !base.enabled || ammo < AMMO_PER_SHOT)
+		if(!ReadyToFire(ref fireTimer, AMMO_PER_SHOT))
 		{
 			return;
 		}
@@ -31,7 +27,7 @@ public class PulseCannonManager : MoveManager
 				{
 					barrel.AimAt(rm.transform.position);
 					rm.Damage(DAMAGE / CREEPER_UNIT);
-					Fired();
+					Fired(ref fireTimer, FIRE_INTERVAL, AMMO_PER_SHOT);
 					return;
 				}
 			}
@@ -45,13 +41,7 @@ public class PulseCannonManager : MoveManager
 				barrel.AimAt(new UnityEngine.Vector3(GameSpace.instance.GetWorldX(tx), GameSpace.instance.GetWorldY(ty), 0));
 			}
 			RemoveCreeperAt(tx, ty, DAMAGE);
-			Fired();
+			Fired(ref fireTimer, FIRE_INTERVAL, AMMO_PER_SHOT);
 		}
-	}
-	
-	private void Fired()
-	{
-		ammo -= AMMO_PER_SHOT;
-		fireTimer = (int)(FIRE_INTERVAL / NumenManager.GetTechFactor("TechFireRate"));
 	}
 }

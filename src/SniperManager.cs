@@ -13,51 +13,29 @@ public class SniperManager : MoveManager
 	
 	protected override void UnitUpdate()
 	{
-		if(fireTimer > 0)
-		{
-			fireTimer--;
-		}
-		if(fireTimer > 0 || !armed || !base.enabled || ammo < AMMO_PER_SHOT)
+		if(!ReadyToFire(ref fireTimer, AMMO_PER_SHOT))
 		{
 			return;
 		}
 		UnitManager target = null;
 		float best = float.MaxValue;
+		float range = RANGE * NumenManager.GetTechFactor("TechFireRange");
 		foreach(RunnerManager r in GameSpace.instance.runners)
 		{
-			Consider(r, ref target, ref best);
+			ConsiderTarget(r, range, ref target, ref best);
 		}
 		foreach(CRPLTowerManager t in GameSpace.instance.crplTowers)
 		{
 			if(t.sniperTarget)
 			{
-				Consider(t, ref target, ref best);
+				ConsiderTarget(t, range, ref target, ref best);
 			}
 		}
 		if(target == null)
 		{
 			return;
 		}
-		ammo -= AMMO_PER_SHOT;
-		fireTimer = (int)(FIRE_INTERVAL / NumenManager.GetTechFactor("TechFireRate"));
-		target.health -= DAMAGE;
-		if(target.health <= 0)
-		{
-			target.DestroyUnit(false, 0.5f, true);
-		}
-	}
-	
-	private void Consider(UnitManager um, ref UnitManager target, ref float best)
-	{
-		if(um == null || um.destroyed)
-		{
-			return;
-		}
-		float d = DistanceTo(um);
-		if(d <= RANGE * NumenManager.GetTechFactor("TechFireRange") && d < best)
-		{
-			best = d;
-			target = um;
-		}
+		Fired(ref fireTimer, FIRE_INTERVAL, AMMO_PER_SHOT);
+		DamageUnit(target, DAMAGE);
 	}
 }

@@ -1,5 +1,4 @@
 using System.Xml;
-using UnityEngine;
 
 /// <summary>
 /// A spore flying from its tower to a target cell at SPEED; there it drops its payload of creeper
@@ -41,15 +40,10 @@ public class SporeManager : UnitManager
 	
 	protected override void UnitUpdate()
 	{
-		Vector3 p = transform.localPosition;
-		Vector3 target = new Vector3(GameSpace.instance.GetWorldX(targetX), GameSpace.instance.GetWorldY(targetY), p.z);
-		Vector3 d = target - p;
-		if(d.magnitude > SPEED)
+		if(!MoveTowardsCell(targetX, targetY, SPEED))
 		{
-			transform.localPosition = p + d.normalized * SPEED;
 			return;
 		}
-		transform.localPosition = target;
 		GameSpace.instance.creeperSimulation.AddCreeper(targetX, targetY, (int)(payload * CREEPER_UNIT));
 		DestroyUnit(true, 0.5f, true);
 	}

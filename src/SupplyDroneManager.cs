@@ -170,7 +170,7 @@ public class SupplyDroneManager : UnitManager, IPacketDispatcher, IPacketACDispa
 			{
 				currentState = FlyManager.STATES.RETURNING;
 			}
-			else if(FlyTowards(siteX, siteY))
+			else if(MoveTowardsCell(siteX, siteY, SPEED))
 			{
 				currentState = FlyManager.STATES.LANDED;
 			}
@@ -194,26 +194,12 @@ public class SupplyDroneManager : UnitManager, IPacketDispatcher, IPacketACDispa
 			}
 			break;
 		case FlyManager.STATES.RETURNING:
-			if(FlyTowards(landingPadManager.gameSpaceX, landingPadManager.gameSpaceY))
+			if(MoveTowardsCell(landingPadManager.gameSpaceX, landingPadManager.gameSpaceY, SPEED))
 			{
 				currentState = FlyManager.STATES.HOMING;
 			}
 			break;
 		}
-	}
-	
-	private bool FlyTowards(int x, int y)
-	{
-		Vector3 p = transform.localPosition;
-		Vector3 target = new Vector3(GameSpace.instance.GetWorldX(x), GameSpace.instance.GetWorldY(y), p.z);
-		Vector3 d = target - p;
-		if(d.magnitude <= SPEED)
-		{
-			transform.localPosition = target;
-			return true;
-		}
-		transform.localPosition = p + d.normalized * SPEED;
-		return false;
 	}
 	
 	/// <summary>Takes what the pad stocks of the drone's cargo.</summary>

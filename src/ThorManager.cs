@@ -79,21 +79,10 @@ public class ThorManager : UnitManager
 	
 	protected override void UnitUpdate()
 	{
-		if(flying)
+		if(flying && MoveTowardsCell((int)finish.x, (int)finish.y, MOVE_SPEED))
 		{
-			Vector3 p = transform.localPosition;
-			Vector3 target = new Vector3(GameSpace.instance.GetWorldX((int)finish.x), GameSpace.instance.GetWorldY((int)finish.y), p.z);
-			Vector3 d = target - p;
-			if(d.magnitude <= MOVE_SPEED)
-			{
-				transform.localPosition = target;
-				flying = false;
-				DeployFootprint();
-			}
-			else
-			{
-				transform.localPosition = p + d.normalized * MOVE_SPEED;
-			}
+			flying = false;
+			DeployFootprint();
 		}
 		if(fireTimer > 0)
 		{
@@ -122,11 +111,7 @@ public class ThorManager : UnitManager
 			{
 				if(!s.destroyed && DistanceTo(s) <= RANGE)
 				{
-					s.health -= BEAM_DAMAGE;
-					if(s.health <= 0)
-					{
-						s.DestroyUnit(false, 0.5f, true);
-					}
+					DamageUnit(s, BEAM_DAMAGE);
 					fired = true;
 					break;
 				}

@@ -748,6 +748,89 @@ public class UnitManager : MonoBehaviour
 		return Mathf.Sqrt(dx * dx + dy * dy);
 	}
 	
+	// ---------------------------------------------------------------- flight and weapons
+	
+	/// <summary>Moves speed (world units) towards the centre of the cell; true once there.</summary>
+	protected bool MoveTowardsCell(int x, int y, float speed)
+	{
+		Vector3 p = transform.localPosition;
+		Vector3 target = new Vector3(GameSpace.instance.GetWorldX(x), GameSpace.instance.GetWorldY(y), p.z);
+		Vector3 d = target - p;
+		if(d.magnitude <= speed)
+		{
+			transform.localPosition = target;
+			return true;
+		}
+		transform.localPosition = p + d.normalized * speed;
+		return false;
+	}
+	
+	/// <summary>Puts the unit over the centre of the cell under the world point, altitude above its base.</summary>
+	protected void PlaceOverCell(float worldX, float worldY, float altitude)
+	{
+		GameSpace gs = GameSpace.instance;
+		int x = gs.GetGameSpaceX(worldX);
+		int y = gs.GetGameSpaceY(worldY);
+		transform.localPosition = new Vector3(gs.GetWorldX(x), gs.GetWorldY(y), baseHeight - altitude);
+	}
+	
+	/// <summary>Sets the unit altitude above its base height; its cell stays the same.</summary>
+	protected void SetAltitude(float altitude)
+	{
+		Vector3 p = transform.localPosition;
+		p.z = baseHeight - altitude;
+		transform.localPosition = p;
+	}
+	
+	/// <summary>
+	/// Counts a weapon's reload down; true when it may fire: reloaded, armed, active and holding
+	/// ammoPerShot.
+	/// </summary>
+	protected bool ReadyToFire(ref int fireTimer, float ammoPerShot)
+	{
+		if(fireTimer > 0)
+		{
+			fireTimer--;
+		}
+		if(fireTimer > 0 || !armed || !base.enabled || ammo < ammoPerShot)
+		{
+			return false;
+		}
+		return true;
+	}
+	
+	/// <summary>A shot's ammo is spent and the reload begins, shortened by the fire rate tech.</summary>
+	protected void Fired(ref int fireTimer, int fireInterval, float ammoPerShot)
+	{
+		ammo -= ammoPerShot;
+		fireTimer = (int)(fireInterval / NumenManager.GetTechFactor("TechFireRate"));
+	}
+	
+	/// <summary>um becomes the target when it is in the game, within range and nearer than best.</summary>
+	protected void ConsiderTarget(UnitManager um, float range, ref UnitManager target, ref float best)
+	{
+		if(um == null || um.destroyed)
+		{
+			return;
+		}
+		float d = DistanceTo(um);
+		if(d <= range && d < best)
+		{
+			best = d;
+			target = um;
+		}
+	}
+	
+	/// <summary>A hit takes damage from the unit's health; at 0 it is destroyed.</summary>
+	protected static void DamageUnit(UnitManager um, float damage)
+	{
+		um.health -= damage;
+		if(um.health <= 0)
+		{
+			um.DestroyUnit(false, 0.5f, true);
+		}
+	}
+	
 	// ---------------------------------------------------------------- destruction
 	
 	/// <summary>
