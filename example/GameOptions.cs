@@ -36,8 +36,9 @@ public static class GameOptions
 	// --new W H: a blank W x H map in a new world editor project "new" (as the editor's Create).
 	public static void New(int width, int height)
 	{
-		newWidth = width;
-		newHeight = height;
+		// each side 20..256, as the Create clamps it
+		newWidth = UnityEngine.Mathf.Clamp(width, 20, 256);
+		newHeight = UnityEngine.Mathf.Clamp(height, 20, 256);
 		editDir = FileManager.CreateWorldEditorDirectory("new");
 		Apply();
 	}

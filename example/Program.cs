@@ -88,7 +88,15 @@ public static class Program
 		Engine.Echo = true;
 		foreach (KeyValuePair<Option, string[]> c in chosen)
 		{
-			c.Key.run(c.Value);
+			try
+			{
+				c.Key.run(c.Value);
+			}
+			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+			{
+				Console.Error.WriteLine(c.Key.name + " " + string.Join(" ", c.Value) + ": " + e.Message);
+				return Usage();
+			}
 		}
 		Engine.LoadScene(plain[0]);
 		if (Application.loadedLevelName != plain[0])
@@ -239,7 +247,7 @@ public static class Program
 				return null;
 			case "toggle":
 				int last = arg.LastIndexOf(' ');
-				GUI.QueueToggle(arg.Substring(0, last), bool.Parse(arg.Substring(last + 1)));
+				GUI.QueueToggle(last < 0 ? "" : arg.Substring(0, last), bool.Parse(arg.Substring(last + 1)));
 				return null;
 			case "type":
 				int split = arg.IndexOf(' ');

@@ -6,11 +6,11 @@ using System.Text;
 /// <summary>
 /// Compiles CRPL, the stack language of the map's scripts, into a list of instructions. Words are
 /// separated by white space and "#" starts a comment to the end of the line. A word is a number,
-/// a "string", $name:default (an input variable the editor can set), ->name / &lt;-name / -?name /
-/// --name (store, fetch, test, delete a variable), :name (starts a function), @name (calls one),
-/// one of the control words (if else endif, while repeat endwhile, do loop, once endonce,
-/// return) or a command of CrplCore. Everything before the first function is the script's body;
-/// the function :GameLoaded runs when a saved game is loaded.
+/// a "string", $name:default (an input variable the editor can set), ->name / &lt;-name (store,
+/// fetch a variable), :name (starts a function), @name (calls one), one of the control words
+/// (if else endif, once endonce, return) or a command of CrplCore (dup pop swap add sub mul div
+/// eq lt gt not trace SetImage ShowMessage). Everything before the first function is the
+/// script's body; the function :GameLoaded runs when a saved game is loaded.
 /// </summary>
 public class CrplCompiler
 {
@@ -19,18 +19,11 @@ public class CrplCompiler
 		PUSH,
 		GETVAR,
 		SETVAR,
-		EXISTSVAR,
-		DELETEVAR,
 		CALL,
 		COMMAND,
 		IF,
 		ELSE,
 		ENDIF,
-		WHILE,
-		REPEAT,
-		ENDWHILE,
-		DO,
-		LOOP,
 		ONCE,
 		ENDONCE,
 		RETURN,
@@ -44,8 +37,7 @@ public class CrplCompiler
 		public CrplCore.Data value;
 		/// <summary>
 		/// Jump target of a control word: past the matching else/endif for if, past endif for
-		/// else, past endwhile for repeat, the while for endwhile, past the do for loop, past
-		/// endonce for once.
+		/// else, past endonce for once.
 		/// </summary>
 		public int target = -1;
 		public int line;
@@ -123,8 +115,6 @@ public class CrplCompiler
 		List<Token> tokens = Tokenize(scriptName, source, cc.errors);
 		
 		Stack<int> ifs = new Stack<int>();
-		Stack<int> whiles = new Stack<int>();
-		Stack<int> dos = new Stack<int>();
 		Stack<int> onces = new Stack<int>();
 		bool inFunction = false;
 		cc.bodyEnd = -1;
@@ -156,7 +146,7 @@ public class CrplCompiler
 				cc.inputVars.Add(new KeyValuePair<string,CrplCore.Data>(name, value));
 				continue;
 			}
-			else if(word.StartsWith("->") || word.StartsWith("<-") || word.StartsWith("-?") || word.StartsWith("--"))
+			else if(word.StartsWith("->") || word.StartsWith("<-"))
 			{
 				if(word.Length == 2)
 				{
@@ -164,7 +154,7 @@ public class CrplCompiler
 					continue;
 				}
 				ins.name = word.Substring(2);
-				ins.op = word.StartsWith("->") ? OP.SETVAR : word.StartsWith("<-") ? OP.GETVAR : word.StartsWith("-?") ? OP.EXISTSVAR : OP.DELETEVAR;
+				ins.op = word.StartsWith("->") ? OP.SETVAR : OP.GETVAR;
 			}
 			else if(word.StartsWith(":") && word.Length > 1)
 			{
@@ -175,12 +165,10 @@ public class CrplCompiler
 				{
 					cc.errors.Add(where + "Function defined twice: " + ins.name);
 				}
-				if(ifs.Count > 0 || whiles.Count > 0 || dos.Count > 0 || onces.Count > 0)
+				if(ifs.Count > 0 || onces.Count > 0)
 				{
 					cc.errors.Add(where + "Block not closed before function " + ins.name);
 					ifs.Clear();
-					whiles.Clear();
-					dos.Clear();
 					onces.Clear();
 				}
 				cc.functions[key] = index;
@@ -226,51 +214,6 @@ public class CrplCompiler
 				}
 				cc.instructions[ifs.Pop()].target = index + 1;
 			}
-			else if(lower == "while")
-			{
-				ins.op = OP.WHILE;
-				whiles.Push(index);
-			}
-			else if(lower == "repeat")
-			{
-				ins.op = OP.REPEAT;
-				if(whiles.Count == 0 || cc.instructions[whiles.Peek()].op != OP.WHILE)
-				{
-					cc.errors.Add(where + "repeat without while");
-					continue;
-				}
-				whiles.Push(index);
-			}
-			else if(lower == "endwhile")
-			{
-				ins.op = OP.ENDWHILE;
-				if(whiles.Count < 2 || cc.instructions[whiles.Peek()].op != OP.REPEAT)
-				{
-					cc.errors.Add(where + "endwhile without while and repeat");
-					continue;
-				}
-				int repeat = whiles.Pop();
-				int start = whiles.Pop();
-				cc.instructions[repeat].target = index + 1;
-				ins.target = start;
-			}
-			else if(lower == "do")
-			{
-				ins.op = OP.DO;
-				dos.Push(index);
-			}
-			else if(lower == "loop")
-			{
-				ins.op = OP.LOOP;
-				if(dos.Count == 0)
-				{
-					cc.errors.Add(where + "loop without do");
-					continue;
-				}
-				int start = dos.Pop();
-				ins.target = start + 1;
-				cc.instructions[start].target = index + 1;
-			}
 			else if(lower == "once")
 			{
 				ins.op = OP.ONCE;
@@ -306,14 +249,6 @@ public class CrplCompiler
 		if(ifs.Count > 0)
 		{
 			cc.errors.Add(scriptName + ": if without endif");
-		}
-		if(whiles.Count > 0)
-		{
-			cc.errors.Add(scriptName + ": while without endwhile");
-		}
-		if(dos.Count > 0)
-		{
-			cc.errors.Add(scriptName + ": do without loop");
 		}
 		if(onces.Count > 0)
 		{

@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using System.Xml;
 using UnityEngine;
 
 /// <summary>
 /// One script running on a unit. Compile takes the script's cached compile (CrplCompiler) and
 /// sets its input variables, those set in the editor (setInputVars) over the script's defaults.
-/// GameUpdate runs the body once per game tick unless a Delay is pending; GameLoadedGameUpdate
-/// runs the :GameLoaded function. A script that is missing or does not compile does nothing.
+/// GameUpdate runs the body once per game tick; GameLoadedGameUpdate runs the :GameLoaded
+/// function. A script that is missing or does not compile does nothing.
 /// Cores are reused through GameSpace.corePool; assigning scriptName starts a core afresh.
 /// </summary>
 public class CrplCore
@@ -135,19 +134,14 @@ public class CrplCore
 	}
 	
 	/// <summary>
-	/// A script stops for the tick after this many instructions, so an endless loop cannot hang
-	/// the game.
+	/// A script stops for the tick after this many instructions, so a function that calls itself
+	/// without end cannot hang the game.
 	/// </summary>
 	public const int MAX_INSTRUCTIONS_PER_RUN = 100000;
 	
 	private static readonly HashSet<string> COMMANDS = new HashSet<string>(new string[] {
-		"dup", "dup2", "pop", "swap", "clearstack", "stacksize",
-		"add", "sub", "mul", "div", "mod", "neg", "abs", "min", "max",
-		"floor", "ceil", "round", "sqrt", "pow",
-		"eq", "neq", "lt", "lte", "gt", "gte", "and", "or", "xor", "not", "true", "false",
-		"concat", "randfloat", "randint", "delay", "getgameupdatecount",
-		"trace", "traceallsp", "self", "currentcoords", "currentx", "currenty",
-		"mapwidth", "mapheight", "getterrain", "getcreeper", "i", "j", "setimage", "showmessage"
+		"dup", "pop", "swap", "add", "sub", "mul", "div", "eq", "lt", "gt", "not",
+		"trace", "setimage", "showmessage"
 	});
 	
 	public static bool IsCommand(string lowerWord)
@@ -169,10 +163,8 @@ public class CrplCore
 	
 	private string _scriptName;
 	private CrplCompiler.CachedCompile compiled;
-	private int delay = 0;
 	private HashSet<int> oncesDone = new HashSet<int>();
 	private List<Data> stack = new List<Data>();
-	private List<int[]> loops = new List<int[]>();
 	
 	public string scriptName
 	{
@@ -186,10 +178,8 @@ public class CrplCore
 			setInputVars.Clear();
 			vars.Clear();
 			compiled = null;
-			delay = 0;
 			oncesDone.Clear();
 			stack.Clear();
-			loops.Clear();
 		}
 	}
 	
@@ -240,7 +230,7 @@ public class CrplCore
 	}
 	
 	/// <summary>
-	/// Runs the body for this tick, or counts down a pending Delay.
+	/// Runs the body for this tick.
 	/// </summary>
 	public void GameUpdate()
 	{
@@ -250,11 +240,6 @@ public class CrplCore
 		}
 		if(!compiled.ok)
 		{
-			return;
-		}
-		if(delay > 0)
-		{
-			delay--;
 			return;
 		}
 		Run(0, false);
@@ -328,14 +313,13 @@ public class CrplCore
 	
 	/// <summary>
 	/// Runs from pc to the end of the body (or, for a function, to its return or the next
-	/// function). The stack and the do loops start empty on each run.
+	/// function). The stack starts empty on each run.
 	/// </summary>
 	private void Run(int pc, bool inFunction)
 	{
 		List<CrplCompiler.Instruction> code = compiled.instructions;
 		Stack<int> calls = new Stack<int>();
 		stack.Clear();
-		loops.Clear();
 		int end = inFunction ? code.Count : compiled.bodyEnd;
 		int count = 0;
 		try
@@ -377,55 +361,19 @@ public class CrplCore
 				case CrplCompiler.OP.SETVAR:
 					vars[ins.name] = Pop();
 					break;
-				case CrplCompiler.OP.EXISTSVAR:
-					Push(Data.FromBool(vars.ContainsKey(ins.name)));
-					break;
-				case CrplCompiler.OP.DELETEVAR:
-					vars.Remove(ins.name);
-					break;
 				case CrplCompiler.OP.CALL:
 					calls.Push(pc);
 					pc = compiled.functions[ins.name.ToLowerInvariant()] + 1;
 					end = code.Count;
 					break;
 				case CrplCompiler.OP.IF:
-				case CrplCompiler.OP.REPEAT:
 					if(!Pop().AsBool())
 					{
 						pc = ins.target;
 					}
 					break;
 				case CrplCompiler.OP.ELSE:
-				case CrplCompiler.OP.ENDWHILE:
 					pc = ins.target;
-					break;
-				case CrplCompiler.OP.DO:
-					{
-						int start = Pop().AsInt();
-						int limit = Pop().AsInt();
-						if(start >= limit)
-						{
-							pc = ins.target;
-						}
-						else
-						{
-							loops.Add(new int[] {start, limit});
-						}
-					}
-					break;
-				case CrplCompiler.OP.LOOP:
-					{
-						int[] loop = loops[loops.Count - 1];
-						loop[0]++;
-						if(loop[0] < loop[1])
-						{
-							pc = ins.target;
-						}
-						else
-						{
-							loops.RemoveAt(loops.Count - 1);
-						}
-					}
 					break;
 				case CrplCompiler.OP.ONCE:
 					if(oncesDone.Contains(pc - 1))
@@ -438,10 +386,7 @@ public class CrplCore
 					}
 					break;
 				case CrplCompiler.OP.COMMAND:
-					if(Execute(ins.name))
-					{
-						return;
-					}
+					Execute(ins.name);
 					break;
 				}
 			}
@@ -461,8 +406,7 @@ public class CrplCore
 			case '+': return Data.FromInt(a.i + b.i);
 			case '-': return Data.FromInt(a.i - b.i);
 			case '*': return Data.FromInt(a.i * b.i);
-			case '/': return Data.FromInt(b.i == 0 ? 0 : a.i / b.i);
-			default: return Data.FromInt(b.i == 0 ? 0 : a.i % b.i);
+			default: return Data.FromInt(b.i == 0 ? 0 : a.i / b.i);
 			}
 		}
 		float x = a.AsFloat();
@@ -472,8 +416,7 @@ public class CrplCore
 		case '+': return Data.FromFloat(x + y);
 		case '-': return Data.FromFloat(x - y);
 		case '*': return Data.FromFloat(x * y);
-		case '/': return Data.FromFloat(y == 0f ? 0f : x / y);
-		default: return Data.FromFloat(y == 0f ? 0f : x % y);
+		default: return Data.FromFloat(y == 0f ? 0f : x / y);
 		}
 	}
 	
@@ -487,9 +430,9 @@ public class CrplCore
 	}
 	
 	/// <summary>
-	/// Runs one command; returns true when the run must stop for this tick (Delay).
+	/// Runs one command.
 	/// </summary>
-	private bool Execute(string command)
+	private void Execute(string command)
 	{
 		GameSpace gs = GameSpace.instance;
 		Data a;
@@ -497,103 +440,17 @@ public class CrplCore
 		switch(command)
 		{
 		case "dup": a = Pop(); Push(a); Push(a); break;
-		case "dup2": b = Pop(); a = Pop(); Push(a); Push(b); Push(a); Push(b); break;
 		case "pop": Pop(); break;
 		case "swap": b = Pop(); a = Pop(); Push(b); Push(a); break;
-		case "clearstack": stack.Clear(); break;
-		case "stacksize": Push(Data.FromInt(stack.Count)); break;
 		case "add": b = Pop(); a = Pop(); Push(Arith(a, b, '+')); break;
 		case "sub": b = Pop(); a = Pop(); Push(Arith(a, b, '-')); break;
 		case "mul": b = Pop(); a = Pop(); Push(Arith(a, b, '*')); break;
 		case "div": b = Pop(); a = Pop(); Push(Arith(a, b, '/')); break;
-		case "mod": b = Pop(); a = Pop(); Push(Arith(a, b, '%')); break;
-		case "neg": a = Pop(); Push(a.type == Data.TYPE.INT ? Data.FromInt(-a.i) : Data.FromFloat(-a.AsFloat())); break;
-		case "abs": a = Pop(); Push(a.type == Data.TYPE.INT ? Data.FromInt(Math.Abs(a.i)) : Data.FromFloat(Math.Abs(a.AsFloat()))); break;
-		case "min": b = Pop(); a = Pop(); Push(a.AsFloat() <= b.AsFloat() ? a : b); break;
-		case "max": b = Pop(); a = Pop(); Push(a.AsFloat() >= b.AsFloat() ? a : b); break;
-		case "floor": Push(Data.FromInt((int)Math.Floor(Pop().AsFloat()))); break;
-		case "ceil": Push(Data.FromInt((int)Math.Ceiling(Pop().AsFloat()))); break;
-		case "round": Push(Data.FromInt((int)Math.Round(Pop().AsFloat(), MidpointRounding.AwayFromZero))); break;
-		case "sqrt": Push(Data.FromFloat(Mathf.Sqrt(Pop().AsFloat()))); break;
-		case "pow": b = Pop(); a = Pop(); Push(Data.FromFloat(Mathf.Pow(a.AsFloat(), b.AsFloat()))); break;
 		case "eq": b = Pop(); a = Pop(); Push(Data.FromBool(Equal(a, b))); break;
-		case "neq": b = Pop(); a = Pop(); Push(Data.FromBool(!Equal(a, b))); break;
 		case "lt": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsFloat() < b.AsFloat())); break;
-		case "lte": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsFloat() <= b.AsFloat())); break;
 		case "gt": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsFloat() > b.AsFloat())); break;
-		case "gte": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsFloat() >= b.AsFloat())); break;
-		case "and": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsBool() && b.AsBool())); break;
-		case "or": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsBool() || b.AsBool())); break;
-		case "xor": b = Pop(); a = Pop(); Push(Data.FromBool(a.AsBool() != b.AsBool())); break;
 		case "not": Push(Data.FromBool(!Pop().AsBool())); break;
-		case "true": Push(Data.FromInt(1)); break;
-		case "false": Push(Data.FromInt(0)); break;
-		case "concat": b = Pop(); a = Pop(); Push(Data.FromString(a.ToString() + b.ToString())); break;
-		case "randfloat": Push(Data.FromFloat((float)gs.RandDouble())); break;
-		case "randint":
-			{
-				// An integer from min up to but not including max.
-				int max = Pop().AsInt();
-				int min = Pop().AsInt();
-				Push(Data.FromInt(max <= min ? min : min + (int)(gs.RandDouble() * (max - min))));
-			}
-			break;
-		case "delay":
-			delay = Math.Max(0, Pop().AsInt());
-			return delay > 0;
-		case "getgameupdatecount": Push(Data.FromInt(gs.updateCount)); break;
 		case "trace": Debug.Log("CRPL " + _scriptName + ": " + Pop()); break;
-		case "traceallsp":
-			{
-				StringBuilder sb = new StringBuilder();
-				foreach(Data d in stack)
-				{
-					if(sb.Length > 0)
-					{
-						sb.Append(' ');
-					}
-					sb.Append(d.ToString());
-				}
-				stack.Clear();
-				Debug.Log("CRPL " + _scriptName + ": " + sb);
-			}
-			break;
-		case "self": Push(Data.FromInt(unit != null ? unit.unitUID : 0)); break;
-		case "currentcoords": Push(Data.FromInt(unit != null ? unit.gameSpaceX : 0)); Push(Data.FromInt(unit != null ? unit.gameSpaceY : 0)); break;
-		case "currentx": Push(Data.FromInt(unit != null ? unit.gameSpaceX : 0)); break;
-		case "currenty": Push(Data.FromInt(unit != null ? unit.gameSpaceY : 0)); break;
-		case "mapwidth": Push(Data.FromInt(GameSpace.GAMESPACE_WIDTH)); break;
-		case "mapheight": Push(Data.FromInt(GameSpace.GAMESPACE_HEIGHT)); break;
-		case "getterrain":
-			{
-				// Off the map, and on void cells (500), the height reads -1.
-				int y = Pop().AsInt();
-				int x = Pop().AsInt();
-				int h = -1;
-				if(x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
-				{
-					h = gs.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH];
-					if(h == 500)
-					{
-						h = -1;
-					}
-				}
-				Push(Data.FromInt(h));
-			}
-			break;
-		case "getcreeper":
-			{
-				// Creeper depth as the cursor readout shows it, raw amount / 1000000.
-				int y = Pop().AsInt();
-				int x = Pop().AsInt();
-				float c = 0f;
-				if(x >= 0 && y >= 0 && x < GameSpace.GAMESPACE_WIDTH && y < GameSpace.GAMESPACE_HEIGHT)
-				{
-					c = gs.creeperSimulation.GetCreeper(x, y, false) / 1000000f;
-				}
-				Push(Data.FromFloat(c));
-			}
-			break;
 		case "setimage":
 			{
 				// slot image: a script tower shows "Default" or the map's "CustomN" in the slot.
@@ -621,9 +478,6 @@ public class CrplCore
 				}
 			}
 			break;
-		case "i": Push(Data.FromInt(loops.Count > 0 ? loops[loops.Count - 1][0] : 0)); break;
-		case "j": Push(Data.FromInt(loops.Count > 1 ? loops[loops.Count - 2][0] : 0)); break;
 		}
-		return false;
 	}
 }

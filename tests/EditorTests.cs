@@ -43,9 +43,9 @@ public class EditorTests : IDisposable
 	}
 
 	// A press on an NGUI button, the mouse then leaving it.
-	static void Press(string name)
+	static void Press(string name, string panel = "UI Root (2D)")
 	{
-		GameObject button = UberFind.Find("UI Root (2D)", name);
+		GameObject button = UberFind.Find(panel, name);
 		Assert.True(UICamera.Press(button, true), name);
 		UICamera.Press(button, false);
 		UICamera.Hover(button, false);
@@ -438,9 +438,9 @@ public class EditorTests : IDisposable
 		Edit();
 		GameObject h = UberFind.Find("UI Root (2D)", "HorizontalForceInput");
 		h.GetComponent<UIInput>().text = "3";
-		h.SendMessage("OnInput", "3");
+		h.SendMessage("OnInput", "3", SendMessageOptions.RequireReceiver);
 		UberFind.Find("UI Root (2D)", "VerticalForceInput").GetComponent<UIInput>().text = "x";
-		h.SendMessage("OnInput", "x");
+		h.SendMessage("OnInput", "x", SendMessageOptions.RequireReceiver);
 		Assert.Equal(3, gs.creeperSimulation.RIGHTBIAS);
 		Assert.Equal(0, gs.creeperSimulation.DOWNBIAS);
 		Click("IncludeBorderCheckbox");
@@ -473,7 +473,7 @@ public class EditorTests : IDisposable
 		Press("TerraFormSaveButton");
 		Assert.Equal("Saved.", UberFind.Find("InfoPanel", "InfoMessage").GetComponent<UILabel>().text);
 		Assert.True(File.Exists(FileManager.GetWorldEditorSaveFile(dir)));
-		UberFind.Find("InfoPanel", "InfoOKButton").GetComponent<InfoPanel>().OnPressButton("InfoOKButton");
+		Press("InfoCloseButton", "InfoPanel");
 
 		// Load: the editor file comes back in a new scene, still in the editor.
 		LeftClick(20, 10);
@@ -490,8 +490,7 @@ public class EditorTests : IDisposable
 
 		Press("EditMapButton");
 		Press("TerraFormExportButton");
-		UberFind.Find("InfoPanel", "InfoOKButton").GetComponent<InfoPanel>().OnPressButton("InfoOKButton");
-		Engine.Frame();
+		Press("InfoOKButton", "InfoPanel");
 		string final = FileManager.GetFinalizedDir() + "test/";
 		Assert.True(File.Exists(final + "test.cw3"));
 		Assert.Equal("24", Saved(final + "test.cw3").SelectSingleNode("//Height").InnerText);
@@ -587,8 +586,8 @@ public class EditorTests : IDisposable
 		Assert.True(gs.paused);
 		GameObject box = panel.transform.Find("DontShowAgainCheckbox").gameObject;
 		Assert.True(box.activeSelf);
-		box.GetComponent<UICheckbox>().isChecked = true;
-		panel.transform.Find("InfoCloseButton").gameObject.SendMessage("OnPressButton", "InfoCloseButton");
+		Assert.True(UICamera.Click(box));
+		Press("InfoCloseButton", "CRPLInfoPanel");
 		Assert.False(panel.active);
 		Assert.False(gs.paused);
 		Assert.Contains(7, GameSettings.dontShowAgainDialogIDs);

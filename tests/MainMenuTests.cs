@@ -400,6 +400,8 @@ public class MainMenuTests : IDisposable
 		ClickUI("WorldMachineButton");
 		Assert.True(UI("DevMenuPanel").activeSelf);
 		Assert.True(GameObject.Find("SampleWorld") != null);
+		// PixelSizeScript, beside the inputs, shows the screen size of the scene's 100x63.
+		Assert.Equal("Screen Res: (800x600)", UI("PixelSizeLabel").GetComponent<UILabel>().text);
 		ClickUI("LargeButton");
 		Assert.Equal("170", UI("InputWidth").GetComponent<UIInput>().text);
 		Assert.Equal("84", UI("InputHeight").GetComponent<UIInput>().text);

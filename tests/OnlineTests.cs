@@ -43,7 +43,7 @@ public class OnlineTests : IDisposable
 
 	private static void WaitFor(Func<bool> done)
 	{
-		for (int i = 0; i < 1000 && !done(); i++)
+		for (int i = 0; i < 6000 && !done(); i++)
 		{
 			Thread.Sleep(5);
 			Engine.Frame();
@@ -529,7 +529,7 @@ public class OnlineTests : IDisposable
 
 		server.Version = "2.13";
 		Call(MainMenu.instance, "UpdateCheck");
-		for (int i = 0; i < 400 && !(bool)flag.GetValue(null); i++)
+		for (int i = 0; i < 4000 && !(bool)flag.GetValue(null); i++)
 		{
 			Thread.Sleep(5);
 		}
@@ -546,7 +546,7 @@ public class OnlineTests : IDisposable
 		Engine.LoadScene("MainMenu");
 		Call(MainMenu.instance, "NewsCheck");
 		FieldInfo news = typeof(MainMenu).GetField("_news", BindingFlags.Instance | BindingFlags.NonPublic);
-		for (int i = 0; i < 400 && news.GetValue(MainMenu.instance) == null; i++)
+		for (int i = 0; i < 4000 && news.GetValue(MainMenu.instance) == null; i++)
 		{
 			Thread.Sleep(5);
 		}

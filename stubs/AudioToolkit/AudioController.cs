@@ -209,15 +209,6 @@ public class AudioController : MonoBehaviour
 		}
 	}
 
-	public static void UnpauseCategory(string categoryName)
-	{
-		AudioController ac = Get();
-		if (ac != null)
-		{
-			ac.pausedCategories.Remove(categoryName);
-		}
-	}
-
 	public static bool IsCategoryPaused(string categoryName)
 	{
 		return Instance != null && categoryName != null && Instance.pausedCategories.Contains(categoryName);

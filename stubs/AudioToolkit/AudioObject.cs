@@ -35,12 +35,6 @@ public class AudioObject
 		return playing;
 	}
 
-	/// <summary>Paused with its category.</summary>
-	public bool IsPaused()
-	{
-		return playing && AudioController.IsCategoryPaused(category);
-	}
-
 	/// <summary>Loudness heard: category volume times global volume.</summary>
 	public float volume
 	{

@@ -19,11 +19,6 @@ public class UVAnimation
 		this.loopCycles = loopCycles;
 	}
 
-	public int GetCurPosition()
-	{
-		return curFrame;
-	}
-
 	public void Reset()
 	{
 		curFrame = 0;

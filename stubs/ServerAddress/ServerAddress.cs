@@ -14,11 +14,6 @@ public static class ServerAddress
 	private static string target;
 	private static bool registered;
 	
-	public static string Target
-	{
-		get { return target; }
-	}
-	
 	public static void Use(string url)
 	{
 		target = url.TrimEnd('/');

@@ -22,7 +22,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour m_Owner;
 		internal IEnumerator m_Routine;
-		internal string m_MethodName;
 		internal object m_Waiting;
 		internal double m_ResumeTime;
 		internal int m_LastFrame;

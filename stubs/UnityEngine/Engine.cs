@@ -24,7 +24,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public double due;
-			public float repeatRate;
 			public int frame;
 		}
 
@@ -359,7 +358,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				StopCoroutines(mb, null, null);
+				StopCoroutines(mb);
 				if (mb.m_Enabled)
 				{
 					Messages.Invoke(mb, Messages.OnDisable);
@@ -396,7 +395,7 @@ namespace UnityEngine
 					object result = Messages.Invoke(mb, Messages.Start);
 					if (result is IEnumerator && !mb.m_Destroyed && mb.gameObject.activeInHierarchy)
 					{
-						StartCoroutine(mb, (IEnumerator)result, null);
+						StartCoroutine(mb, (IEnumerator)result);
 					}
 				}
 			}
@@ -413,13 +412,12 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeatRate)
+		internal static void AddInvoke(MonoBehaviour owner, string method, float time)
 		{
 			InvokeEntry e = new InvokeEntry();
 			e.owner = owner;
 			e.method = method;
 			e.due = Time.s_Time + time;
-			e.repeatRate = repeatRate;
 			e.frame = Time.frameCount;
 			s_Invokes.Add(e);
 		}
@@ -427,11 +425,6 @@ namespace UnityEngine
 		internal static void CancelInvoke(MonoBehaviour owner, string method)
 		{
 			s_Invokes.RemoveAll(e => e.owner == (object)owner && (method == null || e.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			return s_Invokes.Exists(e => e.owner == (object)owner && (method == null || e.method == method));
 		}
 
 		private static void ProcessInvokes()
@@ -451,20 +444,12 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (e.repeatRate > 0f)
-				{
-					e.due += e.repeatRate;
-					e.frame = Time.frameCount;
-				}
-				else
-				{
-					s_Invokes.Remove(e);
-				}
-				Messages.Call(e.owner, e.method, null, false);
+				s_Invokes.Remove(e);
+				Messages.Call(e.owner, e.method);
 			}
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null)
 			{
@@ -478,7 +463,6 @@ namespace UnityEngine
 			Coroutine co = new Coroutine();
 			co.m_Owner = owner;
 			co.m_Routine = routine;
-			co.m_MethodName = methodName;
 			s_Coroutines.Add(co);
 			Step(co);
 			return co;
@@ -567,15 +551,11 @@ namespace UnityEngine
 			return true;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, string methodName, IEnumerator routine)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine co in s_Coroutines.ToArray())
 			{
-				if (co.m_Owner != (object)owner)
-				{
-					continue;
-				}
-				if ((methodName == null && routine == null) || (methodName != null && co.m_MethodName == methodName) || (routine != null && co.m_Routine == routine))
+				if (co.m_Owner == (object)owner)
 				{
 					co.m_Done = true;
 					s_Coroutines.Remove(co);
@@ -677,7 +657,7 @@ namespace UnityEngine
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null && mb.m_Awoken)
 			{
-				StopCoroutines(mb, null, null);
+				StopCoroutines(mb);
 				if (mb.m_Enabled && mb.gameObject.activeInHierarchy)
 				{
 					Messages.Invoke(mb, Messages.OnDisable);
@@ -712,7 +692,7 @@ namespace UnityEngine
 			{
 				RemoveRef(s_Scripts, mb);
 				RemoveRef(s_PendingStart, mb);
-				StopCoroutines(mb, null, null);
+				StopCoroutines(mb);
 				CancelInvoke(mb, null);
 			}
 		}

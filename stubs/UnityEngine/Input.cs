@@ -138,11 +138,6 @@ namespace UnityEngine
 			{ "break", KeyCode.Break }, { "menu", KeyCode.Menu }
 		};
 
-		public static bool GetMouseButton(int button)
-		{
-			return GetKey(KeyCode.Mouse0 + button);
-		}
-
 		public static bool GetMouseButtonDown(int button)
 		{
 			return GetKeyDown(KeyCode.Mouse0 + button);

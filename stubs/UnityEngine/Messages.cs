@@ -77,19 +77,16 @@ namespace UnityEngine
 			return found;
 		}
 
-		// Calls the named method of the script with the value when it takes one; returns what it returned.
-		internal static object Call(MonoBehaviour mb, string name, object value, bool returnResult)
+		// Calls the named method of the script (Invoke).
+		internal static void Call(MonoBehaviour mb, string name)
 		{
-			MethodInfo method = Pick(mb.GetType(), name, value);
+			MethodInfo method = Pick(mb.GetType(), name, null);
 			if (method == null)
 			{
-				if (!returnResult)
-				{
-					Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called.");
-				}
-				return null;
+				Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + name + " couldn't be called.");
+				return;
 			}
-			return Run(mb, method, Arguments(method, value));
+			Run(mb, method, Arguments(method, null));
 		}
 
 		// SendMessage to one object: every script of it that has the method; true when one had it.
@@ -165,6 +162,12 @@ namespace UnityEngine
 			catch (TargetInvocationException e)
 			{
 				Debug.LogException(e.InnerException ?? e);
+				return null;
+			}
+			catch (OverflowException e)
+			{
+				// Mono throws the runtime's own overflow (checked arithmetic, an array size) unwrapped.
+				Debug.LogException(e);
 				return null;
 			}
 		}

@@ -26,12 +26,6 @@ namespace UnityEngine
 			get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; }
 		}
 
-		public static float fixedDeltaTime
-		{
-			get { return s_FixedDeltaTime; }
-			set { s_FixedDeltaTime = value; }
-		}
-
 		public static float timeScale
 		{
 			get { return s_TimeScale; }
