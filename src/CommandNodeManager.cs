@@ -31,6 +31,8 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 	private IndicatorRingEffectManager landingRing;
 	private float baseStashMax;
 	private float baseTankSize;
+	// the last tick hurt the node (its alarm sounds when the damage begins)
+	private bool creeperDamaged = false;
 	
 	[System.NonSerialized]
 	public EnergyManager energyManager;
@@ -197,7 +199,14 @@ public class CommandNodeManager : UnitManager, IPacketDispatcher
 			}
 			return;
 		}
+		float healthBefore = health;
 		base.GameUpdate();
+		bool damaged = health < healthBefore;
+		if(damaged && !creeperDamaged && GameSettings.cnAlarm)
+		{
+			AudioController.Play("CommandNodeAlert");
+		}
+		creeperDamaged = damaged;
 	}
 	
 	private void AbortLandingRing()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -196,7 +197,7 @@ public class GameSettings
 
 	/// <summary>
 	/// Every field goes back to its default first, so a missing or unreadable file, or one that
-	/// lacks some fields, leaves the defaults in place.
+	/// lacks some fields or holds values that don't parse, leaves the defaults in place.
 	/// </summary>
 	public static void Read()
 	{
@@ -403,27 +404,32 @@ public class GameSettings
 		}
 	}
 
+	// A value that doesn't parse keeps the field's default, as a missing one does.
 	static void ReadBool(XmlNode root, string name, ref bool field)
 	{
-		if (XMLHelper.NodeExists(root, name))
+		string s = XMLHelper.ReadStringNode(root, name);
+		bool v;
+		if (s != null && bool.TryParse(s.Trim(), out v))
 		{
-			field = XMLHelper.ReadBoolNode(root, name);
+			field = v;
 		}
 	}
 
 	static void ReadInt(XmlNode root, string name, ref int field)
 	{
-		if (XMLHelper.NodeExists(root, name))
+		int v;
+		if (int.TryParse(XMLHelper.ReadStringNode(root, name), NumberStyles.Integer, CultureInfo.InvariantCulture, out v))
 		{
-			field = XMLHelper.ReadIntNode(root, name);
+			field = v;
 		}
 	}
 
 	static void ReadFloat(XmlNode root, string name, ref float field)
 	{
-		if (XMLHelper.NodeExists(root, name))
+		double v;
+		if (double.TryParse(XMLHelper.ReadStringNode(root, name), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v))
 		{
-			field = (float)XMLHelper.ReadDoubleNode(root, name);
+			field = (float)v;
 		}
 	}
 

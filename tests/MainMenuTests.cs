@@ -112,7 +112,15 @@ public class MainMenuTests : IDisposable
 	public void KeyCheckSendsTheMenuToKeyEntry()
 	{
 		FileManager.SaveKey("AAAA-BBBB-CCCC-DDDD");
+		// a value that doesn't parse keeps its default; the rest is read and the check still runs
+		XmlDocument settings = new XmlDocument();
+		settings.Load(GameSettings.GetSettingsFile());
+		settings.SelectSingleNode("/Settings/musicVolume").InnerText = "loud";
+		settings.SelectSingleNode("/Settings/soundEffectsVolume").InnerText = "0.4";
+		settings.Save(GameSettings.GetSettingsFile());
 		Engine.LoadScene("MainMenu");
+		Assert.Equal(1f, GameSettings.musicVolume);
+		Assert.Equal(0.4f, GameSettings.soundEffectsVolume);
 		Assert.False(GameObject.Find("Main Camera").GetComponent<Camera>().enabled);
 		Engine.Frame();
 		Assert.Equal("KeyEntry", Application.loadedLevelName);

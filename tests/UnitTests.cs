@@ -438,6 +438,25 @@ public class UnitTests : IDisposable
 		Assert.Equal(-1, UnitSettings.GetUnitLimit("Emitter"));
 	}
 
+	// The audio controller comes from the menu, so a sound played in a tick is heard until the next frame.
+	[Fact]
+	public void CreeperReachingANodeSoundsTheAlarmOnceWhenTheSettingIsOn()
+	{
+		UnityEngine.Object.Instantiate(Resources.Load("AudioController")).name = "AudioController";
+		Play();
+		CommandNodeManager off = Node(10, 15);
+		CommandNodeManager on = Node(30, 15, 1);
+		Func<int, int> alarms = ticks => Enumerable.Range(0, ticks).Count(i => { Ticks(1); return AudioController.IsPlaying("CommandNodeAlert"); });
+		GameSettings.cnAlarm = false;
+		Flood(10, 15, 1, 1f);
+		Assert.Equal(0, alarms(10));
+		Assert.True(off.health < off.MAX_HEALTH);
+		GameSettings.cnAlarm = true;
+		Flood(30, 15, 1, 1f);
+		Assert.Equal(1, alarms(30));
+		Assert.True(on.health < on.MAX_HEALTH);
+	}
+
 	[Fact]
 	public void TheSporeAlarmCountsDownAndTheWaveHitsThePlayer()
 	{
