@@ -36,6 +36,9 @@ public class CRPLTowerManager : UnitManager
 	[System.NonSerialized]
 	public int destroyMode = 0;
 	
+	// the material of the image quads (the prefab sets it)
+	public Material imageMaterial;
+	
 	private Dictionary<string,ImageData> images = new Dictionary<string,ImageData>();
 	private List<int> mapCells = new List<int>();
 	
@@ -148,9 +151,13 @@ public class CRPLTowerManager : UnitManager
 		data.image = image;
 		data.slot = slot;
 		GameObject go = new GameObject("Image" + slot);
+		// inactive until its material is set: the image hands it to the renderer when it wakes
+		go.SetActive(false);
 		go.AddComponent<MeshFilter>();
 		go.AddComponent<MeshRenderer>();
 		CustomImageManager cim = go.AddComponent<CustomImageManager>();
+		cim.material = imageMaterial;
+		go.SetActive(true);
 		go.transform.parent = transform;
 		go.transform.localPosition = new Vector3(0, 0, -0.1f);
 		cim.SetSize(unitGameSpaceWidth * GameSpace.CELL_SIZE, unitGameSpaceHeight * GameSpace.CELL_SIZE);

@@ -142,7 +142,9 @@ public class CrplCompiler
 					continue;
 				}
 				string name = word.Substring(1, colon - 1);
-				CrplCore.Data value = CrplCore.Data.Parse(word.Substring(colon + 1));
+				string text = word.Substring(colon + 1);
+				// a quoted default is a string, as a literal "text" is
+				CrplCore.Data value = text.Length > 1 && text.StartsWith("\"") && text.EndsWith("\"") ? CrplCore.Data.FromString(text.Substring(1, text.Length - 2)) : CrplCore.Data.Parse(text);
 				cc.inputVars.Add(new KeyValuePair<string,CrplCore.Data>(name, value));
 				continue;
 			}

@@ -273,7 +273,7 @@ public class EditMapGUI
 	private void DoCustomImagesWindow(int windowID)
 	{
 		CustomImages customImages = GameSpace.instance.customImages;
-		scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Height(WINDOW_HEIGHT - 60));
+		scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Height(WINDOW_HEIGHT - 85));
 		for(int slot = 0; slot < CustomImages.IMAGE_COUNT; slot++)
 		{
 			Texture2D image = customImages.GetImage(slot);
@@ -297,13 +297,14 @@ public class EditMapGUI
 			GUILayout.EndHorizontal();
 		}
 		GUILayout.EndScrollView();
+		GUILayout.Label(message);
 		CloseRow();
 	}
 	
 	private void DoCustomCharactersWindow(int windowID)
 	{
 		CustomCharacters characters = GameSpace.instance.customCharacters;
-		scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Height(WINDOW_HEIGHT - 60));
+		scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Height(WINDOW_HEIGHT - 85));
 		for(int c = 0; c < CustomCharacters.CHARACTER_COUNT; c++)
 		{
 			GUILayout.BeginHorizontal();
@@ -332,6 +333,7 @@ public class EditMapGUI
 			GUILayout.EndHorizontal();
 		}
 		GUILayout.EndScrollView();
+		GUILayout.Label(message);
 		CloseRow();
 	}
 	

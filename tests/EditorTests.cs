@@ -133,6 +133,18 @@ public class EditorTests : IDisposable
 		return file;
 	}
 
+	// The editor's Load: the saved file comes back in a new scene.
+	static void Load()
+	{
+		Press("TerraFormLoadButton");
+		GameSpace old = gs;
+		for (int i = 0; i < 60 && GameSpace.instance == old; i++)
+		{
+			Engine.Frame();
+		}
+		gs = WorldTests.Launched();
+	}
+
 	static XmlDocument Saved(string file)
 	{
 		XmlDocument doc = new XmlDocument();
@@ -261,7 +273,11 @@ public class EditorTests : IDisposable
 	public void ScriptTowerRunsItsScriptWithTheEditorsInputsAndClonesWithIt()
 	{
 		Edit();
-		Script("Count.crpl", "$step:1\n<-total <-step add ->total once \"MAIN\" \"Custom0\" SetImage endonce\n:GameLoaded\n100 ->total\n");
+		Press("CustomImagesButton");
+		Gui("Load Custom0");
+		Assert.True(UniFileBrowser.Choose(Png("img.png", 4, 4, Color.green)));
+		Gui("Close");
+		Script("Count.crpl", "$step:1\n$label:\"hi\"\n<-total <-step add ->total once \"MAIN\" \"Custom0\" SetImage endonce\n:GameLoaded\n100 ->total\n");
 		Press("ScriptsButton");
 		Gui("Compile All");
 		Assert.True(Drawn("Count.crpl  OK"));
@@ -273,7 +289,8 @@ public class EditorTests : IDisposable
 		Select(10, 10);
 		Gui("Add Count.crpl");
 		CrplCore core = tower.GetCrplCores().Single();
-		Assert.Equal("1", core.GetInputVars().Single().Value.ToString());
+		Assert.Equal("1", core.GetInputVars()[0].Value.ToString());
+		Assert.Equal("hi", core.GetInputVars()[1].Value.ToString());
 		// The sixth field is the script's $step; "width" and "height" come after the tower's own.
 		int field = GUI.Drawn.Where(c => c.kind == "TextField").ToList().FindIndex(c => c.value == "1");
 		GUI.QueueText(field, "5");
@@ -297,8 +314,17 @@ public class EditorTests : IDisposable
 		core.GameUpdate();
 		Assert.Equal(10, core.vars["total"].AsInt());
 		Assert.Equal("Custom0", tower.GetImages()["MAIN"].image);
+		Assert.Same(gs.customImages.GetImage(0), tower.GetImages()["MAIN"].go.GetComponent<MeshRenderer>().material.mainTexture);
 		core.GameLoadedGameUpdate();
 		Assert.Equal(100, core.vars["total"].AsInt());
+
+		// Saved and loaded back with its custom image.
+		Press("TerraFormSaveButton");
+		Press("InfoCloseButton", "InfoPanel");
+		Load();
+		tower = UnityEngine.Object.FindObjectsOfType<CRPLTowerManager>().Single(t => t.gameSpaceX == 10);
+		Texture2D image = (Texture2D)tower.GetImages()["MAIN"].go.GetComponent<MeshRenderer>().material.mainTexture;
+		Assert.Equal(Color.green, image.GetPixel(0, 0));
 	}
 
 	[Fact]
@@ -477,13 +503,7 @@ public class EditorTests : IDisposable
 
 		// Load: the editor file comes back in a new scene, still in the editor.
 		LeftClick(20, 10);
-		Press("TerraFormLoadButton");
-		GameSpace old = gs;
-		for (int i = 0; i < 60 && GameSpace.instance == old; i++)
-		{
-			Engine.Frame();
-		}
-		gs = WorldTests.Launched();
+		Load();
 		Assert.Equal(9, Height(10, 10));
 		Assert.Equal(0, Height(20, 10));
 		Assert.Equal(dir, GameSpace.GetWorldEditorDir());
@@ -520,6 +540,12 @@ public class EditorTests : IDisposable
 	{
 		Edit();
 		Press("CustomImagesButton");
+		Gui("Load Custom3");
+		string notImage = Path.Combine(TestHome.Dir, "notes.txt");
+		File.WriteAllText(notImage, "text");
+		Assert.True(UniFileBrowser.Choose(notImage));
+		Engine.Frame();
+		Assert.True(Drawn("notes.txt is not an image."));
 		Gui("Load Custom3");
 		Assert.True(UniFileBrowser.Choose(Png("img.png", 16, 8, Color.green)));
 		Engine.Frame();
