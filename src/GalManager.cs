@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The Gal scene's switch between the system view and the sector map, and its windows: the world
-/// projects dialog (MySectorGUI) and the conversation editor of the system's transmissions.
+/// projects dialog (MySectorGUI), the conversation editor of the system's transmissions and the
+/// editor of the planet chosen with Edit Planet.
 /// </summary>
 public class GalManager : MonoBehaviour
 {
@@ -33,6 +34,10 @@ public class GalManager : MonoBehaviour
 	
 	private const int CONVERSATION_WINDOW_WIDTH = 500;
 	private const int CONVERSATION_WINDOW_HEIGHT = 500;
+	
+	private GalObject editedGalObject;
+	private const int PLANET_WINDOW_WIDTH = 400;
+	private const int PLANET_WINDOW_HEIGHT = 120;
 	
 	void Awake()
 	{
@@ -126,6 +131,42 @@ public class GalManager : MonoBehaviour
 		if(conversationManager != null)
 		{
 			GUIUtils.MyWindow(new Rect(Screen.width / 2 - CONVERSATION_WINDOW_WIDTH / 2, Screen.height / 2 - CONVERSATION_WINDOW_HEIGHT / 2, CONVERSATION_WINDOW_WIDTH, CONVERSATION_WINDOW_HEIGHT), DoConversationWindow, "Conversation", skin.GetStyle("MyWindow"));
+		}
+		editedGalObject = SystemManager.instance != null ? SystemManager.instance.galObjects.Find(go => go.editSelected) : null;
+		if(editedGalObject != null)
+		{
+			GUIUtils.MyWindow(new Rect(Screen.width / 2 - PLANET_WINDOW_WIDTH / 2, Screen.height / 2 - PLANET_WINDOW_HEIGHT / 2, PLANET_WINDOW_WIDTH, PLANET_WINDOW_HEIGHT), DoPlanetWindow, "Planet", skin.GetStyle("MyWindow"));
+		}
+	}
+	
+	/// <summary>
+	/// The planet's title and its mission's GUID, shown in the system view as they change and
+	/// saved with the system on Close.
+	/// </summary>
+	private void DoPlanetWindow(int windowID)
+	{
+		GUILayout.BeginHorizontal();
+		GUILayout.Label("Title", GUILayout.Width(100));
+		string title = GUILayout.TextField(editedGalObject.title ?? string.Empty);
+		GUILayout.EndHorizontal();
+		GUILayout.BeginHorizontal();
+		GUILayout.Label("Mission GUID", GUILayout.Width(100));
+		string guid = GUILayout.TextField(editedGalObject.guid ?? string.Empty);
+		GUILayout.EndHorizontal();
+		if(title != (editedGalObject.title ?? string.Empty) || guid != (editedGalObject.guid ?? string.Empty))
+		{
+			editedGalObject.title = title;
+			editedGalObject.guid = guid;
+			editedGalObject.GetComponent<UILabel>().text = title;
+			if(editedGalObject == SystemManager.instance.currentGalObject)
+			{
+				SystemManager.instance.SelectGalObject(editedGalObject);
+			}
+		}
+		if(GUILayout.Button("Close"))
+		{
+			editedGalObject.editSelected = false;
+			SaveGameManager.SaveSystem();
 		}
 	}
 	

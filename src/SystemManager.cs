@@ -7,8 +7,8 @@ using System.Xml;
 /// The star system the ship is at in the Gal scene: its planets, each holding one mission, the
 /// planet the ship orbits (currentGalObject), the system's archived transmissions, and the
 /// launch of the selected planet's mission into the Game scene. The system file written by
-/// SaveGameManager.SaveSystem holds the whole system; for the built-in sectors only the ship's
-/// planet ("GalShip/cgo") is read back, for sector 999 all of it.
+/// SaveGameManager.SaveSystem holds the whole system (the ship's planet, the planets as edited)
+/// and is read back over the sector's definition.
 /// </summary>
 public class SystemManager : MonoBehaviour
 {
@@ -87,7 +87,7 @@ public class SystemManager : MonoBehaviour
 	
 	/// <summary>
 	/// Builds the system from its definition in the sector, then puts back what the system's
-	/// file keeps: the ship's planet, or for sector 999 the whole system.
+	/// file keeps.
 	/// </summary>
 	public void EnterSystem(string guid)
 	{
@@ -105,30 +105,18 @@ public class SystemManager : MonoBehaviour
 		}
 		ReadSystemNode(s.def);
 		
-		string cgo = null;
 		if(SaveGameManager.SystemDataExists())
 		{
 			try
 			{
-				if(SectorManager.ID == 999)
-				{
-					SaveGameManager.LoadSystem();
-				}
-				else
-				{
-					cgo = SaveGameManager.GetSystemShipCurrentGalaxyObject();
-				}
+				SaveGameManager.LoadSystem();
 			}
 			catch(System.Exception e)
 			{
 				Debug.Log(e.ToString());
 			}
 		}
-		if(cgo != null && GetGalObject(cgo) != null)
-		{
-			SelectGalObject(GetGalObject(cgo));
-		}
-		else if(currentGalObject == null && galObjects.Count > 0)
+		if(currentGalObject == null && galObjects.Count > 0)
 		{
 			SelectGalObject(galObjects[0]);
 		}

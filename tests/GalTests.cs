@@ -313,6 +313,25 @@ public class GalTests : IDisposable
 	}
 
 	[Fact]
+	public void EditPlanetRenamesThePlanetAndTheNameIsKept()
+	{
+		OpenGal(1);
+		GalObject planet = SystemManager.instance.currentGalObject;
+		Click("EditPlanetButton");
+		Assert.True(Shows("Planet"));
+		GUI.QueueText(0, "New Tempus");
+		Engine.Frames(2);
+		Assert.Equal("New Tempus", Label("MissionTitleLabel"));
+		Assert.Equal("New Tempus", planet.GetComponent<UILabel>().text);
+		Press("Close");
+		Assert.False(Shows("Planet"));
+
+		OpenGal(1);
+		Assert.Equal("New Tempus", Label("MissionTitleLabel"));
+		Assert.Equal(planet.guid, SystemManager.instance.currentGalObject.guid);
+	}
+
+	[Fact]
 	public void OrbitingPlanetsSettingMovesThePlanetsAndIsSaved()
 	{
 		GameSettings.orbitingPlanets = true;
