@@ -116,9 +116,4 @@ public class CollectorManager : UnitManager
 			ProduceEnergy(GetProduction());
 		}
 	}
-	
-	public override void HookUp()
-	{
-		// the field is laid again where the collector now stands by the caller
-	}
 }

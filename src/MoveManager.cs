@@ -79,16 +79,10 @@ public class MoveManager : UnitManager
 			if(MoveTowardsCell(targetGameSpaceX, targetGameSpaceY, MOVE_SPEED * NumenManager.GetTechFactor("TechMoveSpeed")))
 			{
 				currentState = UNIT_STATES.UNIT_IDLE;
-				Landed();
 			}
 			return;
 		}
 		base.GameUpdate();
-	}
-	
-	/// <summary>The unit has reached the cell it was sent to.</summary>
-	protected virtual void Landed()
-	{
 	}
 	
 	protected override void WriteState(XmlElement node)

@@ -425,11 +425,6 @@ public class GalShip : MonoBehaviour
 		warpElapsed = 0;
 	}
 	
-	public bool IsWarping()
-	{
-		return warping;
-	}
-	
 	void LateUpdate()
 	{
 		SystemManager sm = SystemManager.instance;

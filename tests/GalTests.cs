@@ -112,7 +112,8 @@ public class GalTests : IDisposable
 		Assert.False(SectorManager.instance.active);
 		Assert.Equal("story_1", SystemManager.instance.GUID);
 		Assert.Equal(new[] { "Telos", "Far York" }, SystemManager.instance.galObjects.Select(g => g.guid));
-		Assert.True(SystemManager.instance.ship.IsWarping());
+		// the ship is on its way in from the star, not yet above its planet
+		Assert.NotEqual(SystemManager.instance.currentGalObject.transform.position + new Vector3(0, 12, 0), SystemManager.instance.ship.transform.position);
 		Assert.Equal("story_1", SaveGameManager.GetSectorCurrentStar());
 	}
 
@@ -131,7 +132,7 @@ public class GalTests : IDisposable
 		Engine.Frames(2);
 		Assert.Equal("Gal", Application.loadedLevelName);
 		Assert.Equal("pz_0_1", SystemManager.instance.currentGalObject.guid);
-		Assert.False(SystemManager.instance.ship.IsWarping());
+		Assert.Equal(SystemManager.instance.currentGalObject.transform.position + new Vector3(0, 12, 0), SystemManager.instance.ship.transform.position);
 		Assert.True(File.Exists(SystemDir("pz_0") + "pz_0_1-auto.cw3"));
 		Assert.Equal("In Progress", Label("MissionStatusLabel"));
 
@@ -318,7 +319,11 @@ public class GalTests : IDisposable
 		OpenGal(1);
 		GalObject planet = SystemManager.instance.currentGalObject;
 		Click("EditPlanetButton");
-		Assert.True(Shows("Planet"));
+		// the window's title heads it in the middle of the screen, its fields lie inside
+		Rect title = GUI.Drawn[0].rect;
+		Assert.Equal("Planet", GUI.Drawn[0].text);
+		Assert.Equal(new Rect(Screen.width / 2 - 200, Screen.height / 2 - 60, 400, title.height), title);
+		Assert.All(GUI.Drawn.Skip(1), c => Assert.True(c.rect.y >= title.yMax && c.rect.x >= title.x && c.rect.xMax <= title.xMax, c.text));
 		GUI.QueueText(0, "New Tempus");
 		Engine.Frames(2);
 		Assert.Equal("New Tempus", Label("MissionTitleLabel"));

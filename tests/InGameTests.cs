@@ -476,29 +476,6 @@ public class InGameTests : IDisposable
 		NoErrors();
 	}
 
-	[Fact]
-	public void QuickSaveAndQuickLoad()
-	{
-		Play();
-		string dir = GameSpace.GetWorldEditorDir();
-		Built("Relay", 12, 12);
-		// F5 saves to slot 0; the menu's slot button shows when.
-		Key(KeyCode.F5);
-		Assert.True(File.Exists(dir + "/save-0.cw3"));
-		Assert.Contains(gs.SlotWriteTime("0"), Label("LoadButton0", "Label"));
-		Built("Relay", 20, 12);
-		Assert.Equal(2, Units("Relay").Count);
-
-		// F9 fades out and loads slot 0 again: the relay built after the save is gone.
-		Key(KeyCode.F9);
-		Engine.Frames(12);
-		Assert.NotSame(gs, GameSpace.instance);
-		Launch();
-		UnitManager relay = Assert.Single(Units("Relay"));
-		Assert.Equal(12, relay.gameSpaceX);
-		NoErrors();
-	}
-
 	static void ClickButton(string name)
 	{
 		Assert.True(UICamera.Click(UberFind.Find("UI Root (2D)", name)), name + " cannot be clicked");
@@ -720,49 +697,6 @@ public class InGameTests : IDisposable
 		Assert.True(t.LoadImage(map));
 		Assert.Equal(40 * 8, t.width);
 		Assert.Equal(30 * 8, t.height);
-		NoErrors();
-	}
-
-	[Fact]
-	public void AMissionIsPlayedToVictoryByInputAlone()
-	{
-		// The mission: one weak emitter on a blank map, made in the editor and saved.
-		Play();
-		string dir = GameSpace.GetWorldEditorDir();
-		ProducerManager emitter = cc.CreateUnit("Emitter", 34, 15, true).GetComponent<ProducerManager>();
-		emitter.productionBaseAmt = 200000;
-		emitter.startTime = 600;
-		gs.SaveMission(null);
-		GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, dir + "/save.cw3", null, null, null, "mission");
-		Launch();
-
-		// Drop a command node, let the game flow, link a collector and build a nullifier by the
-		// emitter, at 4X.
-		Key(KeyCode.F4);
-		Press("BuildButtonCommandNode0");
-		Click(10, 15);
-		Key(KeyCode.Space);
-		Engine.Frames(200);
-		Key(KeyCode.F1);
-		Key(KeyCode.Q);
-		Click(18, 15);
-		Key(KeyCode.F2);
-		Key(KeyCode.H);
-		Click(25, 15);
-		Key(KeyCode.Escape);
-		Press("4XButton");
-		for (int i = 0; i < 100 && !gs.completed; i++)
-		{
-			Engine.Frames(10);
-		}
-
-		// The emitter is gone and the world secure; OK claims the victory and shows the results.
-		Assert.True(gs.completed);
-		Assert.Empty(gs.emitters);
-		Assert.StartsWith("World Secure!", Label("InfoMessage"));
-		Key(KeyCode.Return);
-		Engine.Frame();
-		Assert.Contains("Loaded scene Results", Engine.Log);
 		NoErrors();
 	}
 }

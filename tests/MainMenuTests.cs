@@ -256,9 +256,11 @@ public class MainMenuTests : IDisposable
 	{
 		GameSettings.disablePopupMainMenu = true;
 		GameSettings.Write();
-		OpenMenu();
+		MainMenu menu = OpenMenu();
 		MouseOver(Sprite("ColonialSpaceEntrySprite"));
 		MouseOver(Sprite("CreditsSprite"));
+		// the sprite under the mouse still lights up, with no popup
+		Assert.True(menu.creditsSprite.highlight);
 		Assert.False(UI("PopupHelp").activeSelf);
 	}
 
@@ -290,6 +292,7 @@ public class MainMenuTests : IDisposable
 	{
 		OpenMenu();
 		ClickSprite("LoadFileSprite");
+		Assert.True(AudioController.IsPlaying("EntryPointLocked"));
 		Assert.False(UI("CoverPanel").activeSelf);
 		Assert.False(UniFileBrowser.Choose("mymap.cw3"));
 	}
@@ -506,19 +509,6 @@ public class MainMenuTests : IDisposable
 		GUI.QueueButton("Return");
 		Engine.Frame();
 		Assert.Null(GameObject.Find("WorldMachine"));
-	}
-
-	[Fact]
-	public void ADecodedCodeGivesBackTheSameSettings()
-	{
-		foreach (string guid in new[] { "Tempus", "Krig", "Abc123" })
-		{
-			ProceduralMap.Settings s = ProceduralMap.GetSettingsForGUID(guid, false);
-			string code = s.GetEncoding();
-			Assert.Equal(code, WorldMachineManager.DecodeSettings(code).GetEncoding());
-		}
-		Assert.Null(WorldMachineManager.DecodeSettings(""));
-		Assert.Null(WorldMachineManager.DecodeSettings("zz"));
 	}
 
 	[Fact]

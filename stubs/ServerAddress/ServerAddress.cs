@@ -3,14 +3,13 @@ using System;
 using System.Net;
 
 /// <summary>
-/// Use("http://127.0.0.1:PORT") makes every request that the game's code sends through
-/// WebRequest (WebClient, WWW) to one of its servers go to that address instead, path and query
-/// kept. The prefixes are registered once per process; a later Use changes the target.
+/// Use("http://127.0.0.1:PORT") makes every http and https request that the process sends
+/// through WebRequest (WebClient, WWW) go to that address instead, path and query kept: the game
+/// only calls its own servers. The prefixes are registered once per process; a later Use changes
+/// the target.
 /// </summary>
 public static class ServerAddress
 {
-	private static readonly string[] Hosts = { "daltador.com", "mapserver.example", "maps.example" };
-	
 	private static string target;
 	private static bool registered;
 	
@@ -20,12 +19,11 @@ public static class ServerAddress
 		if (!registered)
 		{
 			registered = true;
+			// "http://" outmatches the framework's own "http:" for WebRequest.Create, while
+			// CreateHttp below looks up the scheme alone and so makes the real request.
 			Redirect creator = new Redirect();
-			foreach (string host in Hosts)
-			{
-				WebRequest.RegisterPrefix("http://" + host + "/", creator);
-				WebRequest.RegisterPrefix("https://" + host + "/", creator);
-			}
+			WebRequest.RegisterPrefix("http://", creator);
+			WebRequest.RegisterPrefix("https://", creator);
 		}
 	}
 	
