@@ -80,12 +80,13 @@ public class CRPLInfoPanel : MonoBehaviour {
 			cancelButton.transform.localPosition = new Vector3(0f, -20f, 0f);
 		}
 		
-		if (callback != null) {
-			okButton.GetComponent<CRPLInfoPanel>().callback = callback;
-			cancelButton.GetComponent<CRPLInfoPanel>().callback = callback;
-		}
+		// Every button gets this message's callback, none included, so an earlier one never answers.
+		okButton.GetComponent<CRPLInfoPanel>().callback = callback;
+		cancelButton.GetComponent<CRPLInfoPanel>().callback = callback;
+		infoPanelGroup.transform.Find("InfoCloseButton").GetComponent<CRPLInfoPanel>().callback = callback;
 		
 		MetaData dontShowAgainCheckbox = infoPanelGroup.transform.Find("DontShowAgainCheckbox").GetComponent<MetaData>();
+		dontShowAgainCheckbox.GetComponent<UICheckbox>().isChecked = false;
 		if (dontShowAgainCheckboxID != -1) {
 			dontShowAgainCheckbox.Clear();
 			// The ID is stored on the checkbox and read back when the panel closes.
@@ -147,6 +148,9 @@ public class CRPLInfoPanel : MonoBehaviour {
 			callback(info);
 			
 		
+		// Queued messages the player has just suppressed are dropped, so the rest still show.
+		while (queuedMessages.Count > 0 && !WillShowInfoMessage(queuedMessages.Peek().dontShowAgainCheckboxID))
+			queuedMessages.Dequeue();
 		if (queuedMessages.Count > 0) {
 			Message m = queuedMessages.Dequeue();
 			ShowInfoMessage(m.message, m.dontShowAgainCheckboxID, m.okButtonText, m.cancelButtonText, m.callback);

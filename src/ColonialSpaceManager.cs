@@ -283,6 +283,15 @@ public class ColonialSpaceManager : MonoBehaviour {
 
     int rating                                               = 0;
     string submitRatingResponse;
+    string ratingReply;
+
+    // The rating reply comes on a worker thread; it is taken here, between OnGUI's passes.
+    private void Update() {
+        string reply = System.Threading.Interlocked.Exchange(ref ratingReply, null);
+        if (reply != null) {
+            submitRatingResponse = reply;
+        }
+    }
 
 
     private void OnGUI() {
@@ -1713,6 +1722,11 @@ public class ColonialSpaceManager : MonoBehaviour {
         yield return www;
 
         try {
+            // A report the server didn't take is no longer kept as sent, so it can be sent again.
+            if (www.error != null || !www.text.Trim().StartsWith("0")) {
+                reports.Remove(guid);
+                SaveGameManager.SaveReports(reports);
+            }
             string result = www.text;
         } catch (Exception e) {
             Debug.Log(e.Message);
@@ -1919,15 +1933,15 @@ public class ColonialSpaceManager : MonoBehaviour {
     void SubmitRatingCallback(System.Object sender, System.Net.UploadValuesCompletedEventArgs e) {
         if (e.Error != null) {
             Debug.Log("WWW Error: " + e.Error.Message);
-            submitRatingResponse = "Error: " + e.Error.Message;
+            ratingReply = "Error: " + e.Error.Message;
         } else {
             string txtResult = System.Text.Encoding.ASCII.GetString(e.Result);
-            txtResult.Trim();
+            txtResult = txtResult.Trim();
             if (txtResult.StartsWith("0")) {
-                submitRatingResponse = "Submitted";
+                ratingReply = "Submitted";
             } else {
-                submitRatingResponse = txtResult.Substring(2);
-                Debug.Log(submitRatingResponse);
+                ratingReply = txtResult.Length > 2 ? txtResult.Substring(2) : txtResult;
+                Debug.Log(ratingReply);
             }
         }
 

@@ -174,6 +174,7 @@ public class CreeperSimulation
 		if(Menu.clearCreeper)
 		{
 			ClearAllCreeper();
+			Menu.clearCreeper = false;
 		}
 		Terrain terrain = GameSpace.instance.terrain;
 		int[] levels = terrain.terrain;

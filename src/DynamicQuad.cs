@@ -26,7 +26,7 @@ public class DynamicQuad : MonoBehaviour {
 				// against the camera's distance from (1000, 1000).
 				transform.position = Camera.main.ViewportToWorldPoint(new Vector3(0,0,Camera.main.farClipPlane + zOffset)) - ( diff * parallax) + new Vector3(-scalar*adjAmnt/2, -scalar*adjAmnt/2,0);
 			} else {
-				transform.position = Camera.main.ViewportToWorldPoint(new Vector3(0,0,Camera.main.farClipPlane + zOffset));
+				transform.position = Camera.main.ViewportToWorldPoint(new Vector3(0,0,Camera.main.farClipPlane + zOffset)) + new Vector3(-scalar*adjAmnt/2, -scalar*adjAmnt/2,0);
 			}
 		}
 	}

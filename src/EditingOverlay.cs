@@ -118,6 +118,12 @@ public class EditingOverlay : MonoBehaviour {
                 // Size is in pixels: a 64x32 image gives a 64x32 quad.
                 SetSize(texture.width, texture.height);			
             }
+            else
+            {
+                // The old texture is gone already, so the material is left without one.
+                Destroy(texture);
+                material.mainTexture = null;
+            }
         }
 	}
 }

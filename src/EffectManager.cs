@@ -124,7 +124,9 @@ public class EffectManager : MonoBehaviour {
         // abortTime of 0 means run until the animation completes; otherwise the effect ends after
         // that many ticks.
         if (abortTime > 0 && updateCount >= abortTime) {
-            sprite.StopAnim();
+            if (sprite != null) {
+                sprite.StopAnim();
+            }
             Finish();
         }
 

@@ -34,9 +34,8 @@ public class GUIUtils {
         }
         GUILayout.BeginArea(rect, string.Empty, style);
 
-        // The image is drawn with the rect's own coordinates inside an area that already starts at
-        // that rect, so it is offset by rect.x and rect.y.
-        GUI.DrawTexture(rect, image, ScaleMode.StretchToFill);
+        // Inside the area, which already starts at the rect, the image is drawn from its origin.
+        GUI.DrawTexture(new Rect(0, 0, rect.width, rect.height), image, ScaleMode.StretchToFill);
 
         if(title != null) {
             GUILayout.Label(title, windowTitleFont, GUILayout.Width(rect.width));

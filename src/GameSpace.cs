@@ -1171,13 +1171,13 @@ public class GameSpace : MonoBehaviour
 		
 		if(loadedGameVersion != null && loadedGameVersion != string.Empty)
         {
-            float loadedVal = 0;
-            float curVal = 0;
+            System.Version loadedVal;
+            System.Version curVal;
                        
-            // Versions are compared as floats, so "2.12" compares as 2.12. Parse failures skip the
-            // warning.
-            if(float.TryParse(loadedGameVersion,out loadedVal) &&
-               float.TryParse(GAME_VERSION,out curVal) &&
+            // Versions are compared part by part, so "2.2" is older than "2.12". Parse failures
+            // skip the warning.
+            if(System.Version.TryParse(loadedGameVersion,out loadedVal) &&
+               System.Version.TryParse(GAME_VERSION,out curVal) &&
                curVal < loadedVal)
             {
                 InfoPanel.ShowInfoMessage("This mission was made with a more recent version of the game. You should update to the latest game version else the mission may not play properly.");
@@ -3556,7 +3556,7 @@ public class GameSpace : MonoBehaviour
 	public static Texture2D ResizeTexture(Texture2D tex, int width, int height)
     {
 		Texture2D texR = new Texture2D(width, height);
-		// The source texture is copied before sampling; the copy is not destroyed here.
+		// The source texture is copied before sampling; the copy is destroyed once sampled.
 		Texture2D target = (Texture2D)Instantiate(tex, Vector3.zero, Quaternion.identity);
 
 		float xacc, yacc, xxacc, yyacc, r, g, b;
@@ -3612,6 +3612,7 @@ public class GameSpace : MonoBehaviour
 			}
 
 		texR.Apply();
+		Destroy(target);
 		return texR;
 	}
 	

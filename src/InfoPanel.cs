@@ -173,6 +173,11 @@ public class InfoPanel : MonoBehaviour
 			cb(info);
 		}
 		
+		// Queued messages the player has just suppressed are dropped, so the rest still show.
+		while(queuedMessages.Count > 0 && GameSettings.dontShowAgainDialogIDs.Contains(queuedMessages.Peek().dontShowAgainCheckboxID))
+		{
+			queuedMessages.Dequeue();
+		}
 		if(queuedMessages.Count > 0)
 		{
 			Message m = queuedMessages.Dequeue();

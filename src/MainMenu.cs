@@ -540,7 +540,7 @@ public class MainMenu : MonoBehaviour {
 			} else if (go == loadFileSprite.gameObject
 				|| loadFileSprite.transform == go.transform.parent
 				) {
-				if (go.GetComponent<MainMenuSpriteManager>().locked) {
+				if (loadFileSprite.locked) {
 					AudioController.Play("EntryPointLocked");
 				} else {
 					AudioController.Play("buttonClick");
@@ -562,7 +562,7 @@ public class MainMenu : MonoBehaviour {
 			} else if (go == creditsSprite.gameObject
 				|| creditsSprite.transform == go.transform.parent
 				) {
-				if (go.GetComponent<MainMenuSpriteManager>().locked) {
+				if (creditsSprite.locked) {
 					AudioController.Play("EntryPointLocked");
 				} else {
 					SectorManager.ID = 5;
@@ -572,7 +572,7 @@ public class MainMenu : MonoBehaviour {
 			} else if (go == worldMachineSprite.gameObject
 				|| worldMachineSprite.transform == go.transform.parent
 				) {
-				if (go.GetComponent<MainMenuSpriteManager>().locked) {
+				if (worldMachineSprite.locked) {
 					AudioController.Play("EntryPointLocked");
 				} else {
 					AudioController.Play("buttonClick");

@@ -73,13 +73,9 @@ public class Menu : MonoBehaviour
         // Clear Creeper Button
         if (GUI.Button(new Rect(590, Screen.height - 20 - 1, 60, 20), "Clear"))
         {
-            // The flag is true only on the OnGUI call that reports the click. Every other call
-            // resets it, so readers must poll it promptly.
+            // The flag stays set until the creeper simulation clears the creeper and resets it, so
+            // the other OnGUI calls of the frame don't lose the click.
             clearCreeper = true;
-        }
-        else
-        {
-            clearCreeper = false;
         }
 
         double creeperAmtTimes = creeperAmt;

@@ -545,9 +545,8 @@ public class MySectorGUI  {
 			uploadMapResult =  "Communication Error: " + e.Error.Message;
 		}else {
 			string withheader = Encoding.ASCII.GetString(e.Result);
-			// An empty reply would make this index throw, and a non-'0' reply shorter than two
-			// characters would make Substring throw.
-			if(withheader[0] == '0') {
+			// A reply too short to hold a message is shown as it is.
+			if(withheader.StartsWith("0")) {
 				uploadMapResult = "Map Successfully Uploaded!";
 	
 				string file = Path.GetFileName(mapUploading);
@@ -556,7 +555,7 @@ public class MySectorGUI  {
 				string uploadTrackingFile = FileManager.GetFinalizedDir() + Path.GetFileNameWithoutExtension(file) + "/uploaded";
 				File.WriteAllText(uploadTrackingFile, DateTime.Now.Ticks.ToString());
 			}else {
-				uploadMapResult = withheader.Substring(2);
+				uploadMapResult = withheader.Length > 2 ? withheader.Substring(2) : withheader;
 			}
 		}
 	}

@@ -234,10 +234,9 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 			// asteroids toward the inner edge, and Bates2 gathers them toward the middle.
 			float value = GenerateDistance01();
 			float num8 = SGT_Helper.Remap(0f, 1f, value, ringRadius, num2);
-			// The result is clamped between the inner and outer rates, so deviation cannot push a
-			// rate outside that range. The clamp expects orbitRateInner to be the smaller value;
-			// with the defaults (0.2 inner, 0.1 outer) the arguments are reversed.
-			float z = SGT_Helper.Clamp(Mathf.Lerp(orbitRateInner, orbitRateOuter, value) + Random.Range(-orbitRateDeviation, orbitRateDeviation), orbitRateInner, orbitRateOuter);
+			// The result is clamped between the inner and outer rates, whichever is the smaller, so
+			// deviation cannot push a rate outside that range.
+			float z = SGT_Helper.Clamp(Mathf.Lerp(orbitRateInner, orbitRateOuter, value) + Random.Range(-orbitRateDeviation, orbitRateDeviation), Mathf.Min(orbitRateInner, orbitRateOuter), Mathf.Max(orbitRateInner, orbitRateOuter));
 			float r = Random.value;
 			float g = Random.value;
 			// The vertex position is packed data for the shader: x is a start angle in radians, y

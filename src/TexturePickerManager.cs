@@ -123,6 +123,9 @@ public class TexturePickerManager {
       Texture2D texi= new Texture2D(256, 256, TextureFormat.ARGB32, true);
       texi.SetPixels(colors);
       texi.Apply();
+      if (terrainImages[cellTexture] != null) {
+         UnityEngine.Object.Destroy(terrainImages[cellTexture]);
+      }
       terrainImages[cellTexture]= texi;
    }
 
@@ -377,10 +380,10 @@ public class TexturePickerManager {
                      // SetPixels writes into the shared atlas without calling Apply. The preview
                      // is rebuilt below by reading the pixels back.
                      GameSpace.instance.terrain.terrainImageMaker.textureAtlas3.SetPixels(baseX, baseY, 256, 256, colors);
-                     UnityEngine.Object.Destroy(tex);
                      Resources.UnloadUnusedAssets();
                   }
                }
+               UnityEngine.Object.Destroy(tex);
             }
          }catch (System.Exception e) {
             Debug.Log(e.StackTrace);

@@ -49,6 +49,14 @@ public class Issue3Tests : IDisposable
 		Assert.Same(effect, again);
 		Assert.True(again.GetComponent<Renderer>().enabled);
 		Assert.Equal(Vector3.one, again.transform.localScale);
+
+		// One without a sprite ends at its abort time.
+		EffectManager plain = EffectManager.GetEffect("Explosion", Vector3.zero, Vector3.one, 1f / 30f);
+		UnityEngine.Object.DestroyImmediate(plain.GetComponent<PackedSprite>());
+		plain.abortTime = 2;
+		Engine.Frame();
+		EffectsUpdates(3);
+		Assert.False(plain.GetComponent<Renderer>().enabled);
 	}
 
 	private static string[] TranscriptLines()
@@ -91,6 +99,13 @@ public class Issue3Tests : IDisposable
 	{
 		Engine.LoadScene("DemoScreen");
 		Engine.Frame();
+		// 1280x720 crops 80 of the 800 pixels a 16:10 height would take, 5% a side; 1280x1024
+		// crops 358.4 of a 1638.4 width.
+		Mesh artwork = GameObject.Find("Artwork").GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(0.05f, artwork.uv[0].y, 4);
+		Screen.SetResolution(1280, 1024, false);
+		Engine.Frame();
+		Assert.Equal(358.4f / 1638.4f / 2f, artwork.uv[0].x, 4);
 		Assert.True(UICamera.Click(GameObject.Find("BuyButton")));
 		Assert.Equal(new[] { "http://store.example" }, Application.openedURLs.ToArray());
 		UICamera.Click(GameObject.Find("DemoButton"));

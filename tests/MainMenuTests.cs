@@ -295,6 +295,18 @@ public class MainMenuTests : IDisposable
 		Assert.True(AudioController.IsPlaying("EntryPointLocked"));
 		Assert.False(UI("CoverPanel").activeSelf);
 		Assert.False(UniFileBrowser.Choose("mymap.cw3"));
+
+		// A click on a part of a locked sprite counts as one on the sprite.
+		foreach (string name in new[] { "LoadFileSprite", "CreditsSprite", "WorldMachineSprite" })
+		{
+			GameObject part = new GameObject("Part", typeof(BoxCollider));
+			part.transform.parent = Sprite(name).transform;
+			part.transform.localPosition = new Vector3(0f, 1f, 0f);
+			part.transform.localScale = Vector3.one;
+			Engine.Frame();
+			ClickSprite(name + "/Part");
+			Assert.True(AudioController.IsPlaying("EntryPointLocked"), name);
+		}
 	}
 
 	[Fact]
@@ -479,6 +491,8 @@ public class MainMenuTests : IDisposable
 		ClickSprite("WorldMachineSprite");
 		Assert.True(GameObject.Find("WorldMachine") != null);
 		Assert.Contains(GUI.Drawn, c => c.text == "Dial Map Device");
+		// its background fills the window, centred
+		Assert.Contains(GUI.Drawn, c => c.kind == "Texture" && c.rect.x == Screen.width / 2 - 250 && c.rect.y == Screen.height / 2 - 110);
 		// the menu behind takes no clicks now
 		MouseOver(Sprite("SettingsSprite"));
 		Assert.False(MainMenu.instance.settingsSprite.highlight);

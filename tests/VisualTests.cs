@@ -108,6 +108,8 @@ public class VisualTests : IDisposable
 		// 1000 asteroids, each vertex packing angle, orbit distance (radius 30, width 30) and rate.
 		Assert.Equal(4000, mesh.vertices.Length);
 		Assert.All(mesh.vertices, v => Assert.InRange(v.y, 30f, 60f));
+		// The rate (z) goes from the inner rate to the outer one with the distance.
+		Assert.True(mesh.vertices.Select(v => v.z).Distinct().Count() > 100);
 		Assert.Equal(9, ring.gameObject.layer);
 		Assert.NotNull(ring.GetComponent<MeshRenderer>().sharedMaterial);
 	}
@@ -262,6 +264,22 @@ public class VisualTests : IDisposable
 		Assert.True(UICamera.Press(panel.transform.Find("InfoCancelButton").gameObject, true));
 		Assert.Equal(new[] { 0, 1 }, answers.ToArray());
 		Assert.False(panel.activeSelf);
+
+		// The close button answers 1; a message without a callback calls none of an earlier one.
+		CRPLInfoPanel.ShowInfoMessage("Third", -1, "Go", null, answers.Add);
+		CRPLInfoPanel.ShowInfoMessage("Fourth", -1, "Go", null, null);
+		Assert.True(UICamera.Press(panel.transform.Find("InfoCloseButton").gameObject, true));
+		Assert.True(UICamera.Press(panel.transform.Find("InfoOKButton").gameObject, true));
+		Assert.Equal(new[] { 0, 1, 1 }, answers.ToArray());
+
+		// Ticked "don't show again": a queued message with that ID is dropped and the next shows.
+		CRPLInfoPanel.ShowInfoMessage("Fifth", 77, "Go", null, null);
+		CRPLInfoPanel.ShowInfoMessage("Fifth again", 77, "Go", null, null);
+		CRPLInfoPanel.ShowInfoMessage("Sixth", -1, "Go", null, null);
+		panel.transform.Find("DontShowAgainCheckbox").GetComponent<UICheckbox>().isChecked = true;
+		Assert.True(UICamera.Press(panel.transform.Find("InfoOKButton").gameObject, true));
+		Assert.Equal("Sixth", panel.transform.Find("InfoMessage").GetComponent<UILabel>().text);
+		Assert.True(panel.activeSelf);
 	}
 
 	[Fact]

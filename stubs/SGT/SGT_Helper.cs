@@ -37,10 +37,10 @@ public static class SGT_Helper
 		return Mathf.Approximately(a.x, b.x) && Mathf.Approximately(a.y, b.y) && Mathf.Approximately(a.z, b.z) && Mathf.Approximately(a.w, b.w);
 	}
 
-	/// <summary>Clamps v between a and b, whichever of them is the smaller.</summary>
-	public static float Clamp(float v, float a, float b)
+	/// <summary>Clamps v between min and max.</summary>
+	public static float Clamp(float v, float min, float max)
 	{
-		return Mathf.Clamp(v, Mathf.Min(a, b), Mathf.Max(a, b));
+		return Mathf.Clamp(v, min, max);
 	}
 
 	/// <summary>Maps v from the range a..b onto c..d.</summary>
