@@ -1722,12 +1722,12 @@ public class ColonialSpaceManager : MonoBehaviour {
         yield return www;
 
         try {
+            string result = www.text;
             // A report the server didn't take is no longer kept as sent, so it can be sent again.
-            if (www.error != null || !www.text.Trim().StartsWith("0")) {
+            if (www.error != null || !result.Trim().StartsWith("0")) {
                 reports.Remove(guid);
                 SaveGameManager.SaveReports(reports);
             }
-            string result = www.text;
         } catch (Exception e) {
             Debug.Log(e.Message);
             Debug.Log(e.StackTrace);
