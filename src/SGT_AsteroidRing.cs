@@ -114,22 +114,22 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 
 	private void UpdateTechnique()
 	{
-		string text = "Variant";
+		string newTechnique = "Variant";
 		if (shadow)
 		{
-			text += "Shadow";
+			newTechnique += "Shadow";
 		}
 		if (spin)
 		{
-			text += "Spin";
+			newTechnique += "Spin";
 		}
 
 		// The material is also rebuilt when it is missing, for example after it has been
 		// destroyed. The new material picks up the current render queue.
-		if (technique != text || (!(ringMaterial != null)))
+		if (technique != newTechnique || ringMaterial == null)
 		{
 			SGT_Helper.DestroyObject<Material>(ringMaterial);
-			technique = text;
+			technique = newTechnique;
 			ringMaterial = SGT_Helper.CreateMaterial("Hidden/SGT/AsteroidRing/" + technique);
 			ringMaterial.renderQueue = ringRenderQueue;
 			ringMeshRenderer.sharedMaterial = ringMaterial;
@@ -138,48 +138,48 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 
 	private void UpdateShader()
 	{
-		Vector3 vector = base.transform.position;
-		Vector3 position = SGT_Helper.GetPosition(ringLightSource);
+		Vector3 centre = base.transform.position;
+		Vector3 lightPosition = SGT_Helper.GetPosition(ringLightSource);
 		float uniformScale = UniformScale;
 
 		// The light position is handed to the shader in the ring's local space.
-		Vector3 v = ring.transform.worldToLocalMatrix.MultiplyPoint(position);
+		Vector3 localLightPosition = ring.transform.worldToLocalMatrix.MultiplyPoint(lightPosition);
 		ringMaterial.SetTexture("dayTexture", asteroidTextureDay);
 		ringMaterial.SetTexture("nightTexture", asteroidTextureNight);
 		ringMaterial.SetTexture("bumpTexture", asteroidTextureHeight);
-		ringMaterial.SetVector("starPositionRaw", SGT_Helper.NewVector4(v, 1f));
-		ringMaterial.SetVector("centrePosition", vector);
+		ringMaterial.SetVector("starPositionRaw", SGT_Helper.NewVector4(localLightPosition, 1f));
+		ringMaterial.SetVector("centrePosition", centre);
 		ringMaterial.SetFloat("ringHeight", ringHeight);
 		if (shadow)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float shadowRatio = 0f;
+			float shadowScale = 0f;
 			if (shadowUmbraRadius > 0f)
 			{
 				// The ratio is the umbra's share of the full shadow radius. With umbra 10 and
 				// width 10 the ratio is 0.5 and the scale 2, which maps the penumbra band onto
 				// 0..1. If the width is zero, the ratio is 1 and the scale is infinite.
-				num = shadowUmbraRadius / ShadowPenumbraRadius;
-				num2 = 1f / (1f - num);
+				shadowRatio = shadowUmbraRadius / ShadowPenumbraRadius;
+				shadowScale = 1f / (1f - shadowRatio);
 			}
 
 			// The matrix moves points to the body centre, points the light direction along +Z and
 			// divides by the penumbra radius. A shadow edge therefore lands at a length of 1.
 			if (ShadowPenumbraRadius > 0f)
 			{
-				Vector3 from = (vector - position).normalized;
+				Vector3 from = (centre - lightPosition).normalized;
 				Quaternion rotation = Quaternion.FromToRotation(from, Vector3.forward);
-				Vector3 s = SGT_Helper.NewVector3(1f / (ShadowPenumbraRadius * uniformScale));
-				Matrix4x4 lhs = SGT_MatrixHelper.Translation(-vector);
-				Matrix4x4 rhs = SGT_MatrixHelper.Rotation(rotation);
-				Matrix4x4 rhs2 = SGT_MatrixHelper.Scaling(s);
-				Matrix4x4 value = rhs2 * rhs * lhs;
-				ringMaterial.SetMatrix("shadowMatrix", value);
+				Vector3 scale = SGT_Helper.NewVector3(1f / (ShadowPenumbraRadius * uniformScale));
+				Matrix4x4 translation = SGT_MatrixHelper.Translation(-centre);
+				Matrix4x4 rotationMatrix = SGT_MatrixHelper.Rotation(rotation);
+				Matrix4x4 scaling = SGT_MatrixHelper.Scaling(scale);
+				Matrix4x4 shadowMatrix = scaling * rotationMatrix * translation;
+				ringMaterial.SetMatrix("shadowMatrix", shadowMatrix);
 			}
 			ringMaterial.SetColor("umbraColour", shadowUmbraColour);
 			ringMaterial.SetColor("penumbraColour", shadowPenumbraColour);
-			ringMaterial.SetFloat("shadowRatio", num);
-			ringMaterial.SetFloat("shadowScale", num2);
+			ringMaterial.SetFloat("shadowRatio", shadowRatio);
+			ringMaterial.SetFloat("shadowScale", shadowScale);
 		}
 		if (spin)
 		{
@@ -195,89 +195,89 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 		// Each asteroid is one quad: four vertices and two triangles (six indices). Unity's 16-bit
 		// index limit caps vertices at 65535, so RingAsteroidCount clamps the count to 16250
 		// (65000 vertices).
-		int[] array = new int[ringAsteroidCount * 6];
-		Vector3[] array2 = new Vector3[ringAsteroidCount * 4];
-		Vector3[] array3 = new Vector3[ringAsteroidCount * 4];
-		Color[] array4 = new Color[ringAsteroidCount * 4];
-		Vector2[] array5 = new Vector2[ringAsteroidCount * 4];
-		Vector2[] array6 = new Vector2[ringAsteroidCount * 4];
+		int[] triangles = new int[ringAsteroidCount * 6];
+		Vector3[] positions = new Vector3[ringAsteroidCount * 4];
+		Vector3[] normals = new Vector3[ringAsteroidCount * 4];
+		Color[] colors = new Color[ringAsteroidCount * 4];
+		Vector2[] uvs = new Vector2[ringAsteroidCount * 4];
+		Vector2[] uv2s = new Vector2[ringAsteroidCount * 4];
 		// Bounds are set by hand because every vertex sits at the packed orbit value, not its
 		// world position. Width covers the outer edge plus the largest asteroid; with defaults (30
 		// + 30 + 3) * 2 = 126.
-		float num = (ringRadius + ringWidth + asteroidRadiusMax) * 2f;
-		Bounds bounds = new Bounds(Vector3.zero, new Vector3(num, asteroidRadiusMax * 2f, num));
-		Vector2 v = new Vector2(1f / (float)asteroidTextureTilesX, 1f / (float)asteroidTextureTilesY);
-		float num2 = ringRadius + ringWidth;
+		float boundsSize = (ringRadius + ringWidth + asteroidRadiusMax) * 2f;
+		Bounds bounds = new Bounds(Vector3.zero, new Vector3(boundsSize, asteroidRadiusMax * 2f, boundsSize));
+		Vector2 tileSize = new Vector2(1f / asteroidTextureTilesX, 1f / asteroidTextureTilesY);
+		float outerRadius = ringRadius + ringWidth;
 		for (int i = 0; i < ringAsteroidCount; i++)
 		{
-			int num3 = i * 6;
-			int num4 = i * 4;
-			array[num3] = num4;
-			array[num3 + 1] = num4 + 1;
-			array[num3 + 2] = num4 + 2;
-			array[num3 + 3] = num4 + 3;
-			array[num3 + 4] = num4 + 2;
-			array[num3 + 5] = num4 + 1;
-			float num5 = Random.Range(asteroidRadiusMin, asteroidRadiusMax);
-			float num6 = num5 / SGT_Helper.InscribedBox;
+			int triangleIndex = i * 6;
+			int vertexIndex = i * 4;
+			triangles[triangleIndex] = vertexIndex;
+			triangles[triangleIndex + 1] = vertexIndex + 1;
+			triangles[triangleIndex + 2] = vertexIndex + 2;
+			triangles[triangleIndex + 3] = vertexIndex + 3;
+			triangles[triangleIndex + 4] = vertexIndex + 2;
+			triangles[triangleIndex + 5] = vertexIndex + 1;
+			float radius = Random.Range(asteroidRadiusMin, asteroidRadiusMax);
+			float inscribedRadius = radius / SGT_Helper.InscribedBox;
 			// Random.Range with ints excludes the maximum, so the tile indices fall in 0..tiles-1.
-			// With 2 x 2 tiles, v is (0.5, 0.5) and a tile's UVs span [0, 0.5] or [0.5, 1].
-			float f = (float)Random.Range(0, asteroidTextureTilesX);
-			float f2 = (float)Random.Range(0, asteroidTextureTilesY);
-			Vector2 vector = new Vector2(v.x * f, v.y * f2);
-			Vector2 vector2 = v + vector;
-			float angle = Random.Range(-(float)Mathf.PI, (float)Mathf.PI);
-			Vector2 vector3 = SGT_Helper.Rotate(Vector2.right * SGT_Helper.InscribedBox, angle);
-			Vector2 vector4 = SGT_Helper.Rotate(Vector2.up * SGT_Helper.InscribedBox, angle);
-			float num7 = Random.Range(-(float)Mathf.PI, (float)Mathf.PI);
+			// With 2 x 2 tiles, tileSize is (0.5, 0.5) and a tile's UVs span [0, 0.5] or [0.5, 1].
+			float tileX = Random.Range(0, asteroidTextureTilesX);
+			float tileY = Random.Range(0, asteroidTextureTilesY);
+			Vector2 uvMin = new Vector2(tileSize.x * tileX, tileSize.y * tileY);
+			Vector2 uvMax = tileSize + uvMin;
+			float angle = Random.Range(-Mathf.PI, Mathf.PI);
+			Vector2 right = SGT_Helper.Rotate(Vector2.right * SGT_Helper.InscribedBox, angle);
+			Vector2 up = SGT_Helper.Rotate(Vector2.up * SGT_Helper.InscribedBox, angle);
+			float startAngle = Random.Range(-Mathf.PI, Mathf.PI);
 			// This value is 0 at the inner edge and 1 at the outer edge, so Exponential2 gathers
 			// asteroids toward the inner edge, and Bates2 gathers them toward the middle.
-			float value = GenerateDistance01();
-			float num8 = SGT_Helper.Remap(0f, 1f, value, ringRadius, num2);
+			float distance01 = GenerateDistance01();
+			float orbitDistance = SGT_Helper.Remap(0f, 1f, distance01, ringRadius, outerRadius);
 			// The result is clamped between the inner and outer rates, whichever is the smaller, so
 			// deviation cannot push a rate outside that range.
-			float z = SGT_Helper.Clamp(Mathf.Lerp(orbitRateInner, orbitRateOuter, value) + Random.Range(-orbitRateDeviation, orbitRateDeviation), Mathf.Min(orbitRateInner, orbitRateOuter), Mathf.Max(orbitRateInner, orbitRateOuter));
+			float orbitRate = SGT_Helper.Clamp(Mathf.Lerp(orbitRateInner, orbitRateOuter, distance01) + Random.Range(-orbitRateDeviation, orbitRateDeviation), Mathf.Min(orbitRateInner, orbitRateOuter), Mathf.Max(orbitRateInner, orbitRateOuter));
 			float r = Random.value;
 			float g = Random.value;
 			// The vertex position is packed data for the shader: x is a start angle in radians, y
 			// the orbit distance and z the orbit rate.
-			Vector3 vector5 = new Vector3(num7, num8, z);
+			Vector3 packedPosition = new Vector3(startAngle, orbitDistance, orbitRate);
 			// Red and green are per-asteroid random values that the shader reads. Blue is left at
 			// zero.
 			Color color = new Color(r, g, 0f);
 			// uv2 carries the asteroid radius, plus that radius divided by InscribedBox.
-			Vector2 vector6 = new Vector2(num5, num6);
-			array2[num4] = vector5;
-			array2[num4 + 1] = vector5;
-			array2[num4 + 2] = vector5;
-			array2[num4 + 3] = vector5;
-			array4[num4] = color;
-			array4[num4 + 1] = color;
-			array4[num4 + 2] = color;
-			array4[num4 + 3] = color;
+			Vector2 radiusUv = new Vector2(radius, inscribedRadius);
+			positions[vertexIndex] = packedPosition;
+			positions[vertexIndex + 1] = packedPosition;
+			positions[vertexIndex + 2] = packedPosition;
+			positions[vertexIndex + 3] = packedPosition;
+			colors[vertexIndex] = color;
+			colors[vertexIndex + 1] = color;
+			colors[vertexIndex + 2] = color;
+			colors[vertexIndex + 3] = color;
 			// Normals hold the quad's corner offsets, already rotated by a random angle, so the
 			// shader can expand each corner around the packed centre.
-			array3[num4] = SGT_Helper.NewVector3(-vector3 + vector4, 0f);
-			array3[num4 + 1] = SGT_Helper.NewVector3(vector3 + vector4, 0f);
-			array3[num4 + 2] = SGT_Helper.NewVector3(-vector3 - vector4, 0f);
-			array3[num4 + 3] = SGT_Helper.NewVector3(vector3 - vector4, 0f);
-			array5[num4] = new Vector2(vector.x, vector2.y);
-			array5[num4 + 1] = new Vector2(vector2.x, vector2.y);
-			array5[num4 + 2] = new Vector2(vector.x, vector.y);
-			array5[num4 + 3] = new Vector2(vector2.x, vector.y);
-			array6[num4] = vector6;
-			array6[num4 + 1] = vector6;
-			array6[num4 + 2] = vector6;
-			array6[num4 + 3] = vector6;
+			normals[vertexIndex] = SGT_Helper.NewVector3(-right + up, 0f);
+			normals[vertexIndex + 1] = SGT_Helper.NewVector3(right + up, 0f);
+			normals[vertexIndex + 2] = SGT_Helper.NewVector3(-right - up, 0f);
+			normals[vertexIndex + 3] = SGT_Helper.NewVector3(right - up, 0f);
+			uvs[vertexIndex] = new Vector2(uvMin.x, uvMax.y);
+			uvs[vertexIndex + 1] = new Vector2(uvMax.x, uvMax.y);
+			uvs[vertexIndex + 2] = new Vector2(uvMin.x, uvMin.y);
+			uvs[vertexIndex + 3] = new Vector2(uvMax.x, uvMin.y);
+			uv2s[vertexIndex] = radiusUv;
+			uv2s[vertexIndex + 1] = radiusUv;
+			uv2s[vertexIndex + 2] = radiusUv;
+			uv2s[vertexIndex + 3] = radiusUv;
 		}
 		SGT_Helper.DestroyObject<Mesh>(ringMesh);
 		ringMesh = new Mesh();
-		ringMesh.vertices = array2;
-		ringMesh.triangles = array;
-		ringMesh.normals = array3;
-		ringMesh.colors = array4;
-		ringMesh.uv = array5;
-		ringMesh.uv2 = array6;
+		ringMesh.vertices = positions;
+		ringMesh.triangles = triangles;
+		ringMesh.normals = normals;
+		ringMesh.colors = colors;
+		ringMesh.uv = uvs;
+		ringMesh.uv2 = uv2s;
 		ringMesh.bounds = bounds;
 		ringMeshFilter.sharedMesh = ringMesh;
 		SGT_Helper.EndRandomSeed();
