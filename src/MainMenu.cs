@@ -61,10 +61,10 @@ public class MainMenu : MonoBehaviour {
 	void Awake() {
 		SplashManager.SetDefaultCulture();
 		instance = this;
-		Debug.Log(("Using base settings dir: " + FileManager.GetAppDataDir()));
-		Debug.Log(("Using base game data dir: " + FileManager.GetBaseDataDir()));
-		Debug.Log(("Shader Quality: " + SystemInfo.graphicsShaderLevel));
-		Debug.Log(("Quality: " + QualitySettings.GetQualityLevel()));
+		Debug.Log("Using base settings dir: " + FileManager.GetAppDataDir());
+		Debug.Log("Using base game data dir: " + FileManager.GetBaseDataDir());
+		Debug.Log("Shader Quality: " + SystemInfo.graphicsShaderLevel);
+		Debug.Log("Quality: " + QualitySettings.GetQualityLevel());
 		ServicePointManager.Expect100Continue = false;
 		// appStartTime is static, so it keeps the tick count from the first menu load for the life
 		// of the process.
@@ -267,17 +267,17 @@ public class MainMenu : MonoBehaviour {
 		string uResult = result.ToUpper();
 		string curVer = "2.12".ToUpper();
 		// The reply must look like "VER=2.13"; the prefix check is case-insensitive because of
-		// ToUpper. An unparsable number leaves v at 0, so no update is flagged.
+		// ToUpper. An unparsable number leaves replyVersion at 0, so no update is flagged.
 		if (uResult.StartsWith("VER=")) {
 			if (uResult.Length >= 5) {
 				uResult = uResult.Substring(4);
-				float cv = 0;
+				float currentVersion = 0;
 				// Both versions are compared as floats under the current culture, so "2.12" versus
 				// "2.2" compares 2.12 against 2.2.
-				if (float.TryParse(curVer, out cv)) {
-					float v = 0;
-					float.TryParse(uResult, out v);
-					if (v > cv) {
+				if (float.TryParse(curVer, out currentVersion)) {
+					float replyVersion = 0;
+					float.TryParse(uResult, out replyVersion);
+					if (replyVersion > currentVersion) {
 						newVersionAvailable = true;	
 					}
 				}
