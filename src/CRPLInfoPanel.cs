@@ -30,7 +30,7 @@ public class CRPLInfoPanel : MonoBehaviour {
 	
 	public static bool WillShowInfoMessage(int dontShowAgainCheckboxID){
 		// This uses the settings already in memory and does not re-read them.
-		return !(GameSettings.dontShowAgainDialogIDs.Contains((int)dontShowAgainCheckboxID));
+		return !GameSettings.dontShowAgainDialogIDs.Contains(dontShowAgainCheckboxID);
 	}
 	
 	public static void ShowInfoMessage(string message, int dontShowAgainCheckboxID, string okButtonText, string cancelButtonText, InfoPanelButtonCallback callback) {
@@ -38,7 +38,7 @@ public class CRPLInfoPanel : MonoBehaviour {
 			// Settings are re-read so that an ID saved elsewhere suppresses the message.
 			GameSettings.Read();
 			
-			if (GameSettings.dontShowAgainDialogIDs.Contains((int)dontShowAgainCheckboxID))
+			if (GameSettings.dontShowAgainDialogIDs.Contains(dontShowAgainCheckboxID))
 				return;
 		}
 		
