@@ -412,7 +412,7 @@ public class InputManager
 		}
 		if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9)
 		{
-			return ((int)(key - KeyCode.Alpha0)).ToString();
+			return (key - KeyCode.Alpha0).ToString();
 		}
 		return key.ToString();
 	}
