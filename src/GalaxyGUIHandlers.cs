@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class GalaxyGUIHandlers : MonoBehaviour {
     /// <summary>
-    /// This flag is never read or set in the shown code.
+    /// Nothing reads or sets this flag.
     /// </summary>
     private static bool appQuit = false;
 

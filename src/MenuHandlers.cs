@@ -90,9 +90,9 @@ public class MenuHandlers : MonoBehaviour
         {
             // This branch checks for a missing panel, so a close click does not throw when the
             // settings panel is absent.
-            GameObject camObj = UberFind.Find("UI Root (2D)", "SettingsPanel");
-            if (camObj != null)
-                camObj.SetActiveRecursively(false);
+            GameObject settingsPanel = UberFind.Find("UI Root (2D)", "SettingsPanel");
+            if (settingsPanel != null)
+                settingsPanel.SetActiveRecursively(false);
         }
         else if (UICamera.lastHit.transform.name == "SettingsVideoButton")
         {
@@ -305,10 +305,10 @@ public class MenuHandlers : MonoBehaviour
         // The scroll position is reset before the list is rebuilt, so the new list starts at its
         // top.
         table.transform.parent.GetComponent<UIDraggablePanel>().ResetPosition();
-        int childs = table.transform.childCount;
+        int childCount = table.transform.childCount;
         // Children are removed from the last one down, so removing one cannot shift the indices
         // still to be visited.
-        for (int i = childs - 1; i >= 0; i--)
+        for (int i = childCount - 1; i >= 0; i--)
         {
             NGUITools.Destroy(table.transform.GetChild(i).gameObject);
         }
