@@ -357,7 +357,7 @@ public class MessageDialogManager : MonoBehaviour
     /// <summary>
     /// Moves the message one place earlier in the list (the editor's UP button); index 0 stays put.
     /// </summary>
-    public void MoveMessageDown(Message m)
+    public void MoveMessageEarlier(Message m)
     {
         int i = messages.IndexOf(m);
         if (i > 0)
@@ -372,7 +372,7 @@ public class MessageDialogManager : MonoBehaviour
     /// <summary>
     /// Moves the message one place later (the editor's DN button); the last message stays put.
     /// </summary>
-    public void MoveMessageUp(Message m)
+    public void MoveMessageLater(Message m)
     {
         int i = messages.IndexOf(m);
         if (i >= 0 && i < messages.Count - 1)
@@ -389,14 +389,14 @@ public class MessageDialogManager : MonoBehaviour
     /// </summary>
     public bool ShowEditGUI(int PROPERTIES_WINDOW_WIDTH, int PROPERTIES_WINDOW_HEIGHT, bool showClose=true)
     {
-        bool r = false;
+        bool closePressed = false;
 
         // The Close row sits in its own area pinned to the bottom 20 pixels of the window.
         GUILayout.BeginArea(new Rect(0, PROPERTIES_WINDOW_HEIGHT - 20, PROPERTIES_WINDOW_WIDTH, 20));
         GUILayout.BeginHorizontal();
         if (showClose && GUILayout.Button("Close"))
         {
-            r = true;
+            closePressed = true;
         }
         GUILayout.EndHorizontal();
         GUILayout.EndArea();
@@ -417,8 +417,8 @@ public class MessageDialogManager : MonoBehaviour
         // Edits are only recorded during the loop and applied afterwards, because changing the
         // list inside foreach would throw.
         Message removeMessage = null;
-        Message moveMessageDown = null;
-        Message moveMessageUp = null;
+        Message moveMessageEarlier = null;
+        Message moveMessageLater = null;
         foreach (Message m in messages)
         {
             GUILayout.BeginHorizontal();
@@ -453,11 +453,11 @@ public class MessageDialogManager : MonoBehaviour
             }
             if (GUILayout.Button("UP", gs, GUILayout.Width(22)))
             {
-                moveMessageDown = m;
+                moveMessageEarlier = m;
             }
             if (GUILayout.Button("DN", gs, GUILayout.Width(22)))
             {
-                moveMessageUp = m;
+                moveMessageLater = m;
             }
             GUILayout.EndVertical();
 
@@ -470,16 +470,16 @@ public class MessageDialogManager : MonoBehaviour
         {
             RemoveMessage(removeMessage);
         }
-        if (moveMessageDown != null)
+        if (moveMessageEarlier != null)
         {
-            MoveMessageDown(moveMessageDown);
+            MoveMessageEarlier(moveMessageEarlier);
         }
-        if (moveMessageUp != null)
+        if (moveMessageLater != null)
         {
-            MoveMessageUp(moveMessageUp);
+            MoveMessageLater(moveMessageLater);
         }
 
-        return r;
+        return closePressed;
     }
 
     public XmlElement GetXMLRoot(XmlNode doc)
