@@ -222,16 +222,16 @@ public class SystemManager : MonoBehaviour
 		string missionFile = GetMissionFile(currentGalObject);
 		Directory.CreateDirectory(Path.GetDirectoryName(missionFile));
 		
-		string sgtu = null;
+		string systemGUIDToUninhibit = null;
 		if(currentGalObject.uninhibit != null && currentGalObject.uninhibit != string.Empty && InhibitedManager.IsInhibited(currentGalObject.uninhibit))
 		{
-			sgtu = currentGalObject.uninhibit;
+			systemGUIDToUninhibit = currentGalObject.uninhibit;
 		}
 		
 		SaveGameManager.SaveSector();
 		SaveGameManager.SaveSystem();
 		
-		GameSpace.ProceduralPrep(GameSpace.LOAD_TYPE.LOADFILEGAME, missionFile, slot, sgtu, null, currentGalObject.guid, currentGalObject.title);
+		GameSpace.ProceduralPrep(GameSpace.LOAD_TYPE.LOADFILEGAME, missionFile, slot, systemGUIDToUninhibit, null, currentGalObject.guid, currentGalObject.title);
 		Application.LoadLevel("Game");
 	}
 	
@@ -285,15 +285,15 @@ public class SystemManager : MonoBehaviour
 			ClearGalObjects();
 			foreach(XmlNode p in node.SelectNodes("Planets/Planet"))
 			{
-				GameObject obj = new GameObject("Planet " + XMLHelper.ReadStringNode(p, "guid"));
+				GameObject planetObject = new GameObject("Planet " + XMLHelper.ReadStringNode(p, "guid"));
 				if(planetsRoot != null)
 				{
-					obj.transform.parent = planetsRoot;
+					planetObject.transform.parent = planetsRoot;
 				}
-				BoxCollider bc = obj.AddComponent<BoxCollider>();
+				BoxCollider bc = planetObject.AddComponent<BoxCollider>();
 				bc.size = new Vector3(16, 16, 1);
-				obj.AddComponent<UILabel>().text = XMLHelper.ReadStringNode(p, "name");
-				GalObject go = obj.AddComponent<GalObject>();
+				planetObject.AddComponent<UILabel>().text = XMLHelper.ReadStringNode(p, "name");
+				GalObject go = planetObject.AddComponent<GalObject>();
 				go.guid = XMLHelper.ReadStringNode(p, "guid");
 				go.title = XMLHelper.ReadStringNode(p, "name");
 				go.orbitRadius = (float)XMLHelper.ReadDoubleNode(p, "orbit");
