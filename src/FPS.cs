@@ -28,8 +28,8 @@ public class FPS : MonoBehaviour {
 			float fps = accum/frames;
 			float actualfps = fps * GameSpace.instance.speedMultiplier;
 			// Shows the average, that average times speedMultiplier, then the multiplier itself.
-			string format  = System.String.Format("{0:F1} {1:F1} {2}X", fps, actualfps, GameSpace.instance.speedMultiplier);
-			label.text = format;
+			string text = System.String.Format("{0:F1} {1:F1} {2}X", fps, actualfps, GameSpace.instance.speedMultiplier);
+			label.text = text;
 	
 			timeleft = updateInterval;
 			accum = 0.0f;

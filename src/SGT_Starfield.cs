@@ -128,7 +128,7 @@ public class SGT_Starfield : SGT_Monobehaviour
 			var randomCornerU = Random.Range(0, starTextureTilesX);
 			var randomCornerV = Random.Range(0, starTextureTilesY);
 			var uvCorner      = new Vector2(uvMultiplier.x * randomCornerU, uvMultiplier.y * randomCornerV);
-			var uvSize        = uvMultiplier + uvCorner;
+			var uvMax         = uvMultiplier + uvCorner;
 			
 			// The roll is in radians and turns the quad's corner axes so stars are not all
 			// aligned.
@@ -155,10 +155,10 @@ public class SGT_Starfield : SGT_Monobehaviour
 			colors[vert + 2] = new Color(randomHueStart, randomHueRange, 0);
 			colors[vert + 3] = new Color(randomHueStart, randomHueRange, 0);
 			
-			uvs[vert + 0] = new Vector2(uvCorner.x, uvSize.y);
-			uvs[vert + 1] = new Vector2(uvSize.x  , uvSize.y);
+			uvs[vert + 0] = new Vector2(uvCorner.x, uvMax.y);
+			uvs[vert + 1] = new Vector2(uvMax.x   , uvMax.y);
 			uvs[vert + 2] = new Vector2(uvCorner.x, uvCorner.y);
-			uvs[vert + 3] = new Vector2(uvSize.x  , uvCorner.y);
+			uvs[vert + 3] = new Vector2(uvMax.x   , uvCorner.y);
 			
 			params0[vert + 0] = new Vector2(newRadiusParam, newPulseParam);
 			params0[vert + 1] = new Vector2(newRadiusParam, newPulseParam);
