@@ -109,7 +109,7 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 
 	private void UpdateLayer()
 	{
-		SGT_Helper.SetLayer(ring, base.gameObject.layer);
+		SGT_Helper.SetLayer(ring, gameObject.layer);
 	}
 
 	private void UpdateTechnique()
@@ -128,7 +128,7 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 		// destroyed. The new material picks up the current render queue.
 		if (technique != newTechnique || ringMaterial == null)
 		{
-			SGT_Helper.DestroyObject<Material>(ringMaterial);
+			SGT_Helper.DestroyObject(ringMaterial);
 			technique = newTechnique;
 			ringMaterial = SGT_Helper.CreateMaterial("Hidden/SGT/AsteroidRing/" + technique);
 			ringMaterial.renderQueue = ringRenderQueue;
@@ -138,7 +138,7 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 
 	private void UpdateShader()
 	{
-		Vector3 centre = base.transform.position;
+		Vector3 centre = transform.position;
 		Vector3 lightPosition = SGT_Helper.GetPosition(ringLightSource);
 		float uniformScale = UniformScale;
 
@@ -270,7 +270,7 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 			uv2s[vertexIndex + 2] = radiusUv;
 			uv2s[vertexIndex + 3] = radiusUv;
 		}
-		SGT_Helper.DestroyObject<Mesh>(ringMesh);
+		SGT_Helper.DestroyObject(ringMesh);
 		ringMesh = new Mesh();
 		ringMesh.vertices = positions;
 		ringMesh.triangles = triangles;
@@ -304,7 +304,7 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 	}
     public void AwakeOriginal()
     {
-		ring = SGT_Helper.CreateGameObject("Ring", base.gameObject);
+		ring = SGT_Helper.CreateGameObject("Ring", gameObject);
 		ringMeshFilter = ring.AddComponent<MeshFilter>();
 		ringMeshRenderer = ring.AddComponent<MeshRenderer>();
     }
@@ -327,8 +327,8 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 
 	public void Start()
 	{
-		SGT_LayerBroadcaster.FindAndSet(base.gameObject);
-		ringLightSource = SGT_LightSourceBroadcaster.Find(base.gameObject, ringLightSource);
+		SGT_LayerBroadcaster.FindAndSet(gameObject);
+		ringLightSource = SGT_LightSourceBroadcaster.Find(gameObject, ringLightSource);
 	}
 	public void OnEnable()
 	{
@@ -360,9 +360,9 @@ public class SGT_AsteroidRing : SGT_Monobehaviour
 
 	public void DestroyInstance()
 	{
-		SGT_Helper.DestroyObject<GameObject>(ring);
-		SGT_Helper.DestroyObject<Mesh>(ringMesh);
-		SGT_Helper.DestroyObject<Material>(ringMaterial);
+		SGT_Helper.DestroyObject(ring);
+		SGT_Helper.DestroyObject(ringMesh);
+		SGT_Helper.DestroyObject(ringMaterial);
 	}
 
 	public void ListenLightSource(GameObject listen)

@@ -60,7 +60,7 @@ public class SGT_BackgroundCamera : SGT_Monobehaviour
 		// is none, the camera stays null until it is assigned.
 		mainCamera = Camera.main;
 		
-		base.gameObject.layer = SGT_LayerBroadcaster.Find(base.gameObject);
+		gameObject.layer = SGT_LayerBroadcaster.Find(gameObject);
 
 		UpdatePosition();
     }
@@ -84,9 +84,9 @@ public class SGT_BackgroundCamera : SGT_Monobehaviour
 
 			Quaternion rotation = mainCamera.transform.rotation;
 
-			if (!SGT_Helper.Approximately(base.transform.rotation, rotation))
+			if (!SGT_Helper.Approximately(transform.rotation, rotation))
 			{
-				base.transform.rotation = rotation;
+				transform.rotation = rotation;
 			}
 			float fov = mainCamera.fov;
 
