@@ -128,8 +128,8 @@ public class GameSpace : MonoBehaviour
 	public bool failed = false;
 	private bool forceWin = false;
 	
-	public static int LEFT_MENU_HEIGHT;
-	public static int RIGHT_MENU_HEIGHT;
+	public static int LEFT_MENU_WIDTH;
+	public static int RIGHT_MENU_WIDTH;
 	public static int BOTTOM_MENU_HEIGHT = 96;
 	[NonSerialized]
 	public int TOP_MENU_HEIGHT;
@@ -860,7 +860,7 @@ public class GameSpace : MonoBehaviour
 	public void UpdateUnitPanel()
 	{
 		bool enable = false;
-		bool disarm = false;
+		bool arm = false;
 		bool resupply = false;
 		
 
@@ -876,7 +876,7 @@ public class GameSpace : MonoBehaviour
 				}
 				if(!um.armed)
 				{
-					disarm = true;
+					arm = true;
 				}
 				if(!um.resupplied)
 				{
@@ -885,14 +885,14 @@ public class GameSpace : MonoBehaviour
 			}
 		}
 		
-		string label = enable ? "ACTIVATE" : "DEACTIVATE";
-		UberFind.Find("UI Root (2D)","UnitDeactivateButtonLabel").GetComponent<UILabel>().text = label;
+		string deactivateLabel = enable ? "ACTIVATE" : "DEACTIVATE";
+		UberFind.Find("UI Root (2D)","UnitDeactivateButtonLabel").GetComponent<UILabel>().text = deactivateLabel;
 
-		string label2 = disarm ? "ARM" : "DISARM";
-		UberFind.Find("UI Root (2D)","UnitDisarmButtonLabel").GetComponent<UILabel>().text = label2;
+		string disarmLabel = arm ? "ARM" : "DISARM";
+		UberFind.Find("UI Root (2D)","UnitDisarmButtonLabel").GetComponent<UILabel>().text = disarmLabel;
 
-		string label3 = resupply ? "RESUPPLY" : "STOP RESUPPLY";
-		UberFind.Find("UI Root (2D)","UnitStopResupplyButtonLabel").GetComponent<UILabel>().text = label3;
+		string stopResupplyLabel = resupply ? "RESUPPLY" : "STOP RESUPPLY";
+		UberFind.Find("UI Root (2D)","UnitStopResupplyButtonLabel").GetComponent<UILabel>().text = stopResupplyLabel;
 	}
 	
 	public void OnApplicationFocus(bool focus)
@@ -1805,7 +1805,7 @@ public class GameSpace : MonoBehaviour
 	public void SaveMission(string slotName)
 	{
 		// The flag passed to SaveMission is true outside edit mode and false when editing.
-		bool edit = !GetEditMode();
+		bool includeGUID = !GetEditMode();
 		
 		commandCenter.OnCancelButtonDown();
 		
@@ -1817,11 +1817,11 @@ public class GameSpace : MonoBehaviour
 
 			if(slotName!=null)
 			{
-				SaveGameManager.SaveMission(prefix + "-" + slotName + _extension,edit);
+				SaveGameManager.SaveMission(prefix + "-" + slotName + _extension,includeGUID);
 			}
 			else
 			{
-				SaveGameManager.SaveMission(loadFileName,edit);
+				SaveGameManager.SaveMission(loadFileName,includeGUID);
 			}
 			
 			
@@ -2458,7 +2458,6 @@ public class GameSpace : MonoBehaviour
 			return;
 		}
 		
-		bool dat = false;
 		if(orbitalFireMode == 1)
 		{
 			if(prospectorArtifactType0Count > 0 || fromCode)
@@ -2469,7 +2468,6 @@ public class GameSpace : MonoBehaviour
 				if(!fromCode)
 				{
 					prospectorArtifactType0Count--;
-					dat = true;
 				}
 			}
 		}
@@ -2483,7 +2481,6 @@ public class GameSpace : MonoBehaviour
 				if(!fromCode)
 				{
 					prospectorArtifactType1Count--;
-					dat = true;
 				}
 			}
 		}
@@ -2497,7 +2494,6 @@ public class GameSpace : MonoBehaviour
 				if(!fromCode)
 				{
 					prospectorArtifactType2Count--;
-					dat = true;
 				}
 			}
 		}
@@ -2836,8 +2832,8 @@ public class GameSpace : MonoBehaviour
             {
                 if (xval >= 0 && yval >= 0 && xval < GAMESPACE_WIDTH && yval < GAMESPACE_HEIGHT)
                 {
-                    int bb = aeMap[xval + yval * GAMESPACE_WIDTH];
-                    if (bb > 0)
+                    int aeCoverage = aeMap[xval + yval * GAMESPACE_WIDTH];
+                    if (aeCoverage > 0)
                     {
                         return true;
                     }
@@ -3333,8 +3329,8 @@ public class GameSpace : MonoBehaviour
 		// initializer of 96 is replaced at the first pan.
 		BOTTOM_MENU_HEIGHT = 136;
 		TOP_MENU_HEIGHT = 136;
-		LEFT_MENU_HEIGHT = 60;
-		RIGHT_MENU_HEIGHT = 60;
+		LEFT_MENU_WIDTH = 60;
+		RIGHT_MENU_WIDTH = 60;
 		
 		// When the whole map height fits between the top and bottom menus (136 px each, scaled),
 		// the view is centered with no scrolling. Otherwise it is clamped so at most one menu
@@ -3355,17 +3351,17 @@ public class GameSpace : MonoBehaviour
 			target.y = (int)(mapPixelHeight + TOP_MENU_HEIGHT * targetZoom + extraLimit - screenHeightWO/2) + 0.1f;
 		}
 		
-		if(mapPixelWidth / targetZoom <= screenWidthWO / targetZoom - LEFT_MENU_HEIGHT - RIGHT_MENU_HEIGHT)
+		if(mapPixelWidth / targetZoom <= screenWidthWO / targetZoom - LEFT_MENU_WIDTH - RIGHT_MENU_WIDTH)
 		{
-			target.x = (int)(mapPixelWidth/2)+0.1f - ((LEFT_MENU_HEIGHT/2)*targetZoom) + ((RIGHT_MENU_HEIGHT/2)*targetZoom);
+			target.x = (int)(mapPixelWidth/2)+0.1f - ((LEFT_MENU_WIDTH/2)*targetZoom) + ((RIGHT_MENU_WIDTH/2)*targetZoom);
 		}
-		else if(left < -extraLimit - LEFT_MENU_HEIGHT * targetZoom)
+		else if(left < -extraLimit - LEFT_MENU_WIDTH * targetZoom)
 		{
-			target.x = (int)(-extraLimit - LEFT_MENU_HEIGHT * targetZoom + screenWidthWO/2) + 0.1f;
+			target.x = (int)(-extraLimit - LEFT_MENU_WIDTH * targetZoom + screenWidthWO/2) + 0.1f;
 		}
-		else if(right >= mapPixelWidth + RIGHT_MENU_HEIGHT * targetZoom + extraLimit)
+		else if(right >= mapPixelWidth + RIGHT_MENU_WIDTH * targetZoom + extraLimit)
 		{
-			target.x = (int)(mapPixelWidth + RIGHT_MENU_HEIGHT * targetZoom + extraLimit - screenWidthWO/2) + 0.1f;
+			target.x = (int)(mapPixelWidth + RIGHT_MENU_WIDTH * targetZoom + extraLimit - screenWidthWO/2) + 0.1f;
 		}
 
 		// Camera coordinates are snapped to even world units, truncating toward zero. For example,
@@ -3488,7 +3484,7 @@ public class GameSpace : MonoBehaviour
 			// preserve any original camera information so we can set it back later
 			Vector3 cameraPosition = mainCamera.transform.position;
 			float cameraSize = mainCamera.orthographicSize;
-			float orhogonalAspect = mainCamera.aspect;
+			float cameraAspect = mainCamera.aspect;
 			
 			// get rid of all creep lines from view
 			GameEventWidgetLine[] lines = UnityEngine.Object.FindObjectsOfType<GameEventWidgetLine>();
@@ -3522,7 +3518,7 @@ public class GameSpace : MonoBehaviour
 			mainCamera.orthographicSize = cameraSize;
 			
 			// put stuff back the way it was
-			mainCamera.aspect = orhogonalAspect;
+			mainCamera.aspect = cameraAspect;
             mainCamera.ResetAspect();
 		}
 		
@@ -3559,7 +3555,7 @@ public class GameSpace : MonoBehaviour
 		// The source texture is copied before sampling; the copy is destroyed once sampled.
 		Texture2D target = (Texture2D)Instantiate(tex, Vector3.zero, Quaternion.identity);
 
-		float xacc, yacc, xxacc, yyacc, r, g, b;
+		float xacc, yacc, xxacc, yyacc, row1, row2, blue;
 		int x1, x2, y1, y2;
 		Color c11 = new Color();
 		Color c12 = new Color();
@@ -3596,19 +3592,18 @@ public class GameSpace : MonoBehaviour
 				c21 = target.GetPixel(x1, y2);
 				c22 = target.GetPixel(x2, y2);
 				
-				// Bilinear blend per channel. The b, d and e temporaries hold the blue, green and
-				// red results.
-				r = xxacc * c11.b + xacc * c12.b;
-				g = xxacc * c21.b + xacc * c22.b;
-				b = yyacc * r + yacc * g;
-				r = xxacc * c11.g + xacc * c12.g;
-				g = xxacc * c21.g + xacc * c22.g;
-				float d = yyacc * r + yacc * g;
-				r = xxacc * c11.r + xacc * c12.r;
-				g = xxacc * c21.r + xacc * c22.r;
-				float e = yyacc * r + yacc * g;												
+				// Bilinear blend per channel: the two rows are blended along x, then along y.
+				row1 = xxacc * c11.b + xacc * c12.b;
+				row2 = xxacc * c21.b + xacc * c22.b;
+				blue = yyacc * row1 + yacc * row2;
+				row1 = xxacc * c11.g + xacc * c12.g;
+				row2 = xxacc * c21.g + xacc * c22.g;
+				float green = yyacc * row1 + yacc * row2;
+				row1 = xxacc * c11.r + xacc * c12.r;
+				row2 = xxacc * c21.r + xacc * c22.r;
+				float red = yyacc * row1 + yacc * row2;												
 				
-				texR.SetPixel(i, j, new Color(e,d,b));  
+				texR.SetPixel(i, j, new Color(red,green,blue));  
 			}
 
 		texR.Apply();
@@ -3690,11 +3685,11 @@ public class GameSpace : MonoBehaviour
 		
 		for(int i=0;i<ar.Length;i++)
 		{
-			CommandNodeManager go = ar[i] as CommandNodeManager;
+			CommandNodeManager cn = ar[i] as CommandNodeManager;
 			
-			if(go.GetComponent<Renderer>().enabled && go.gameObject.active && !go.destroyed)
+			if(cn.GetComponent<Renderer>().enabled && cn.gameObject.active && !cn.destroyed)
 			{
-	            go.GameUpdate();
+	            cn.GameUpdate();
 			}
 		}
 	    
@@ -3790,9 +3785,9 @@ public class GameSpace : MonoBehaviour
 		// routine to balance out excess overflow energy in command node -> storage unit relationship
 		BalanceEnergy();
 		
-		foreach(CommandNodeManager go in commandNodes)
+		foreach(CommandNodeManager cn in commandNodes)
 		{
-			go.LateGameUpdate();
+			cn.LateGameUpdate();
 		}
 	}
 	
@@ -3812,10 +3807,10 @@ public class GameSpace : MonoBehaviour
 					{
 						// Overflow from a supply drone pad is split evenly among its connected
 						// nodes. With none connected, it falls through to the remainder chain.
-						float cr = carryOver/em.connectedCommandNodes.Count;
+						float share = carryOver/em.connectedCommandNodes.Count;
 						foreach(CommandNodeManager cnm in em.connectedCommandNodes)
 						{
-							cnm.energyManager.energyStash += cr;
+							cnm.energyManager.energyStash += share;
 						}
 					}
 					else
@@ -4058,13 +4053,13 @@ public class GameSpace : MonoBehaviour
 			// this node's energy
 			if(!cnm.energyManager.balanced)
 			{
-				float avg = 0;
+				float total = 0;
 				// tabulate the total
 				foreach(CommandNodeManager cnm2 in cnm.energyManager.connectedCommandNodes)
 				{
-					avg += cnm2.energyManager.energyStash;
+					total += cnm2.energyManager.energyStash;
 				}
-				float split = avg / cnm.energyManager.connectedCommandNodes.Count;
+				float split = total / cnm.energyManager.connectedCommandNodes.Count;
 				float carryOver = 0;
 				foreach(CommandNodeManager cnm2 in cnm.energyManager.connectedCommandNodes)
 				{
@@ -4219,12 +4214,12 @@ public class GameSpace : MonoBehaviour
 		packetRequesters.Sort(
 				delegate(UnitManager um1, UnitManager um2)
 				{
-					int i1 = um1.packetRequestTime - um2.packetRequestTime;
-					if(i1==0)
+					int timeDifference = um1.packetRequestTime - um2.packetRequestTime;
+					if(timeDifference==0)
 					{
 						return um1.unitUID - um2.unitUID;
 					}
-					return i1;
+					return timeDifference;
 				}
 				);
 		
@@ -4234,8 +4229,8 @@ public class GameSpace : MonoBehaviour
 			IPacketDispatcher dispatcher = GetDispatcherForPacket(um);
 			if(dispatcher != null)
 			{
-				bool yahoo = dispatcher.DispatchPacket(um,um.packetRequestType);
-				if(!yahoo && dispatcher is CommandNodeManager)
+				bool dispatched = dispatcher.DispatchPacket(um,um.packetRequestType);
+				if(!dispatched && dispatcher is CommandNodeManager)
 				{
 					(dispatcher as CommandNodeManager).stats_energyDeficit++;
 				}
@@ -4252,12 +4247,12 @@ public class GameSpace : MonoBehaviour
 		packetACRequesters.Sort(
 				delegate(UnitManager um1, UnitManager um2)
 				{
-					int i1 = um1.packetACRequestTime - um2.packetACRequestTime;
-					if(i1==0)
+					int timeDifference = um1.packetACRequestTime - um2.packetACRequestTime;
+					if(timeDifference==0)
 					{
 						return um1.unitUID - um2.unitUID;
 					}
-					return i1;
+					return timeDifference;
 				}
 				);			
 		
@@ -4266,8 +4261,8 @@ public class GameSpace : MonoBehaviour
 			IPacketACDispatcher dispatcher = GetDispatcherForPacketAC(um);
 			if(dispatcher != null)
 			{
-				bool yahoo = dispatcher.DispatchPacketAC(um);
-				if(!yahoo && dispatcher is ACRefineryManager)
+				bool dispatched = dispatcher.DispatchPacketAC(um);
+				if(!dispatched && dispatcher is ACRefineryManager)
 				{
 					(dispatcher as ACRefineryManager).baseUnit.stats_acDeficit++;
 				}
@@ -4295,9 +4290,9 @@ public class GameSpace : MonoBehaviour
 	private IPacketDispatcher GetDispatcherForPacket(UnitManager u)
 	{
 		int candidates = 0;
-		int candidates2 = 0;
+		int droneCandidates = 0;
 		CommandNodeManager picked = null;
-		SupplyDroneManager picked2 = null;
+		SupplyDroneManager pickedDrone = null;
 		if(commandNodes.Count > 0)
 		{
 			foreach(CommandNodeManager cn in commandNodes)
@@ -4327,8 +4322,8 @@ public class GameSpace : MonoBehaviour
 				
 				if(sd.connectedUnits.Contains(u))
 				{
-					candidates2++;
-					picked2 = sd;
+					droneCandidates++;
+					pickedDrone = sd;
 				}
 			}
 		}
@@ -4336,19 +4331,19 @@ public class GameSpace : MonoBehaviour
 		// A single eligible source is used directly. When several command nodes qualify but
 		// together hold under 1 energy, each one records a deficit and nothing is sent. Otherwise
 		// the nearest dispatcher by path is chosen.
-		if(candidates == 1 && candidates2 == 0)
+		if(candidates == 1 && droneCandidates == 0)
 		{
 			return (IPacketDispatcher)picked;
 		}
-		else if(candidates==0 && candidates2==0)
+		else if(candidates==0 && droneCandidates==0)
 		{
 			return null;
 		}
-		else if(candidates==0 && candidates2==1)
+		else if(candidates==0 && droneCandidates==1)
 		{
-			return (IPacketDispatcher)picked2;
+			return (IPacketDispatcher)pickedDrone;
 		}
-		else if(candidates>1 && candidates2==0)
+		else if(candidates>1 && droneCandidates==0)
 		{
 			// check to see if there's enough energy to handle
 			// dispatch requests
@@ -4382,7 +4377,7 @@ public class GameSpace : MonoBehaviour
 				return PathFinder.FindNearestPacketDispatcher(u,u.packetRequestType);
 			}
 		}
-		else//(candidates2>0 && candidates>0)
+		else//(droneCandidates>0 && candidates>0)
 		{
 			return PathFinder.FindNearestPacketDispatcher(u,u.packetRequestType);
 		}
