@@ -1105,7 +1105,7 @@ public class GameSpace : MonoBehaviour
 		aeMap = new int[GAMESPACE_WIDTH*GAMESPACE_HEIGHT];
 		antiOrbitalMap = new int[GAMESPACE_WIDTH*GAMESPACE_HEIGHT];
 
-		commandCenter = (CommandCenter)this.GetComponent<CommandCenter>();
+		commandCenter = this.GetComponent<CommandCenter>();
 		friendlyUnitMap = new UnitMap(GAMESPACE_WIDTH,GAMESPACE_HEIGHT);
 
 		saveGameManager = new SaveGameManager();
@@ -1117,8 +1117,8 @@ public class GameSpace : MonoBehaviour
 		BoxCollider boxCollider = (BoxCollider)transform.gameObject.AddComponent(typeof(BoxCollider));
 		// World coordinates are CELL_SIZE (8) units per cell. A 150x100 map is 1200x800 world
 		// units, centered at (600,400).
-		boxCollider.center = new Vector3(GAMESPACE_WIDTH*8/2,GAMESPACE_HEIGHT*8/2,0);
-		boxCollider.size = new Vector3(GAMESPACE_WIDTH*8,GAMESPACE_HEIGHT*8,0);
+		boxCollider.center = new Vector3(GAMESPACE_WIDTH*CELL_SIZE/2,GAMESPACE_HEIGHT*CELL_SIZE/2,0);
+		boxCollider.size = new Vector3(GAMESPACE_WIDTH*CELL_SIZE,GAMESPACE_HEIGHT*CELL_SIZE,0);
 
 		creeperSimulation.Start();
 		digitalis.Start();		
@@ -1216,7 +1216,7 @@ public class GameSpace : MonoBehaviour
 		
 		zoomLevel = 1;
 		// The camera starts at the map center, clamped to the current screen.
-		mainCamera.transform.position = ensurePan(new Vector3(GAMESPACE_WIDTH*8/2,GAMESPACE_HEIGHT*8/2,mainCamera.transform.position.z),zoomLevel);
+		mainCamera.transform.position = ensurePan(new Vector3(GAMESPACE_WIDTH*CELL_SIZE/2,GAMESPACE_HEIGHT*CELL_SIZE/2,mainCamera.transform.position.z),zoomLevel);
 		
 		SetZoom(8);
 		SetZoomSliderBasedOnNotch();
@@ -1224,9 +1224,9 @@ public class GameSpace : MonoBehaviour
 		int size = 32;
 		Vector3[] vlPoints = new Vector3[]{
 			new Vector3(-size/2,-size/2,0f),
-			new Vector3(GAMESPACE_WIDTH*8+size/2,-size/2,0f),
-			new Vector3(GAMESPACE_WIDTH*8+size/2,GAMESPACE_HEIGHT*8+size/2-1,0f),
-			new Vector3(-size/2,GAMESPACE_HEIGHT*8+size/2-1,0f),
+			new Vector3(GAMESPACE_WIDTH*CELL_SIZE+size/2,-size/2,0f),
+			new Vector3(GAMESPACE_WIDTH*CELL_SIZE+size/2,GAMESPACE_HEIGHT*CELL_SIZE+size/2-1,0f),
+			new Vector3(-size/2,GAMESPACE_HEIGHT*CELL_SIZE+size/2-1,0f),
 			new Vector3(-size/2,-size/2,0f)
 		};
 			   
@@ -1329,7 +1329,7 @@ public class GameSpace : MonoBehaviour
                 td = 1;
             }
 			float fps = fpsUpdateCount/td;
-            float gfps = ((float)fps)*speedMultiplier;
+            float gfps = fps*speedMultiplier;
 			string fpsText = string.Format("{0:F1} {1:F1} {2}X", gfps, fps, speedMultiplier);
 			fpsLabel.text = fpsText;
 			screenResLabel.text = Screen.width.ToString()+"x"+Screen.height.ToString();
@@ -3220,16 +3220,16 @@ public class GameSpace : MonoBehaviour
 	{
 		int cellSize = 4;
 		Debug.Log("Map Size: "+GAMESPACE_WIDTH+" "+GAMESPACE_HEIGHT);
-        float idealAdjustment = 1/((float) (Screen.height-BOTTOM_MENU_HEIGHT-TOP_MENU_HEIGHT)/(float)(GAMESPACE_HEIGHT*8));
+        float idealAdjustment = 1/((float) (Screen.height-BOTTOM_MENU_HEIGHT-TOP_MENU_HEIGHT)/(float)(GAMESPACE_HEIGHT*CELL_SIZE));
 		Debug.Log("ZoomIdeal: "+idealAdjustment);
-		float newHeight = idealAdjustment * (GAMESPACE_HEIGHT*8);
+		float newHeight = idealAdjustment * (GAMESPACE_HEIGHT*CELL_SIZE);
 		Debug.Log("newHeight: "+newHeight);
 		int cellRoundedHeight = ((int) (newHeight/cellSize))*cellSize;
 		Debug.Log("cellRoundedHeight: "+cellRoundedHeight);
-		idealAdjustment = ((float) cellRoundedHeight) / ((float) (GAMESPACE_HEIGHT*8));
+		idealAdjustment = ((float) cellRoundedHeight) / ((float) (GAMESPACE_HEIGHT*CELL_SIZE));
 		
 		Debug.Log("ZoomIdeal final s: "+idealAdjustment); 
-		Debug.Log("ZoomIdeal final height: "+idealAdjustment * GAMESPACE_HEIGHT * 8);
+		Debug.Log("ZoomIdeal final height: "+idealAdjustment * GAMESPACE_HEIGHT * CELL_SIZE);
 		
         if(!IsTweenPlaying("zoom"))
         {
@@ -3493,17 +3493,17 @@ public class GameSpace : MonoBehaviour
 				line.gameObject.SetActive(false);
 			}
 		
-			mainCamera.transform.position = new Vector3(GAMESPACE_WIDTH*8/2,GAMESPACE_HEIGHT*8/2,cameraPosition.z);
-			mainCamera.orthographicSize = GAMESPACE_HEIGHT*8/2;
+			mainCamera.transform.position = new Vector3(GAMESPACE_WIDTH*CELL_SIZE/2,GAMESPACE_HEIGHT*CELL_SIZE/2,cameraPosition.z);
+			mainCamera.orthographicSize = GAMESPACE_HEIGHT*CELL_SIZE/2;
 			
 			// The full-map shot is rendered at one pixel per world unit: a 150x100 map gives
 			// 1200x800.
-			RenderTexture renderTexture = new RenderTexture(GAMESPACE_WIDTH*8,GAMESPACE_HEIGHT*8,24);
+			RenderTexture renderTexture = new RenderTexture(GAMESPACE_WIDTH*CELL_SIZE,GAMESPACE_HEIGHT*CELL_SIZE,24);
 			mainCamera.targetTexture = renderTexture;
-			newScreenshot = new Texture2D(GAMESPACE_WIDTH*8,GAMESPACE_HEIGHT*8,TextureFormat.RGB24,false);
+			newScreenshot = new Texture2D(GAMESPACE_WIDTH*CELL_SIZE,GAMESPACE_HEIGHT*CELL_SIZE,TextureFormat.RGB24,false);
 			mainCamera.Render();
 			RenderTexture.active = renderTexture;
-			newScreenshot.ReadPixels(new Rect(0,0,GAMESPACE_WIDTH*8,GAMESPACE_HEIGHT*8),0,0);
+			newScreenshot.ReadPixels(new Rect(0,0,GAMESPACE_WIDTH*CELL_SIZE,GAMESPACE_HEIGHT*CELL_SIZE),0,0);
 			mainCamera.targetTexture = null;
 			RenderTexture.active = null;
 			UnityEngine.Object.Destroy(renderTexture);
@@ -4333,7 +4333,7 @@ public class GameSpace : MonoBehaviour
 		// the nearest dispatcher by path is chosen.
 		if(candidates == 1 && droneCandidates == 0)
 		{
-			return (IPacketDispatcher)picked;
+			return picked;
 		}
 		else if(candidates==0 && droneCandidates==0)
 		{
@@ -4341,7 +4341,7 @@ public class GameSpace : MonoBehaviour
 		}
 		else if(candidates==0 && droneCandidates==1)
 		{
-			return (IPacketDispatcher)pickedDrone;
+			return pickedDrone;
 		}
 		else if(candidates>1 && droneCandidates==0)
 		{
@@ -4490,7 +4490,7 @@ public class GameSpace : MonoBehaviour
 		
 		if(distance < System.Single.MaxValue && dispatcher != null)
 		{
-			return (IPacketACDispatcher)dispatcher;
+			return dispatcher;
 		}
 		// If a refinery could reach the unit but none could dispatch, each connected AC-capable
 		// node records a deficit.
