@@ -155,9 +155,9 @@ public partial class CommandCenter : MonoBehaviour {
 		mainCamera = Camera.main;
 		
 		creeperHeightDisplay = UberFind.Find("UI Root (2D)", "CreeperHeightDisplay").GetComponent<UILabel>();
-		terrainHeightBar = (UIFilledSprite)UberFind.Find("UI Root (2D)", "TerrainHeightBar").GetComponent<UIFilledSprite>();
-		terrainHeightBar2 = (UIFilledSprite)UberFind.Find("UI Root (2D)", "TerrainHeightBar2").GetComponent<UIFilledSprite>();
-		creeperHeightBar = (UIFilledSprite)UberFind.Find("UI Root (2D)", "CreeperHeightBar").GetComponent<UIFilledSprite>();
+		terrainHeightBar = UberFind.Find("UI Root (2D)", "TerrainHeightBar").GetComponent<UIFilledSprite>();
+		terrainHeightBar2 = UberFind.Find("UI Root (2D)", "TerrainHeightBar2").GetComponent<UIFilledSprite>();
+		creeperHeightBar = UberFind.Find("UI Root (2D)", "CreeperHeightBar").GetComponent<UIFilledSprite>();
 		gameTimeDisplay = UberFind.Find("UI Root (2D)", "GameTimeDisplay").GetComponent<UILabel>();
 		
 		buildPanel = UberFind.Find("UI Root (2D)", "BuildPanel");
@@ -190,7 +190,7 @@ public partial class CommandCenter : MonoBehaviour {
 		bool diffUnits = false;
 		selectedUnits = new List<UnitManager>();
 		foreach(GameObject s in sprites) {
-			um = (UnitManager)s.GetComponent<UnitManager>();
+			um = s.GetComponent<UnitManager>();
 			if (um != null) {
 				if (um.selected) {
 					selectedUnits.Add(um);
@@ -729,9 +729,9 @@ public partial class CommandCenter : MonoBehaviour {
 					creeperHeightBaseAmount = terrainHeight2 + 1;
 				}
 				else {
-					creeperHeightBaseAmount = ((float)creeperHeightBaseAmount) + 1;
+					creeperHeightBaseAmount = creeperHeightBaseAmount + 1;
 				}
-				float creeperHeightAmount = (creeperHeightBaseAmount / 11) + (((float)creeperHeight) / 11);
+				float creeperHeightAmount = (creeperHeightBaseAmount / 11) + (creeperHeight / 11);
 				
 				creeperHeightBar.fillAmount = creeperHeightAmount;
 			}
@@ -1801,9 +1801,9 @@ public partial class CommandCenter : MonoBehaviour {
 	/// was off.
 	/// </summary>
 	public void OnTerraformButtonDown() {
-		bool wasInEditMode = (GameSpace.instance.displayMode == GameSpace.DISPLAY_MODE.TERRAMOD);
+		bool wasInTerraModMode = (GameSpace.instance.displayMode == GameSpace.DISPLAY_MODE.TERRAMOD);
 		OnCancelButtonDown();
-		if (!wasInEditMode) {
+		if (!wasInTerraModMode) {
 			GameSpace.instance.displayMode = GameSpace.DISPLAY_MODE.TERRAMOD;
 			InputManager.KeyMapping setTerrainToolKeyMapping = InputManager.GetKeyMapping("SetBrushToTerrain");
 			UberFind.Find("UI Root (2D)", "PickLabel").GetComponent<UILabel>().text = "[ffffa0]\"" + InputManager.GetKeyText(setTerrainToolKeyMapping.primaryModifier, setTerrainToolKeyMapping.primaryKey) + "\"  to select terrain height under mouse.";
@@ -2200,7 +2200,7 @@ public partial class CommandCenter : MonoBehaviour {
 			GameObject[] gameObjects = GameObject.FindGameObjectsWithTag("UnitTag");
 			UnitManager ums;
 			foreach(GameObject go in gameObjects) {
-				ums = (UnitManager)go.GetComponent<UnitManager>();
+				ums = go.GetComponent<UnitManager>();
 				// Units match by GameObject name. CreateUnit names each unit after its resource,
 				// so this means the same unit kind.
 				if (ums != null && go.name == unitName) {
@@ -2222,7 +2222,7 @@ public partial class CommandCenter : MonoBehaviour {
 		GameObject[] sprites = GameObject.FindGameObjectsWithTag("UnitTag");
 		UnitManager um;
 		foreach(GameObject s in sprites) {
-			um = (UnitManager)s.GetComponent<UnitManager>();
+			um = s.GetComponent<UnitManager>();
 			if (um.selected) {
 				if (um is MoveManager || um is LandingPadManager || um is SupplyDroneLandingPadManager || um is BerthaManager || (um is NumenManager && (um as NumenManager).targetMode) || um is ThorManager) {
 					return true;
@@ -2242,7 +2242,7 @@ public partial class CommandCenter : MonoBehaviour {
 		GameObject[] gameObjects = GameObject.FindGameObjectsWithTag("UnitTag");
 		UnitManager um;
 		foreach(GameObject go in gameObjects) {
-			um = (UnitManager)go.GetComponent<UnitManager>();
+			um = go.GetComponent<UnitManager>();
 			if (um != null && um.selected) {
 				unitTypesSelected.Add(um.GetType());
 			}
@@ -2250,7 +2250,7 @@ public partial class CommandCenter : MonoBehaviour {
 		
 		foreach(Type unitType in unitTypesSelected) {
 			foreach(GameObject go in gameObjects) {
-				um = (UnitManager)go.GetComponent<UnitManager>();
+				um = go.GetComponent<UnitManager>();
 				if (um != null && !um.selected && unitType.Equals(um.GetType())) {
 					um.selected = true;
 				}
@@ -2381,8 +2381,8 @@ public partial class CommandCenter : MonoBehaviour {
 	}
 	
 	public GameObject CreateGhost(string unit, UnitManager owner, bool interactive) {
-		string resouceName = unit + "Ghost";
-		UnityEngine.Object ghostResource = Resources.Load(resouceName);
+		string resourceName = unit + "Ghost";
+		UnityEngine.Object ghostResource = Resources.Load(resourceName);
 		if (ghostResource == null) {
 			// A missing ghost resource is not an error, and callers get null.
 			return null;	// The absence of ghost resource is allowed
@@ -2392,7 +2392,7 @@ public partial class CommandCenter : MonoBehaviour {
 			, Quaternion.identity
 			);
 		if (ghost != null) {
-			ghost.name = resouceName;
+			ghost.name = resourceName;
             MetaData md = ghost.GetComponent<MetaData>();
 			// The owner is stored so a click on the ghost selects its owner.
 			md.Add("owner", owner);
@@ -2804,8 +2804,8 @@ public partial class CommandCenter : MonoBehaviour {
 				BoxCollider bc = (BoxCollider)comp;
 				// The footprint comes from the box collider at 8 world units per cell. A 24 x 16
 				// collider gives 3 x 2 cells. With several box colliders, the last one read wins.
-				unitGameSpaceWidth = (int)(bc.size.x / 8f);
-				unitGameSpaceHeight = (int)(bc.size.y / 8f);
+				unitGameSpaceWidth = (int)(bc.size.x / GameSpace.CELL_SIZE);
+				unitGameSpaceHeight = (int)(bc.size.y / GameSpace.CELL_SIZE);
 			}
 			// Only the parts needed to draw the image are kept, plus colliders when asked.
 			if (comp is Transform || comp is SpriteRoot || comp is MeshRenderer || comp is MeshFilter || comp is MetaData || (keepCollider && comp is Collider)) {
