@@ -1837,7 +1837,7 @@ public partial class CommandCenter : MonoBehaviour {
 		}
 		else if (selectedUnitCount > 0) {
 			Vector2 selectedUnitStart;
-			MoveManager[] selectedMovingUnitStarts;
+			MoveManager[] selectedMovingUnits;
 			LandingPadManager[] selectedLandingPadUnits;
 			SupplyDroneLandingPadManager[] selectedSupplyDroneLandingPadUnits;
 			BerthaManager[] selectedBerthaUnits;
@@ -1846,7 +1846,7 @@ public partial class CommandCenter : MonoBehaviour {
 			CarryAllLandingPadManager[] selectedCarryAllLandingPadUnits;
 			GetSelectedUnits(
 				out selectedUnitStart
-				, out selectedMovingUnitStarts
+				, out selectedMovingUnits
 				, out selectedLandingPadUnits
 				, out selectedSupplyDroneLandingPadUnits
 				, out selectedCarryAllLandingPadUnits
@@ -1855,17 +1855,17 @@ public partial class CommandCenter : MonoBehaviour {
 				, out selectedThorManagers
 				);
 			
-			if (selectedMovingUnitStarts.Length > 0) {
+			if (selectedMovingUnits.Length > 0) {
 				// All preview targets are cleared first. Units skipped below because they are
 				// still building then show no stale target.
-				foreach(MoveManager selectedUnit in selectedMovingUnitStarts) {
+				foreach(MoveManager selectedUnit in selectedMovingUnits) {
 					selectedUnit.tempTargetGameSpaceCoords = new Vector2(-1, -1);
 				}
 				int rangeHint = 1;
 				// Placements are shared by all units in this preview, so parked units do not
 				// overlap one another. They are rebuilt on every cell change.
 				Dictionary<int, int> placements = new Dictionary<int, int>();
-				foreach(MoveManager selectedUnit in selectedMovingUnitStarts) {
+				foreach(MoveManager selectedUnit in selectedMovingUnits) {
 					if (selectedUnit.isBuilding) {
 						continue;
 					}
@@ -1892,7 +1892,7 @@ public partial class CommandCenter : MonoBehaviour {
 					else if (GameSpace.instance.IsLegalPosition(selectedUnit, newX, newY)) {
 						selectedUnit.tempTargetGameSpaceCoords = new Vector2(newX, newY);
 					}
-					else if (selectedMovingUnitStarts.Length > 1) {
+					else if (selectedMovingUnits.Length > 1) {
 						// Each unit's ring search restarts at range 1, so units are packed as
 						// close to the target as the earlier claims allow.
 						rangeHint = 1;
