@@ -50,24 +50,24 @@ public class CommandNodeInfoPanelManager : MonoBehaviour {
                      (Application.platform == RuntimePlatform.WindowsEditor) ||
                      (Application.platform == RuntimePlatform.WindowsWebPlayer);
 		
-        energyBackground = transform.Find("EnergyBackground").GetComponent<UISprite>() as UISprite;
-        acBackground = transform.Find("ACBackground").GetComponent<UISprite>() as UISprite;
+        energyBackground = transform.Find("EnergyBackground").GetComponent<UISprite>();
+        acBackground = transform.Find("ACBackground").GetComponent<UISprite>();
 
-        energyTotal = transform.Find("EnergyTotal").GetComponent<UILabel>() as UILabel;
-        energyProduction = transform.Find("EnergyProduction").GetComponent<UILabel>() as UILabel;
-        energyUse = transform.Find("EnergyUse").GetComponent<UILabel>() as UILabel;
+        energyTotal = transform.Find("EnergyTotal").GetComponent<UILabel>();
+        energyProduction = transform.Find("EnergyProduction").GetComponent<UILabel>();
+        energyUse = transform.Find("EnergyUse").GetComponent<UILabel>();
 
-        energyTotalGraph = transform.Find("EnergyTotalGraph").GetComponent<MiniGraph>() as MiniGraph;
-        energyProductionGraph = transform.Find("EnergyProductionGraph").GetComponent<MiniGraph>() as MiniGraph;
-        energyUseGraph = transform.Find("EnergyUseGraph").GetComponent<MiniGraph>() as MiniGraph;
+        energyTotalGraph = transform.Find("EnergyTotalGraph").GetComponent<MiniGraph>();
+        energyProductionGraph = transform.Find("EnergyProductionGraph").GetComponent<MiniGraph>();
+        energyUseGraph = transform.Find("EnergyUseGraph").GetComponent<MiniGraph>();
 
-        acTotal = transform.Find("ACTotal").GetComponent<UILabel>() as UILabel;
-        acProduction = transform.Find("ACProduction").GetComponent<UILabel>() as UILabel;
-        acUse = transform.Find("ACUse").GetComponent<UILabel>() as UILabel;
+        acTotal = transform.Find("ACTotal").GetComponent<UILabel>();
+        acProduction = transform.Find("ACProduction").GetComponent<UILabel>();
+        acUse = transform.Find("ACUse").GetComponent<UILabel>();
 
-        acTotalGraph = transform.Find("ACTotalGraph").GetComponent<MiniGraph>() as MiniGraph;
-        acProductionGraph = transform.Find("ACProductionGraph").GetComponent<MiniGraph>() as MiniGraph;
-        acUseGraph = transform.Find("ACUseGraph").GetComponent<MiniGraph>() as MiniGraph;
+        acTotalGraph = transform.Find("ACTotalGraph").GetComponent<MiniGraph>();
+        acProductionGraph = transform.Find("ACProductionGraph").GetComponent<MiniGraph>();
+        acUseGraph = transform.Find("ACUseGraph").GetComponent<MiniGraph>();
 
         energyBackground.color = backgroundColor;
         acBackground.color = backgroundColor;

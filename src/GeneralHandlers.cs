@@ -76,8 +76,8 @@ public class GeneralHandlers : MonoBehaviour {
             } else {
                 SoundManager.UnmuteAll();
             }
-            UISprite muteButtonIconSprite = UberFind.Find("UI Root (2D)", "MuteButton").transform.Find("Icon").GetComponent<UISlicedSprite>() as UISlicedSprite;
-            UILabel muteButtonLabel = UberFind.Find("UI Root (2D)", "MuteButton").transform.Find("Label").GetComponent<UILabel>() as UILabel;
+            UISprite muteButtonIconSprite = UberFind.Find("UI Root (2D)", "MuteButton").transform.Find("Icon").GetComponent<UISlicedSprite>();
+            UILabel muteButtonLabel = UberFind.Find("UI Root (2D)", "MuteButton").transform.Find("Label").GetComponent<UILabel>();
             muteButtonIconSprite.spriteName = GameSettings.mute ? "soundOffIcon" : "soundOnIcon";
             // The bracketed hex codes are NGUI colour markup for the label text.
             muteButtonLabel.text = GameSettings.mute ? "[ff0000]Sound Off" : "[00e000]Sound On";
@@ -88,8 +88,8 @@ public class GeneralHandlers : MonoBehaviour {
 
     public static void SetPauseButton() {
         try {
-            UISprite pauseButtonIconSprite = UberFind.Find("UI Root (2D)", "PauseButton").transform.Find("Icon").GetComponent<UISlicedSprite>() as UISlicedSprite;
-            UILabel pauseButtonLabel = UberFind.Find("UI Root (2D)", "PauseButton").transform.Find("Label").GetComponent<UILabel>() as UILabel;
+            UISprite pauseButtonIconSprite = UberFind.Find("UI Root (2D)", "PauseButton").transform.Find("Icon").GetComponent<UISlicedSprite>();
+            UILabel pauseButtonLabel = UberFind.Find("UI Root (2D)", "PauseButton").transform.Find("Label").GetComponent<UILabel>();
             pauseButtonIconSprite.spriteName = GameSpace.instance.paused ? "pauseIcon" : "playIcon";
             pauseButtonLabel.text = GameSpace.instance.paused ? "[ff0000]PAUSED" : "[00e000]FLOWING";
 
@@ -115,7 +115,7 @@ public class GeneralHandlers : MonoBehaviour {
             } else {
                 pauseButtonKeyText = "Click";
             }
-            UILabel pauseIndLabel2 = pauseIndObj.transform.Find("PauseIndicatorButtonLabel2").GetComponent<UILabel>() as UILabel;
+            UILabel pauseIndLabel2 = pauseIndObj.transform.Find("PauseIndicatorButtonLabel2").GetComponent<UILabel>();
             pauseIndLabel2.text = pauseButtonKeyText;
 
             // Only the label for the active speed gets the green markup. The others get no colour
@@ -126,14 +126,14 @@ public class GeneralHandlers : MonoBehaviour {
             } else {
                 ts = string.Empty; //gray
             }
-            UILabel speed1ButtonLabel = UberFind.Find("UI Root (2D)", "1XButton").transform.Find("Label").GetComponent<UILabel>() as UILabel;
+            UILabel speed1ButtonLabel = UberFind.Find("UI Root (2D)", "1XButton").transform.Find("Label").GetComponent<UILabel>();
             speed1ButtonLabel.text = ts + "1X";
             if(GameSpace.instance.speedMultiplier == 2) {
                 ts = "[00e000]"; //green
             } else {
                 ts = string.Empty; //gray
             }
-            UILabel speed2ButtonLabel = UberFind.Find("UI Root (2D)", "2XButton").transform.Find("Label").GetComponent<UILabel>() as UILabel;
+            UILabel speed2ButtonLabel = UberFind.Find("UI Root (2D)", "2XButton").transform.Find("Label").GetComponent<UILabel>();
             speed2ButtonLabel.text = ts + "2X";
 
             if(GameSpace.instance.speedMultiplier == 3) {
@@ -141,7 +141,7 @@ public class GeneralHandlers : MonoBehaviour {
             } else {
                 ts = string.Empty; //gray
             }
-            UILabel speed3ButtonLabel = UberFind.Find("UI Root (2D)", "3XButton").transform.Find("Label").GetComponent<UILabel>() as UILabel;
+            UILabel speed3ButtonLabel = UberFind.Find("UI Root (2D)", "3XButton").transform.Find("Label").GetComponent<UILabel>();
             speed3ButtonLabel.text = ts + "3X";
 
             if(GameSpace.instance.speedMultiplier == 4) {
@@ -149,7 +149,7 @@ public class GeneralHandlers : MonoBehaviour {
             } else {
                 ts = string.Empty; //gray
             }
-            UILabel speed4ButtonLabel = UberFind.Find("UI Root (2D)", "4XButton").transform.Find("Label").GetComponent<UILabel>() as UILabel;
+            UILabel speed4ButtonLabel = UberFind.Find("UI Root (2D)", "4XButton").transform.Find("Label").GetComponent<UILabel>();
             speed4ButtonLabel.text = ts + "4X";
         } catch(System.Exception e) {
             //doesn't matter since object always exists
