@@ -12,7 +12,7 @@ public class AmmoManager : UnitManager
 	public float SPEED = 4f;
 	public float RADIUS = 2f;
 	// creeper removed per cell, in creeper units
-	public int DAMAGE = 1000000;
+	public int DAMAGE = CreeperSimulation.CREEPER_UNIT;
 	
 	[System.NonSerialized]
 	public string ammoName;

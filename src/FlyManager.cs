@@ -21,7 +21,7 @@ public class FlyManager : UnitManager
 	// world units a tick
 	public float SPEED = 2f;
 	public int FIRE_INTERVAL = 3;
-	public int DAMAGE = 1000000;
+	public int DAMAGE = CreeperSimulation.CREEPER_UNIT;
 	public float AMMO_PER_SHOT = 0.5f;
 	
 	[System.NonSerialized]

@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class ProducerManager : MonoBehaviour, IManager
 {
-	public int productionBaseAmt = 1000000;
+	public int productionBaseAmt = CreeperSimulation.CREEPER_UNIT;
 	public int productionInterval = 30;
 	public int startTime = 0;
 	

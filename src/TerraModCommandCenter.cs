@@ -75,7 +75,7 @@ public class TerraModCommandCenter
 			return;
 		}
 		int height = GameSpace.instance.terrain.terrain[x + y * GameSpace.GAMESPACE_WIDTH];
-		if(height == 500)
+		if(height == Terrain.VOID)
 		{
 			return;
 		}
@@ -111,7 +111,7 @@ public class TerraModCommandCenter
 				}
 				int index = i + j * GameSpace.GAMESPACE_WIDTH;
 				int height = terrain.terrain[index];
-				if(height == 500)
+				if(height == Terrain.VOID)
 				{
 					continue;
 				}

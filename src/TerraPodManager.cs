@@ -66,7 +66,7 @@ public class TerraPodManager : MoveManager
 				}
 				int i = x + y * w;
 				int level = t.terraformLevels[i];
-				if(level == -1 || t.terrain[i] == 500)
+				if(level == -1 || t.terrain[i] == Terrain.VOID)
 				{
 					continue;
 				}

@@ -12,7 +12,7 @@ public class ThorManager : UnitManager
 	public float RANGE = 12f;
 	public float MOVE_SPEED = 0.5f;
 	public int FIRE_INTERVAL = 10;
-	public int CANNON_DAMAGE = 1000000;
+	public int CANNON_DAMAGE = CreeperSimulation.CREEPER_UNIT;
 	public float BEAM_DAMAGE = 0.5f;
 	public float SNIPER_DAMAGE = 5f;
 	public float AMMO_PER_SHOT = 0.5f;

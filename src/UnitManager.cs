@@ -16,7 +16,7 @@ public class UnitManager : MonoBehaviour
 	public static int currentUID = 0;
 	
 	// Creeper is counted in millionths of a terrain level, as CreeperSimulation keeps it.
-	public const float CREEPER_UNIT = 1000000f;
+	public const float CREEPER_UNIT = CreeperSimulation.CREEPER_UNIT;
 	
 	[NonSerialized]
 	public int unitUID;
