@@ -12,8 +12,8 @@ public class FixedSizedQueue<T> : Queue<T> {
 	/// Drops the oldest items until Count is within size. This hides the base method, so calls made
 	/// through a Queue&lt;T&gt; reference skip the limit.
 	/// </summary>
-	public new void Enqueue(T obj){
-		base.Enqueue(obj);
+	public new void Enqueue(T item){
+		base.Enqueue(item);
 		while(Count > size){
 			base.Dequeue();
 		}

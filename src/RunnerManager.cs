@@ -97,8 +97,8 @@ public class RunnerManager : UnitManager
 			return;
 		}
 		Vector3 p = transform.localPosition;
-		Vector3 d3 = new Vector3(target.coordX - p.x, target.coordY - p.y, 0);
-		transform.localPosition = p + d3.normalized * MOVE_SPEED;
+		Vector3 toTarget = new Vector3(target.coordX - p.x, target.coordY - p.y, 0);
+		transform.localPosition = p + toTarget.normalized * MOVE_SPEED;
 		UpdateMapCell();
 	}
 	
