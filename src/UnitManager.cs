@@ -641,8 +641,8 @@ public class UnitManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Takes up to amount of creeper (positive) from a cell, or adds anti-creeper there when
-	/// amount is given to a cell that holds none. Returns what was removed.
+	/// Takes up to amount of creeper from a cell; a cell without creeper is left as it is.
+	/// Returns what was removed.
 	/// </summary>
 	protected static int RemoveCreeperAt(int x, int y, int amount)
 	{
