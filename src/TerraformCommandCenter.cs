@@ -27,52 +27,52 @@ public class TerraformCommandCenter
 		{
 			this._editMode = value;
 			// Both anchors must exist. A missing panel fails here on every mode change.
-			GameObject gameObject = UberFind.Find("TerraFormPanelAnchor", "TerrainPanel");
-			GameObject gameObject2 = UberFind.Find("TerraFormPanelAnchor", "UnitPanel");
+			GameObject terrainPanel = UberFind.Find("TerraFormPanelAnchor", "TerrainPanel");
+			GameObject unitPanel = UberFind.Find("TerraFormPanelAnchor", "UnitPanel");
 			if (this._editMode == TerraformCommandCenter.EDIT_MODE.TERRAIN)
 			{
-				gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.UNIT)
 			{
-				gameObject.transform.localPosition = new Vector3(-10000f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.UNIT_SETTINGS)
 			{
-				gameObject.transform.localPosition = new Vector3(-10000f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.SCRIPTS)
 			{
-				gameObject.transform.localPosition = new Vector3(-10000f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.CUSTOM_IMAGES)
 			{
-				gameObject.transform.localPosition = new Vector3(-10000f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.CUSTOM_CHARACTERS)
 			{
-				gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.CUSTOM_SOUNDS)
 			{
-				gameObject.transform.localPosition = new Vector3(-10000f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(0f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.TEXTURE_PICKER)
 			{
-				gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
 			}
 			else if (this._editMode == TerraformCommandCenter.EDIT_MODE.RESIZE_MAP)
 			{
-				gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-				gameObject2.transform.localPosition = new Vector3(-10000f, 0f, 0f);
+				terrainPanel.transform.localPosition = new Vector3(0f, 0f, 0f);
+				unitPanel.transform.localPosition = new Vector3(-10000f, 0f, 0f);
 			}
 			this.UpdateCrossHairs();
 		}
@@ -155,11 +155,11 @@ public class TerraformCommandCenter
 		// frame the camera shifts by the gap between the cursor's world point and the start point,
 		// so the grabbed spot stays under the cursor. For example, a start at x=100 and a cursor
 		// now at x=110 move the camera 10 units left.
-		if (this.moveMapStart.x != 3.40282347E+38f)
+		if (this.moveMapStart.x != float.MaxValue)
 		{
 			Vector3 worldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-			Vector3 b = worldPoint - this.moveMapStart;
-			GameSpace.instance.MoveMap(Camera.main.transform.localPosition - b);
+			Vector3 offset = worldPoint - this.moveMapStart;
+			GameSpace.instance.MoveMap(Camera.main.transform.localPosition - offset);
 		}
 	}
 
@@ -170,7 +170,7 @@ public class TerraformCommandCenter
 
 	private void OnMyRightMouseUp()
 	{
-		// Resetting to float.MaxValue marks "no pan". Line 144 only tests the x component.
+		// Resetting to float.MaxValue marks "no pan". HandleInteraction only tests the x component.
 		this.moveMapStart = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 	}
 
@@ -194,16 +194,13 @@ public class TerraformCommandCenter
 		{
 			return true;
 		}
-		using (List<UnitManager>.Enumerator enumerator = this.selectedUnits.GetEnumerator())
+		foreach (UnitManager selectedUnit in this.selectedUnits)
 		{
-			while (enumerator.MoveNext())
+			// The unit's name is compared with the GameObject name of each selected unit. An
+			// empty selection always counts as a match.
+			if (selectedUnit.gameObject.name != um.name)
 			{
-				// The unit's name is compared with the GameObject name of each selected unit. An
-				// empty selection always counts as a match.
-				if (enumerator.Current.gameObject.name != um.name)
-				{
-					return false;
-				}
+				return false;
 			}
 		}
 		return true;
@@ -268,37 +265,36 @@ public class TerraformCommandCenter
 			}
 			this.unitToDrag = null;
 		}
-		Vector2 vector = new Vector2((float)GameSpace.instance.GetGameSpaceX(worldPoint.x), (float)GameSpace.instance.GetGameSpaceY(worldPoint.y));
+		Vector2 cell = new Vector2((float)GameSpace.instance.GetGameSpaceX(worldPoint.x), (float)GameSpace.instance.GetGameSpaceY(worldPoint.y));
 		// Drag and crosshair updates run only when the cursor enters a new cell, not on every
 		// frame.
-		if (vector != this.lastMouseMoveGameSpaceCoords)
+		if (cell != this.lastMouseMoveGameSpaceCoords)
 		{
-			this.OnUnitMouseMoveGameSpaceCell(vector);
+			this.OnUnitMouseMoveGameSpaceCell(cell);
 			this.lastMouseMoveGameSpaceCoords = new Vector2((float)GameSpace.instance.GetGameSpaceX(worldPoint.x), (float)GameSpace.instance.GetGameSpaceY(worldPoint.y));
 		}
 		// Deleting with "x" works only when nothing is selected. Every unit whose centre lies
 		// within its radius of the cursor is destroyed, not just the nearest one.
 		if (this.selectedUnits.Count == 0 && Input.GetKeyDown("x"))
 		{
-			GameObject[] array = GameObject.FindGameObjectsWithTag("UnitTag");
-			GameObject[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			GameObject[] units = GameObject.FindGameObjectsWithTag("UnitTag");
+			for (int i = 0; i < units.Length; i++)
 			{
-				UnitManager component = array2[i].GetComponent<UnitManager>();
-				float num = component.transform.localPosition.x - worldPoint.x;
-				float num2 = component.transform.localPosition.y - worldPoint.y;
-				float num3 = Mathf.Sqrt(num * num + num2 * num2);
+				UnitManager unit = units[i].GetComponent<UnitManager>();
+				float dx = unit.transform.localPosition.x - worldPoint.x;
+				float dy = unit.transform.localPosition.y - worldPoint.y;
+				float distance = Mathf.Sqrt(dx * dx + dy * dy);
 				// The delete radius is half the unit width in world units, at 8 world units per
 				// cell, using integer division. Width 3 gives 24/2 = 12. Width 1 gives 4, and
 				// anything of 5 or less is raised to 12 so small units can still be hit.
-				float num4 = (float)(component.unitGameSpaceWidth * 8 / 2);
-				if (num4 <= 5f)
+				float deleteRadius = (float)(unit.unitGameSpaceWidth * GameSpace.CELL_SIZE / 2);
+				if (deleteRadius <= 5f)
 				{
-					num4 = 12f;
+					deleteRadius = 12f;
 				}
-				if (num3 < num4)
+				if (distance < deleteRadius)
 				{
-					component.DestroyUnit(false, 1f, true);
+					unit.DestroyUnit(false, 1f, true);
 				}
 			}
 		}
@@ -314,10 +310,10 @@ public class TerraformCommandCenter
 		// selected.
 		if (this.selectedUnits.Count == 0 && Input.GetKeyDown("b"))
 		{
-			string text = UberFind.Find("UI Root (2D)", "UnitToBuildLabel").GetComponent<UILabel>().text;
-			int gameSpaceX2 = GameSpace.instance.GetGameSpaceX(worldPoint.x);
-			int gameSpaceY2 = GameSpace.instance.GetGameSpaceY(worldPoint.y);
-			UnitManager unitManager = this.CreateUnit(text, gameSpaceX2, gameSpaceY2);
+			string unitLabel = UberFind.Find("UI Root (2D)", "UnitToBuildLabel").GetComponent<UILabel>().text;
+			int gameSpaceX = GameSpace.instance.GetGameSpaceX(worldPoint.x);
+			int gameSpaceY = GameSpace.instance.GetGameSpaceY(worldPoint.y);
+			this.CreateUnit(unitLabel, gameSpaceX, gameSpaceY);
 		}
 		this.CheckImageExtractionKeyPress();
 	}
@@ -327,94 +323,94 @@ public class TerraformCommandCenter
 		// Converts the unit's object name into the label string that CreateUnit expects. Names
 		// with no entry here, such as Collector or Relay, pass through unchanged and must already
 		// be valid labels.
-		string text = sourceUnit.name;
-		if (text == "OreMine")
+		string unitLabel = sourceUnit.name;
+		if (unitLabel == "OreMine")
 		{
-			text = "Ore Mine";
+			unitLabel = "Ore Mine";
 		}
-		else if (text == "Siphon")
+		else if (unitLabel == "Siphon")
 		{
-			text = "Siphon";
+			unitLabel = "Siphon";
 		}
-		else if (text == "TerraPod")
+		else if (unitLabel == "TerraPod")
 		{
-			text = "Terp";
+			unitLabel = "Terp";
 		}
-		else if (text == "SupplyDroneLandingPad")
+		else if (unitLabel == "SupplyDroneLandingPad")
 		{
-			text = "Guppy";
+			unitLabel = "Guppy";
 		}
-		else if (text == "PulseCannon")
+		else if (unitLabel == "PulseCannon")
 		{
-			text = "Pulse Cannon";
+			unitLabel = "Pulse Cannon";
 		}
-		else if (text == "StrafeDroneLandingPad")
+		else if (unitLabel == "StrafeDroneLandingPad")
 		{
-			text = "Strafer";
+			unitLabel = "Strafer";
 		}
-		else if (text == "BomberDroneLandingPad")
+		else if (unitLabel == "BomberDroneLandingPad")
 		{
-			text = "Bomber";
+			unitLabel = "Bomber";
 		}
-		else if (text == "ShieldGenerator")
+		else if (unitLabel == "ShieldGenerator")
 		{
-			text = "Shield";
+			unitLabel = "Shield";
 		}
-		else if (text == "ParticleBeam")
+		else if (unitLabel == "ParticleBeam")
 		{
-			text = "Beam";
+			unitLabel = "Beam";
 		}
-		else if (text == "SporeTower")
+		else if (unitLabel == "SporeTower")
 		{
-			text = "Spore Tower";
+			unitLabel = "Spore Tower";
 		}
-		else if (text == "AETower")
+		else if (unitLabel == "AETower")
 		{
-			text = "Air Exclusion";
+			unitLabel = "Air Exclusion";
 		}
-		else if (text == "RunnerNest")
+		else if (unitLabel == "RunnerNest")
 		{
-			text = "Runner Nest";
+			unitLabel = "Runner Nest";
 		}
-		else if (text == "CRPLTower")
+		else if (unitLabel == "CRPLTower")
 		{
-			text = "CRPLCore";
+			unitLabel = "CRPLCore";
 		}
-		else if (text == "ResourcePack")
+		else if (unitLabel == "ResourcePack")
 		{
-			text = "Resource Pack";
+			unitLabel = "Resource Pack";
 		}
-		else if (text == "PowerZone")
+		else if (unitLabel == "PowerZone")
 		{
-			text = "Power Zone";
+			unitLabel = "Power Zone";
 		}
-		if (text == "TechArtifact")
+		if (unitLabel == "TechArtifact")
 		{
-			text = "Tech Artifact";
+			unitLabel = "Tech Artifact";
 		}
-		if (text == "ShieldKey")
+		if (unitLabel == "ShieldKey")
 		{
-			text = "Shield Key";
+			unitLabel = "Shield Key";
 		}
-		if (text == "ProspectorArtifact")
+		if (unitLabel == "ProspectorArtifact")
 		{
-			text = "Orbital Weapon";
+			unitLabel = "Orbital Weapon";
 		}
-		if (text == "MessageArtifact")
+		if (unitLabel == "MessageArtifact")
 		{
-			text = "Message Artifact";
+			unitLabel = "Message Artifact";
 		}
-		if (text == "OreDeposit")
+		if (unitLabel == "OreDeposit")
 		{
-			text = "Ore Deposit";
+			unitLabel = "Ore Deposit";
 		}
-		if (text == "PowerZone")
+		if (unitLabel == "PowerZone")
 		{
-			text = "Power Zone";
+			unitLabel = "Power Zone";
 		}
 		// CreateUnit returns null for an unknown label, for Forge when a Numen already exists, or
 		// when it throws. In those cases nothing is copied.
-		UnitManager unitManager = this.CreateUnit(text, gsx, gsy);
+		UnitManager unitManager = this.CreateUnit(unitLabel, gsx, gsy);
 		if (unitManager != null)
 		{
 			unitManager.isBuilding = sourceUnit.isBuilding;
@@ -426,16 +422,16 @@ public class TerraformCommandCenter
 			List<CrplCore> crplCores = sourceUnit.GetCrplCores();
 			if (crplCores != null)
 			{
-				foreach (CrplCore crplCore in crplCores)
+				foreach (CrplCore sourceCore in crplCores)
 				{
-					CrplCore crplCore2 = unitManager.AddCrplCore(crplCore.scriptName);
-					foreach (KeyValuePair<string, CrplCore.Data> keyValuePair in crplCore.setInputVars)
+					CrplCore cloneCore = unitManager.AddCrplCore(sourceCore.scriptName);
+					foreach (KeyValuePair<string, CrplCore.Data> inputVar in sourceCore.setInputVars)
 					{
-						crplCore2.setInputVars[keyValuePair.Key] = keyValuePair.Value;
+						cloneCore.setInputVars[inputVar.Key] = inputVar.Value;
 					}
 					// The script is compiled only after its input variables are copied, so it
 					// compiles with the source's settings.
-					crplCore2.Compile();
+					cloneCore.Compile();
 				}
 			}
 			if (unitManager is ProspectorArtifactManager)
@@ -447,15 +443,15 @@ public class TerraformCommandCenter
 			}
 			if (unitManager is CRPLTowerManager)
 			{
-				foreach (KeyValuePair<string, CRPLTowerManager.ImageData> keyValuePair2 in (sourceUnit as CRPLTowerManager).GetImages())
+				foreach (KeyValuePair<string, CRPLTowerManager.ImageData> sourceImage in (sourceUnit as CRPLTowerManager).GetImages())
 				{
-					if (keyValuePair2.Value.go != null)
+					if (sourceImage.Value.go != null)
 					{
-						CRPLTowerManager.ImageData imageData = (unitManager as CRPLTowerManager).SetImage(keyValuePair2.Value.image, keyValuePair2.Value.slot);
-						imageData.go.transform.localPosition = keyValuePair2.Value.go.transform.localPosition;
-						imageData.go.transform.localRotation = keyValuePair2.Value.go.transform.localRotation;
-						imageData.go.transform.localScale = keyValuePair2.Value.go.transform.localScale;
-						imageData.go.GetComponent<CustomImageManager>().SetColor(keyValuePair2.Value.go.GetComponent<CustomImageManager>().GetColor());
+						CRPLTowerManager.ImageData imageData = (unitManager as CRPLTowerManager).SetImage(sourceImage.Value.image, sourceImage.Value.slot);
+						imageData.go.transform.localPosition = sourceImage.Value.go.transform.localPosition;
+						imageData.go.transform.localRotation = sourceImage.Value.go.transform.localRotation;
+						imageData.go.transform.localScale = sourceImage.Value.go.transform.localScale;
+						imageData.go.GetComponent<CustomImageManager>().SetColor(sourceImage.Value.go.GetComponent<CustomImageManager>().GetColor());
 					}
 				}
 				(unitManager as CRPLTowerManager).createFootprint = (sourceUnit as CRPLTowerManager).createFootprint;
@@ -738,11 +734,11 @@ public class TerraformCommandCenter
 		int x = (int)gameSpaceCoords.x;
 		int y = (int)gameSpaceCoords.y;
 		this.UpdateCrossHairs();
-		bool flag = false;
-		bool flag2 = false;
+		bool energyGridDeployed = false;
+		bool fieldDeployed = false;
 		// Before a dragged unit is moved, its footprint, energy grid and exclusion field are taken
-		// down. After the move they are rebuilt at the new cell. flag and flag2 record which of
-		// these were deployed, so only those are restored.
+		// down. After the move they are rebuilt at the new cell. energyGridDeployed and
+		// fieldDeployed record which of these were deployed, so only those are restored.
 		if (this.unitToDrag != null)
 		{
 			if (this.unitToDrag.createFootprint)
@@ -752,31 +748,31 @@ public class TerraformCommandCenter
 			if (this.unitToDrag is CollectorManager && (this.unitToDrag as CollectorManager).deployed)
 			{
 				(this.unitToDrag as CollectorManager).UndeployEnergyGrid();
-				flag = true;
+				energyGridDeployed = true;
 			}
 			if (this.unitToDrag is AETowerManager && (this.unitToDrag as AETowerManager).deployed)
 			{
 				(this.unitToDrag as AETowerManager).DeployField(false);
-				flag2 = true;
+				fieldDeployed = true;
 			}
 			// Aircraft sitting in HOMING state are pointed at the new pad cell so they return to
 			// where the pad now is. Aircraft in any other state keep their current target.
 			if (this.unitToDrag is LandingPadManager && (this.unitToDrag as LandingPadManager).flyingUnit != null)
 			{
-				FlyManager component = (this.unitToDrag as LandingPadManager).flyingUnit.GetComponent<FlyManager>();
-				if (component.currentState == FlyManager.STATES.HOMING)
+				FlyManager flyManager = (this.unitToDrag as LandingPadManager).flyingUnit.GetComponent<FlyManager>();
+				if (flyManager.currentState == FlyManager.STATES.HOMING)
 				{
-					component.coordX = GameSpace.instance.GetWorldX(x);
-					component.coordY = GameSpace.instance.GetWorldY(y);
+					flyManager.coordX = GameSpace.instance.GetWorldX(x);
+					flyManager.coordY = GameSpace.instance.GetWorldY(y);
 				}
 			}
 			if (this.unitToDrag is SupplyDroneLandingPadManager && (this.unitToDrag as SupplyDroneLandingPadManager).supplyDrone != null)
 			{
-				SupplyDroneManager component2 = (this.unitToDrag as SupplyDroneLandingPadManager).supplyDrone.GetComponent<SupplyDroneManager>();
-				if (component2.currentState == FlyManager.STATES.HOMING)
+				SupplyDroneManager supplyDrone = (this.unitToDrag as SupplyDroneLandingPadManager).supplyDrone.GetComponent<SupplyDroneManager>();
+				if (supplyDrone.currentState == FlyManager.STATES.HOMING)
 				{
-					component2.coordX = GameSpace.instance.GetWorldX(x);
-					component2.coordY = GameSpace.instance.GetWorldY(y);
+					supplyDrone.coordX = GameSpace.instance.GetWorldX(x);
+					supplyDrone.coordY = GameSpace.instance.GetWorldY(y);
 				}
 			}
 			// The position is set in world units from the cell, which snaps the dragged unit to
@@ -784,11 +780,11 @@ public class TerraformCommandCenter
 			this.unitToDrag.coordX = GameSpace.instance.GetWorldX(x);
 			this.unitToDrag.coordY = GameSpace.instance.GetWorldY(y);
 			this.unitToDrag.HookUp();
-			if (flag)
+			if (energyGridDeployed)
 			{
 				(this.unitToDrag as CollectorManager).DeployEnergyGrid();
 			}
-			if (flag2)
+			if (fieldDeployed)
 			{
 				(this.unitToDrag as AETowerManager).DeployField(true);
 			}
@@ -818,19 +814,18 @@ public class TerraformCommandCenter
 	{
 		int gameSpaceX = GameSpace.instance.GetGameSpaceX(wp.x);
 		int gameSpaceY = GameSpace.instance.GetGameSpaceY(wp.y);
-		GameObject[] array = GameObject.FindGameObjectsWithTag("UnitTag");
-		GameObject[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		GameObject[] units = GameObject.FindGameObjectsWithTag("UnitTag");
+		for (int i = 0; i < units.Length; i++)
 		{
-			UnitManager component = array2[i].GetComponent<UnitManager>();
-			int num = Mathf.Abs(gameSpaceX - component.gameSpaceX);
-			int num2 = Mathf.Abs(gameSpaceY - component.gameSpaceY);
+			UnitManager unit = units[i].GetComponent<UnitManager>();
+			int dx = Mathf.Abs(gameSpaceX - unit.gameSpaceX);
+			int dy = Mathf.Abs(gameSpaceY - unit.gameSpaceY);
 			// The hit test uses integer half sizes, so a unit 3 cells wide matches within ±1 cell
 			// of its centre. The first tagged object that matches wins, in FindGameObjectsWithTag
 			// order.
-			if (num <= component.unitGameSpaceWidth / 2 && num2 <= component.unitGameSpaceHeight / 2)
+			if (dx <= unit.unitGameSpaceWidth / 2 && dy <= unit.unitGameSpaceHeight / 2)
 			{
-				return component;
+				return unit;
 			}
 		}
 		return null;
@@ -838,12 +833,11 @@ public class TerraformCommandCenter
 
 	public void ClearSelectedUnits()
 	{
-		GameObject[] array = GameObject.FindGameObjectsWithTag("UnitTag");
-		GameObject[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		GameObject[] units = GameObject.FindGameObjectsWithTag("UnitTag");
+		for (int i = 0; i < units.Length; i++)
 		{
-			UnitManager component = array2[i].GetComponent<UnitManager>();
-			component.editSelected = false;
+			UnitManager unit = units[i].GetComponent<UnitManager>();
+			unit.editSelected = false;
 		}
 	}
 
@@ -860,10 +854,10 @@ public class TerraformCommandCenter
 			this.OnTerrainMouseUp();
 		}
 		Vector3 worldPoint = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-		Vector2 vector = new Vector2((float)GameSpace.instance.GetGameSpaceX(worldPoint.x), (float)GameSpace.instance.GetGameSpaceY(worldPoint.y));
-		if (vector != this.lastMouseMoveGameSpaceCoords)
+		Vector2 cell = new Vector2((float)GameSpace.instance.GetGameSpaceX(worldPoint.x), (float)GameSpace.instance.GetGameSpaceY(worldPoint.y));
+		if (cell != this.lastMouseMoveGameSpaceCoords)
 		{
-			this.OnTerrainMouseMoveGameSpaceCell(vector);
+			this.OnTerrainMouseMoveGameSpaceCell(cell);
 			this.lastMouseMoveGameSpaceCoords = new Vector2((float)GameSpace.instance.GetGameSpaceX(worldPoint.x), (float)GameSpace.instance.GetGameSpaceY(worldPoint.y));
 		}
 		this.CheckImageExtractionKeyPress();
@@ -884,10 +878,10 @@ public class TerraformCommandCenter
 						// leave gaps in the numbering. Any exception silently stops the rest of
 						// the export.
 						byte[] bytes = unitImages[i].EncodeToPNG();
-						string text = GameSpace.GetWorldEditorDir() + "/extractedImages/";
-						Directory.CreateDirectory(text);
-						string text2 = text + "image" + i.ToString() + ".png";
-						File.WriteAllBytes(text2, bytes);
+						string dir = GameSpace.GetWorldEditorDir() + "/extractedImages/";
+						Directory.CreateDirectory(dir);
+						string path = dir + "image" + i.ToString() + ".png";
+						File.WriteAllBytes(path, bytes);
 					}
 				}
 			}
@@ -933,10 +927,10 @@ public class TerraformCommandCenter
 			{
 				if (i >= 0 && i < GameSpace.GAMESPACE_WIDTH && j >= 0 && j < GameSpace.GAMESPACE_HEIGHT)
 				{
-					int num = cellX - i;
-					int num2 = cellY - j;
-					float num3 = Mathf.Sqrt((float)(num * num + num2 * num2));
-					if (this.brushShape == TerraformCommandCenter.BrushShape.SQUARE || num3 <= (float)(this.brushSize - 1))
+					int dx = cellX - i;
+					int dy = cellY - j;
+					float distance = Mathf.Sqrt((float)(dx * dx + dy * dy));
+					if (this.brushShape == TerraformCommandCenter.BrushShape.SQUARE || distance <= (float)(this.brushSize - 1))
 					{
 						if (this.paintMode == TerraformCommandCenter.PAINT_MODE.ADD_DIGITALIS)
 						{
@@ -981,25 +975,25 @@ public class TerraformCommandCenter
 			GameSpace.instance.terrain.PostProcessTerrain();
 			// The cursor cell can lie off the map, so the render centre is clamped to the last
 			// valid cell in each axis.
-			int num4 = cellX;
-			int num5 = cellY;
-			if (num4 < 0)
+			int renderX = cellX;
+			int renderY = cellY;
+			if (renderX < 0)
 			{
-				num4 = 0;
+				renderX = 0;
 			}
-			else if (num4 > GameSpace.GAMESPACE_WIDTH - 1)
+			else if (renderX > GameSpace.GAMESPACE_WIDTH - 1)
 			{
-				num4 = GameSpace.GAMESPACE_WIDTH - 1;
+				renderX = GameSpace.GAMESPACE_WIDTH - 1;
 			}
-			if (num5 < 0)
+			if (renderY < 0)
 			{
-				num5 = 0;
+				renderY = 0;
 			}
-			else if (num5 > GameSpace.GAMESPACE_HEIGHT - 1)
+			else if (renderY > GameSpace.GAMESPACE_HEIGHT - 1)
 			{
-				num5 = GameSpace.GAMESPACE_HEIGHT - 1;
+				renderY = GameSpace.GAMESPACE_HEIGHT - 1;
 			}
-			GameSpace.instance.terrain.RenderTerrain(num4, num5, this.brushSize, false);
+			GameSpace.instance.terrain.RenderTerrain(renderX, renderY, this.brushSize, false);
 		}
 	}
 
@@ -1012,19 +1006,19 @@ public class TerraformCommandCenter
 		int gameSpaceY = GameSpace.instance.GetGameSpaceY(worldPoint.y);
 		float worldX = GameSpace.instance.GetWorldX(gameSpaceX);
 		float worldY = GameSpace.instance.GetWorldY(gameSpaceY);
-		int num = 0;
+		int shownHeight = 0;
 		if (gameSpaceX >= 0 && gameSpaceY >= 0 && gameSpaceX < GameSpace.GAMESPACE_WIDTH && gameSpaceY < GameSpace.GAMESPACE_HEIGHT)
 		{
-			num = GameSpace.instance.terrain.terrain[gameSpaceX + gameSpaceY * GameSpace.GAMESPACE_WIDTH];
+			shownHeight = GameSpace.instance.terrain.terrain[gameSpaceX + gameSpaceY * GameSpace.GAMESPACE_WIDTH];
 			// A stored height of 500 is shown as T: 0. Every other height is shown one higher than
 			// stored.
-			if (num == 500)
+			if (shownHeight == 500)
 			{
-				num = 0;
+				shownHeight = 0;
 			}
 			else
 			{
-				num++;
+				shownHeight++;
 			}
 		}
 		UberFind.Find("TerraFormPanelAnchor", "CoordsLabel").GetComponent<UILabel>().text = string.Concat(new string[]
@@ -1034,7 +1028,7 @@ public class TerraformCommandCenter
 			",",
 			gameSpaceY.ToString(),
 			"  T: ",
-			num.ToString()
+			shownHeight.ToString()
 		});
 		// The lines sit ±4 units from the cell centre, which are the edges of an 8-unit cell. They
 		// span ±10000 so they cross the whole view.
@@ -1048,30 +1042,30 @@ public class TerraformCommandCenter
 		crossHairs.points3[7] = new Vector2(10000f, worldY + 4f);
 		if (this.editMode == TerraformCommandCenter.EDIT_MODE.TERRAIN)
 		{
-			int num2;
+			int verticalLine;
 			// Draws 2n vertical grid lines 8 units apart, spanning the brush area. brushSize 2
 			// gives 4 lines bounding 3 cells, 24 units across. The horizontal lines follow the
 			// same pattern.
-			for (num2 = 0; num2 < this.brushSize * 2; num2++)
+			for (verticalLine = 0; verticalLine < this.brushSize * 2; verticalLine++)
 			{
-				float num3 = worldX - 4f - (float)((this.brushSize - 1) * 8) + (float)(num2 * 8);
-				float num4 = worldY - 4f - (float)((this.brushSize - 1) * 8);
-				float num5 = worldY + 4f + (float)((this.brushSize - 1) * 8);
-				crossHairsBox.points3[num2 * 2] = new Vector3(num3, num4);
-				crossHairsBox.points3[num2 * 2 + 1] = new Vector3(num3, num5);
+				float lineX = worldX - 4f - (float)((this.brushSize - 1) * GameSpace.CELL_SIZE) + (float)(verticalLine * GameSpace.CELL_SIZE);
+				float bottom = worldY - 4f - (float)((this.brushSize - 1) * GameSpace.CELL_SIZE);
+				float top = worldY + 4f + (float)((this.brushSize - 1) * GameSpace.CELL_SIZE);
+				crossHairsBox.points3[verticalLine * 2] = new Vector3(lineX, bottom);
+				crossHairsBox.points3[verticalLine * 2 + 1] = new Vector3(lineX, top);
 			}
-			int num6;
-			for (num6 = 0; num6 < this.brushSize * 2; num6++)
+			int horizontalLine;
+			for (horizontalLine = 0; horizontalLine < this.brushSize * 2; horizontalLine++)
 			{
-				float num7 = worldY - 4f - (float)((this.brushSize - 1) * 8) + (float)(num6 * 8);
-				float num8 = worldX - 4f - (float)((this.brushSize - 1) * 8);
-				float num9 = worldX + 4f + (float)((this.brushSize - 1) * 8);
-				crossHairsBox.points3[num2 * 2 + num6 * 2] = new Vector3(num8, num7);
-				crossHairsBox.points3[num2 * 2 + num6 * 2 + 1] = new Vector3(num9, num7);
+				float lineY = worldY - 4f - (float)((this.brushSize - 1) * GameSpace.CELL_SIZE) + (float)(horizontalLine * GameSpace.CELL_SIZE);
+				float left = worldX - 4f - (float)((this.brushSize - 1) * GameSpace.CELL_SIZE);
+				float right = worldX + 4f + (float)((this.brushSize - 1) * GameSpace.CELL_SIZE);
+				crossHairsBox.points3[verticalLine * 2 + horizontalLine * 2] = new Vector3(left, lineY);
+				crossHairsBox.points3[verticalLine * 2 + horizontalLine * 2 + 1] = new Vector3(right, lineY);
 			}
 			// Points the box doesn't use are parked far off screen, because the line keeps its
 			// fixed point count.
-			for (int i = num2 * 2 + num6 * 2; i < crossHairsBox.points3.Length; i++)
+			for (int i = verticalLine * 2 + horizontalLine * 2; i < crossHairsBox.points3.Length; i++)
 			{
 				crossHairsBox.points3[i] = new Vector3(-10000f, -1000f);
 			}
