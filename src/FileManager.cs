@@ -15,10 +15,10 @@ public class FileManager {
 	
 	private static void RenameDir(string path, string dir){
 		try {
-			string[] fox = Directory.GetDirectories(path, dir);
+			string[] matches = Directory.GetDirectories(path, dir);
 			// The pattern match may ignore case, but EndsWith is case-sensitive, so only a folder
 			// still spelled with capitals is renamed.
-			if(fox.Length > 0 && fox[0].EndsWith(dir)){
+			if(matches.Length > 0 && matches[0].EndsWith(dir)){
 				// Goes through a temporary name because a move to a name that differs only in case
 				// can fail where paths ignore case.
 				Directory.Move(path + dir, path + dir + "_tmptmptmp");
@@ -234,7 +234,7 @@ public class FileManager {
         string dir = FileManager.GetBaseDataDir() + "Screenshots/";
         Directory.CreateDirectory(dir);
         string[] files = Directory.GetFiles(dir, "*.jpg");
-        int num = 0;
+        int highest = 0;
         foreach (string file in files)
         {
             try
@@ -242,13 +242,13 @@ public class FileManager {
                 string[] parts = Path.GetFileName(file).Split(new char[] { '.' });
                 if (parts.Length > 0)
                 {
-                    string[] parts2 = parts[0].Split(new char[] { '_' });
-                    if (parts2.Length > 1)
+                    string[] nameParts = parts[0].Split(new char[] { '_' });
+                    if (nameParts.Length > 1)
                     {
-                        int pnum = int.Parse(parts2[1]);
-                        if (pnum > num)
+                        int number = int.Parse(nameParts[1]);
+                        if (number > highest)
                         {
-                            num = pnum;
+                            highest = number;
                         }
                     }                    
                 }
@@ -258,7 +258,7 @@ public class FileManager {
 
             }
         }
-		string path = FileManager.GetBaseDataDir() + "Screenshots/cw3ss_" + (num + 1) + ".jpg";
+		string path = FileManager.GetBaseDataDir() + "Screenshots/cw3ss_" + (highest + 1) + ".jpg";
 		Debug.Log(path);
         return path;
     }
