@@ -48,7 +48,7 @@ public class SaveGameManager
 		// Any failure, including no sector file, returns null for the current star.
 		try 
 		{
-			byte[] stateData = ReadSectorData((int)SectorManager.ID );			
+			byte[] stateData = ReadSectorData(SectorManager.ID );			
 			MemoryStream stream = new MemoryStream(stateData);		
 			XmlDocument doc = new XmlDocument();
 			doc.Load(stream);
@@ -94,12 +94,12 @@ public class SaveGameManager
 		MemoryStream stream = new MemoryStream();
 		doc.Save(stream);
 		byte[] data = stream.ToArray();
-		WriteSectorData((int)SectorManager.ID , data);
+		WriteSectorData(SectorManager.ID , data);
 	}
 	//-----------------------------------------------------------------------------
 	public static void LoadSector()
 	{
-		byte[] stateData = ReadSectorData((int)SectorManager.ID);		
+		byte[] stateData = ReadSectorData(SectorManager.ID);		
 		MemoryStream stream = new MemoryStream(stateData);		
 		XmlDocument doc = new XmlDocument();
 		doc.Load(stream);
@@ -502,8 +502,8 @@ public class SaveGameManager
 	{
 		// Directories are sharded by the first character of the hash, so the hash must be
 		// non-empty.
-		string p1 = hash.Substring(0, 1);		
-		string fullPath = FileManager.GetDataDir()+ "sectors/DMD/" + p1 + @"/";
+		string shard = hash.Substring(0, 1);		
+		string fullPath = FileManager.GetDataDir()+ "sectors/DMD/" + shard + @"/";
 		return fullPath;
 	}
 	//-----------------------------------------------------------------------------
