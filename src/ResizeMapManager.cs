@@ -106,7 +106,7 @@ public class ResizeMapManager
                     }
                     else
                     {
-                        um.coordY += (h - GameSpace.GAMESPACE_HEIGHT) * 8;
+                        um.coordY += (h - GameSpace.GAMESPACE_HEIGHT) * GameSpace.CELL_SIZE;
                     }
                 }
 
