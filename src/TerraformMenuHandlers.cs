@@ -461,13 +461,13 @@ public class TerraformMenuHandlers : MonoBehaviour
 		// Scales the longer side to 512 and keeps the aspect ratio, e.g. 1920x1080 gives 512x288.
 		if(screenShot.width > screenShot.height)
 		{
-			newWidth = (int)512;
+			newWidth = 512;
 			newHeight = (int)(512 * ((float)screenShot.height / (float)screenShot.width));
 		}
 		else
 		{
 			newWidth = (int)(512 * ((float)screenShot.width / (float)screenShot.height));
-			newHeight = (int)512;
+			newHeight = 512;
 		}
 				
 		Texture2D resizedTexture = GameSpace.ResizeTexture(screenShot, newWidth, newHeight);
