@@ -253,11 +253,11 @@ public class ProceduralMap
 			int x, y;
 			if(Place(w/2, w, out x, out y))
 			{
-				GameMap.MapAirExclusionTower meet = new GameMap.MapAirExclusionTower();
-				meet.gameSpaceX = x;
-				meet.gameSpaceY = y;
-				meet.range = random.Range(5, 13);
-				airExclusionTowers.Add(meet);
+				GameMap.MapAirExclusionTower maet = new GameMap.MapAirExclusionTower();
+				maet.gameSpaceX = x;
+				maet.gameSpaceY = y;
+				maet.range = random.Range(5, 13);
+				airExclusionTowers.Add(maet);
 			}
 		}
 		inhibitors = new List<GameMap.MapInhibitor>();
