@@ -132,7 +132,7 @@ public class TerraformMenuHandlers : MonoBehaviour
                     {
                         // Copies the 10 terrain levels; each theme's texture and brightness arrays
                         // must hold at least 10 entries.
-                        for (int n = 0; n < 10; n++)
+                        for (int n = 0; n < Terrain.LEVELS; n++)
                         {
                             GameSpace.instance.terrain.terrainBrightness[n] = colors[n];
                             GameSpace.instance.terrain.terrainTextures[n] = textures[n];
@@ -557,7 +557,7 @@ public class TerraformMenuHandlers : MonoBehaviour
 	void UpdateTerrain()
 	{
 		// input
-		for(int n  = 0; n < 10; n ++)
+		for(int n  = 0; n < Terrain.LEVELS; n ++)
 		{
 			GameObject input = GameObject.Find("BrightnessInput" + n);
 			UIInput uii = (UIInput)input.GetComponent("UIInput");
@@ -577,7 +577,7 @@ public class TerraformMenuHandlers : MonoBehaviour
 		// selection.
 		int tempCurrentSelection  = ctss.selectedTexture;
 		
-		for(int n  = 0; n < 10; n ++)
+		for(int n  = 0; n < Terrain.LEVELS; n ++)
 		{
 			// input
 			currentTextureSelection  = GameObject.Find("BrightnessInput" + n);

@@ -15,7 +15,7 @@ public class TexturePickerManager {
    public int WINDOW_WIDTH= 690;
    [System.NonSerialized]
    public int WINDOW_HEIGHT= 600;
-   private string[] brightnessStrings= new string[10];
+   private string[] brightnessStrings= new string[Terrain.LEVELS];
    private Vector2 spbrown= new Vector2(0, 0);
    private Vector2 spgray= new Vector2(0, 0);
    private Vector2 spgreen= new Vector2(0, 0);
@@ -55,7 +55,7 @@ public class TexturePickerManager {
    }
 
    public void RefreshChosenTerrainImages () {
-      for (int i = 0; i < 10;i++) {
+      for (int i = 0; i < Terrain.LEVELS;i++) {
          RefreshChosenTerrainImage(i);
       }
       // Resets the selection to level 1 and points the large preview at that level's current
@@ -64,13 +64,13 @@ public class TexturePickerManager {
       selectedCellTexture= GameSpace.instance.terrain.terrainTextures[
          selectedTopTerrainImage];
       // Clearing the strings makes the next draw reload every field from terrainBrightness.
-      brightnessStrings= new string [10];
+      brightnessStrings= new string [Terrain.LEVELS];
       Resources.UnloadUnusedAssets();
    }
 
    void RefreshChosenTerrainImage(int imageNum) {
       if (chosenTerrainImages == null) {
-         chosenTerrainImages= new Texture2D [10];
+         chosenTerrainImages= new Texture2D [Terrain.LEVELS];
       }
       int cellTexture= GameSpace.instance.terrain.terrainTextures[
          imageNum];
@@ -181,7 +181,7 @@ public class TexturePickerManager {
          "0 is dark, 100 is bright, 50 is normal");
 
       GUILayout.BeginHorizontal();
-      for (int i= 0; i < 10; i++) {
+      for (int i= 0; i < Terrain.LEVELS; i++) {
          GUILayout.BeginVertical();
          GUILayout.Label("Lvl: " + (i+1) , tightLabel);
          Color oldCol= GUI.backgroundColor;
