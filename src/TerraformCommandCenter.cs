@@ -1012,7 +1012,7 @@ public class TerraformCommandCenter
 			shownHeight = GameSpace.instance.terrain.terrain[gameSpaceX + gameSpaceY * GameSpace.GAMESPACE_WIDTH];
 			// A stored height of 500 is shown as T: 0. Every other height is shown one higher than
 			// stored.
-			if (shownHeight == 500)
+			if (shownHeight == Terrain.VOID)
 			{
 				shownHeight = 0;
 			}

@@ -672,7 +672,7 @@ public class TerraformMenuHandlers : MonoBehaviour
 		if(UberFind.Find("UI Root (2D)", "VoidTerrainCheckbox").GetComponent<UICheckbox>().isChecked)
 		{
 			// Void terrain is painted as the special height 500 in terrain mode.
-			GameSpace.instance.commandCenter.terraformCommandCenter.brushTerrainHeight = 500;
+			GameSpace.instance.commandCenter.terraformCommandCenter.brushTerrainHeight = Terrain.VOID;
 			GameSpace.instance.commandCenter.terraformCommandCenter.paintMode = TerraformCommandCenter.PAINT_MODE.TERRAIN;
 		}
 		else if(UberFind.Find("UI Root (2D)", "AddDigitalisCheckbox").GetComponent<UICheckbox>().isChecked)
