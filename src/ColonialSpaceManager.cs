@@ -126,7 +126,7 @@ public class ColonialSpaceManager : MonoBehaviour {
 
             bool text = MatchesTextFilter(textFilter);
 
-            bool tag; 
+            bool status; 
 
             bool inprog = false;
 
@@ -140,9 +140,9 @@ public class ColonialSpaceManager : MonoBehaviour {
             bool downl      = downloadedFilter   ? IsMapDownloaded(id.ToString()) : true;
 
             if (!inprogressFilter && !completedFilter && !notPlayedFilter) {
-                tag = true;
+                status = true;
             } else {
-                tag = inprog_val || mcomp_val || mnplay_val;
+                status = inprog_val || mcomp_val || mnplay_val;
             }
 
             int startNumVal;
@@ -187,21 +187,21 @@ public class ColonialSpaceManager : MonoBehaviour {
                 numRatingsVal = 0.0f;
             }
 
-            bool  rating2 = true;
+            bool  ratingMet = true;
             if (myRatingsFilter) {
                 float r = -1;
                 MissionStats.MissionData data = MissionStats.GetData(guid);
                 if (data != null)
                     r = data.rating;
-                rating2 = r >= minRatingVal;
+                ratingMet = r >= minRatingVal;
             } else {
-                rating2 = this.rating >= minRatingVal;
+                ratingMet = this.rating >= minRatingVal;
             }
 
             // num ratings 
             bool numr = this.numRatings >= numRatingsVal;
 
-            return hidden_val && downl && fav && tag && text && num && wid && hei && rating2 && numr;
+            return hidden_val && downl && fav && status && text && num && wid && hei && ratingMet && numr;
         }
     }
 
@@ -657,9 +657,9 @@ public class ColonialSpaceManager : MonoBehaviour {
                         GUILayout.Label("Sort Order", orderBy);
                         GUILayout.FlexibleSpace();
                         GUI.contentColor = new Color(1f, 1f, 0.7f);
-                        bool xreverseSort = reverseSort;
+                        bool wasReverseSort = reverseSort;
                         reverseSort = GUILayout.Toggle(reverseSort, "Reverse", revStyle);
-                        if (xreverseSort != reverseSort) {
+                        if (wasReverseSort != reverseSort) {
                             SaveFilters();
                             GetMapListFromMetadata(metaData);
                             currentPage = 0;
@@ -1973,8 +1973,7 @@ public class ColonialSpaceManager : MonoBehaviour {
         ICSharpCode.SharpZipLib.GZip.GZipInputStream gzipInput =
             new ICSharpCode.SharpZipLib.GZip.GZipInputStream(gzipStream);
         StreamReader gzipReader = new StreamReader(gzipInput);
-        string json = gzipReader.ReadToEnd();
-        return json;
+        return gzipReader.ReadToEnd();
     }
 
     IEnumerator LoadLevel(string level) {
