@@ -409,12 +409,12 @@ public class MySectorGUI  {
 	/// </summary>
 	private byte[] GetThumbnailData(string mapFile, GameMap map) {
 		string mapFilePath = Path.GetDirectoryName(mapFile);
-		string flickrPhotoPath = mapFilePath + "/screenshot.jpg";
+		string screenshotPath = mapFilePath + "/screenshot.jpg";
 		
 		byte[] data = null;
 		
-		if(File.Exists(flickrPhotoPath)) {
-			data = File.ReadAllBytes(flickrPhotoPath);
+		if(File.Exists(screenshotPath)) {
+			data = File.ReadAllBytes(screenshotPath);
 		}
 		
 		//Generate the preview.
@@ -444,8 +444,8 @@ public class MySectorGUI  {
 			// The raw file bytes, not the decompressed XML, are both hashed and sent, so the
 			// server's map hash matches the payload.
 			byte[] data = File.ReadAllBytes(mapFile);
-			byte[] packed = SevenZip.Compression.LZMA.SevenZipHelper.Decompress(data);
-			MemoryStream stream = new MemoryStream(packed);
+			byte[] unpacked = SevenZip.Compression.LZMA.SevenZipHelper.Decompress(data);
+			MemoryStream stream = new MemoryStream(unpacked);
 			XmlDocument xml = new XmlDocument();
 			// Clearing the resolver stops the loader from fetching external entities or DTDs
 			// referenced by the map file.
@@ -478,7 +478,7 @@ public class MySectorGUI  {
 			string encodedMapDesc = Convert.ToBase64String(txt);
 
 			//This strang format should just be: Key MD5, Map MD5, name, uploader, email, width, height, desc
-			string xmlMetaData = MD5.Hash(key) + "\n" 
+			string metaData = MD5.Hash(key) + "\n" 
 				+ MD5.Hash(data) + "\n" //Map MD5
 				+ mapName + "\n" 
 				+ mapAuthor + "\n"
@@ -488,14 +488,14 @@ public class MySectorGUI  {
 				//encoded description.  for some reason you cannot post a string with UTF-8 data
 				+ encodedMapDesc;
 		
-			byte[] xmlMetaDataBytes = Encoding.UTF8.GetBytes(xmlMetaData);
+			byte[] metaDataBytes = Encoding.UTF8.GetBytes(metaData);
 		
-			byte[] xmlMetaDataLength = new byte[4];
+			byte[] metaDataLength = new byte[4];
 			// Length is written low byte first; a 300-byte block gives 0x2C, 0x01, 0x00, 0x00.
-			xmlMetaDataLength[0] = (byte)(xmlMetaDataBytes.Length & 0xFF);
-			xmlMetaDataLength[1] = (byte)((xmlMetaDataBytes.Length >> 8) & 0xFF);
-			xmlMetaDataLength[2] = (byte)((xmlMetaDataBytes.Length >> 16) & 0xFF);
-			xmlMetaDataLength[3] = (byte)((xmlMetaDataBytes.Length >> 24) & 0xFF);
+			metaDataLength[0] = (byte)(metaDataBytes.Length & 0xFF);
+			metaDataLength[1] = (byte)((metaDataBytes.Length >> 8) & 0xFF);
+			metaDataLength[2] = (byte)((metaDataBytes.Length >> 16) & 0xFF);
+			metaDataLength[3] = (byte)((metaDataBytes.Length >> 24) & 0xFF);
 		
 			byte[] previewDataLength = new byte[4];
 			previewDataLength[0] = (byte)(previewData.Length & 0xFF);
@@ -508,12 +508,12 @@ public class MySectorGUI  {
 			// map file filling the rest. The map has no length prefix, so it must stay last.
 			// Example: 300 bytes of metadata and a 20000-byte preview put the map at offset
 			// 4+300+4+20000 = 20308.
-			byte[] allData = new byte[4 + xmlMetaDataBytes.Length + 4 + previewData.Length + data.Length];
-			xmlMetaDataLength.CopyTo(allData, 0);
-			xmlMetaDataBytes.CopyTo(allData, 4);
-			previewDataLength.CopyTo(allData, 4 + xmlMetaDataBytes.Length);
-			previewData.CopyTo(allData, 4 + xmlMetaDataBytes.Length + 4);
-			data.CopyTo(allData, 4 + xmlMetaDataBytes.Length + 4 + previewData.Length );
+			byte[] allData = new byte[4 + metaDataBytes.Length + 4 + previewData.Length + data.Length];
+			metaDataLength.CopyTo(allData, 0);
+			metaDataBytes.CopyTo(allData, 4);
+			previewDataLength.CopyTo(allData, 4 + metaDataBytes.Length);
+			previewData.CopyTo(allData, 4 + metaDataBytes.Length + 4);
+			data.CopyTo(allData, 4 + metaDataBytes.Length + 4 + previewData.Length );
 		
 			//Time to upload!
 		
