@@ -5,7 +5,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// Issue 10: the map editor, from the Game scene in edit mode with the editor's own buttons, the
+// The map editor, from the Game scene in edit mode with the editor's own buttons, the
 // mouse, keys and its IMGUI windows.
 public class EditorTests : IDisposable
 {

@@ -5,7 +5,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// Issue 11: the Gal scene (sectors, systems, missions, world projects) and the Results scene.
+// The Gal scene (sectors, systems, missions, world projects) and the Results scene.
 public class GalTests : IDisposable
 {
 	public GalTests()

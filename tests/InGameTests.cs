@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 9: playing a mission with mouse and keys in the Game scene, as the start loads it.
+// Playing a mission with mouse and keys in the Game scene, as the start loads it.
 public class InGameTests : IDisposable
 {
 	GameSpace gs;

@@ -5,7 +5,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// Issue 5: the main menu (MainMenu scene), its settings, key mappings and sound. The key check
+// The main menu (MainMenu scene), its settings, key mappings and sound. The key check
 // accepts no key, so every menu job starts behind it (OpenMenu).
 public class MainMenuTests : IDisposable
 {

@@ -10,7 +10,7 @@ using StandInServer;
 using UnityEngine;
 using Xunit;
 
-// Issue 12: Colonial Space, map upload, update check and news against the server stand-in on 127.0.0.1.
+// Colonial Space, map upload, update check and news against the server stand-in on 127.0.0.1.
 public class OnlineTests : IDisposable
 {
 	private readonly string data;

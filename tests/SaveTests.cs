@@ -6,7 +6,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// Issue 6: mission saves (quick, slots, auto, the base file) and the progress files, from the
+// Mission saves (quick, slots, auto, the base file) and the progress files, from the
 // Game scene.
 public class SaveTests : IDisposable
 {

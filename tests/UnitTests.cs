@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 8: units and networks, played in the Game scene on a blank map.
+// Units and networks, played in the Game scene on a blank map.
 public class UnitTests : IDisposable
 {
 	public UnitTests()
@@ -262,18 +262,18 @@ public class UnitTests : IDisposable
 		Assert.Single(EffectManager.effectPool.GetActiveManagers());
 	}
 
-	// The sample mission (as tests/Issue8Data/outpost.txt plays it from the start): a plateau at
+	// The sample mission (as tests/Data/outpost.txt plays it from the start): a plateau at
 	// level 5, a basin at level 1 with an emitter at 34,16.
 	[Fact]
 	public void TheOutpostMissionIsBuiltUpFoughtAndWonAndClaimingVictoryLeavesForTheResults()
 	{
 		string file = Path.Combine(TestHome.Dir, "Outpost.cw3");
 		string dir = AppDomain.CurrentDomain.BaseDirectory;
-		while (!File.Exists(Path.Combine(dir, "tests/Issue8Data/Outpost.cw3")))
+		while (!File.Exists(Path.Combine(dir, "tests/Data/Outpost.cw3")))
 		{
 			dir = Path.GetDirectoryName(dir.TrimEnd('/'));
 		}
-		File.Copy(Path.Combine(dir, "tests/Issue8Data/Outpost.cw3"), file);
+		File.Copy(Path.Combine(dir, "tests/Data/Outpost.cw3"), file);
 		GameSpace.Prep(GameSpace.LOAD_TYPE.LOADFILEGAME, file, null, null, null, "Outpost");
 		Engine.LoadScene("Game");
 		Engine.Frames(10);

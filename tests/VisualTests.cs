@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 13: the visual parts, each running in the scene the start loads (Game, Gal, MainMenu behind
+// The visual parts, each running in the scene the start loads (Game, Gal, MainMenu behind
 // its key check, DemoScreen).
 public class VisualTests : IDisposable
 {

@@ -5,7 +5,7 @@ using System.Xml;
 using UnityEngine;
 using Xunit;
 
-// Issue 7: the world (terrain, creeper, digitalis, generated maps, the map preview), played in
+// The world (terrain, creeper, digitalis, generated maps, the map preview), played in
 // the Game scene as the start prepares it.
 public class WorldTests : IDisposable
 {

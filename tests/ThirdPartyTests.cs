@@ -3,10 +3,10 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the game's scripts that run on the third-party stand-ins (EZ GUI, NGUI, audio), and the Prelude, Epilogue and DemoScreen scenes.
-public class Issue3Tests : IDisposable
+// The game's scripts that run on the third-party stand-ins (EZ GUI, NGUI, audio), and the Prelude, Epilogue and DemoScreen scenes.
+public class ThirdPartyTests : IDisposable
 {
-	public Issue3Tests()
+	public ThirdPartyTests()
 	{
 		Engine.Reset();
 		EffectManager.CleanUp();
