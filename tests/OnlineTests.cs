@@ -520,23 +520,23 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void TheUpdatePanelShowsWhenTheServerHasANewerVersion()
 	{
-		FieldInfo flag = typeof(MainMenu).GetField("newVersionAvailable", BindingFlags.Static | BindingFlags.NonPublic);
-		flag.SetValue(null, false);
+		FieldInfo newVersionAvailable = typeof(MainMenu).GetField("newVersionAvailable", BindingFlags.Static | BindingFlags.NonPublic);
+		newVersionAvailable.SetValue(null, false);
 		Engine.LoadScene("MainMenu");
 		Call(MainMenu.instance, "UpdateCheck");
 		Thread.Sleep(500);
-		Assert.False((bool)flag.GetValue(null));
+		Assert.False((bool)newVersionAvailable.GetValue(null));
 
 		server.Version = "2.13";
 		Call(MainMenu.instance, "UpdateCheck");
-		for (int i = 0; i < 4000 && !(bool)flag.GetValue(null); i++)
+		for (int i = 0; i < 4000 && !(bool)newVersionAvailable.GetValue(null); i++)
 		{
 			Thread.Sleep(5);
 		}
-		Assert.True((bool)flag.GetValue(null));
+		Assert.True((bool)newVersionAvailable.GetValue(null));
 		Engine.LoadScene("MainMenu");
 		Assert.True(MainMenu.instance.updatePanel.activeSelf);
-		flag.SetValue(null, false);
+		newVersionAvailable.SetValue(null, false);
 	}
 
 	[Fact]
