@@ -4629,11 +4629,11 @@ public class GameSpace : MonoBehaviour
 		
 		if(map.airExclusionTowers!=null)
 		{
-			foreach(GameMap.MapAirExclusionTower meet in map.airExclusionTowers)
+			foreach(GameMap.MapAirExclusionTower maet in map.airExclusionTowers)
 			{
-				GameObject go = instance.commandCenter.CreateUnit("AETower",meet.gameSpaceX,meet.gameSpaceY,false);
+				GameObject go = instance.commandCenter.CreateUnit("AETower",maet.gameSpaceX,maet.gameSpaceY,false);
 				AETowerManager aetm = go.GetComponent<AETowerManager>();
-				aetm.RANGE = meet.range;
+				aetm.RANGE = maet.range;
 			}
 		}
 		
